@@ -1,0 +1,73 @@
+using System.Windows;
+using System.Xml.Schema;
+using System.Xml.Serialization;
+using System.Linq;
+using System.Xml.Linq;
+using LanvaVo.Exceptions;
+using LanvaVo.Tools;
+using LanvaVo.Tools.Parsers;
+using EkranyLibrary.Console;
+using EkranyLibrary.DataServiceTablesAdapters;
+using EkranyLibrary.Dialogs;
+using EkranyLibrary.Notifications;
+using EkranyLibrary.Orders;
+using System;
+using Notifications.Wpf;
+using Prism.Commands;
+using Microsoft.Practices.Unity;
+using Prism.Unity;
+using EkranyLibrary.DataServiceReferenceHistory;
+using EkranyLibrary.Dialogs.SelectOrderDialog;
+using LanvaVo.Contracts.Zexel;
+using LanvaVo.Helpers;
+using LanvaVo.Messages;
+using LanvaVo.Services;
+using Device = LanvaVo.Device.BascomDevice;
+
+namespace LanvaVo.Device
+{
+    public partial class BascomDevice : DeviceBase, IXmlSerializable
+    {
+        public partial class ZexnBascomWeldParser
+        {
+            /// <summary>
+            ///     Parses the XML weld element with the specified date time parser.
+            /// </summary>
+            /// <param name="uhnxWeld">The weld.</param>
+            /// <param name="dateTimeParser">The date time parser.</param>
+            public static object Parse(UhxWeld uhnxWeld, IDateTimeParser dateTimeParser, ref dynamic result)
+            {
+                // When an attribute is absent, the ?. short-circuits the whole chain, so the
+                // conversion is skipped and the field is left null. The numeric fields below
+                // follow the same rule.
+                result.Number = uhnxWeld.Attributes("Number").FirstOrDefault()?.Value.ToInt();
+                result.Date = dateTimeParser.ParseDateTime(uhnxWeld.Attributes("Date").FirstOrDefault()?.Value);
+                result.Operator = uhnxWeld.Attributes("Operator").FirstOrDefault()?.Value;
+                result.ConstructionSite = uhnxWeld.Attributes("ConstructionSite").FirstOrDefault()?.Value;
+                result.DnI = uhnxWeld.Attributes("DnI").FirstOrDefault()?.Value.ToDouble();
+                result.DnII = uhnxWeld.Attributes("DnII").FirstOrDefault()?.Value.ToDouble();
+                result.Dn = uhnxWeld.Attributes("Dn").FirstOrDefault()?.Value.ToDouble();
+                result.EnvironmentTemp = uhnxWeld.Attributes("EnvironmentTemp").FirstOrDefault()?.Value.ToInt();
+                result.InputPowerVoltage = uhnxWeld.Attributes("InputPowerVoltage").FirstOrDefault()?.Value.ToInt();
+                result.WeldingVoltage = uhnxWeld.Attribute("WeldingVoltage")?.Value.ToDouble();
+                result.WeldingCurrent = uhnxWeld.Attribute("WeldingCurrent")?.Value.ToDouble();
+                // A missing attribute becomes "0", which parses to a zero duration. A present
+                // value must be TimeSpan text, for example "00:01:30" gives 90 seconds. Malformed
+                // text throws FormatException.
+                result.WeldingTime = TimeSpan.Parse(uhnxWeld.Attribute("WeldingTime")?.Value ?? "0");
+                result.CoolingTime = TimeSpan.Parse(uhnxWeld.Attribute("CoolingTime")?.Value ?? "0");
+                result.WeldFitting = uhnxWeld.Attribute("WeldFitting")?.Value;
+                // A missing attribute passes null, which converts to false. Text other than "True"
+                // or "False" (any case) throws FormatException.
+                result.CalibrationValidity = Convert.ToBoolean(uhnxWeld.Attribute("CalibrationValidity")?.Value);
+                result.ErrorCode = uhnxWeld.Attributes("ErrorCode").FirstOrDefault()?.Value.ToInt();
+                // Any code other than 8 marks the weld as failed, including a missing ErrorCode:
+                // the null result still compares unequal to 8.
+                result._HasError = result.ErrorCode != 8;
+
+                // This is the same object the caller passed by ref, now filled in.
+                return result;
+            }
+        }
+    }
+}

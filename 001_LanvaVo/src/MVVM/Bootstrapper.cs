@@ -1,0 +1,177 @@
+using Microsoft.Practices.ServiceLocation;
+using Microsoft.Practices.Unity;
+using LanvaVo.Device.Parameters;
+using LanvaVo.Properties;
+using LanvaVo.Reports;
+using LanvaVo.Services;
+using LanvaVo.Tools.Parsers;
+using LanvaVo.View;
+using Notification.Wpf;
+using Prism.Modularity;
+using Prism.Regions;
+using Prism.Unity;
+using System;
+using System.Collections.ObjectModel;
+using System.Windows;
+using Xceed.Wpf.AvalonDock;
+
+namespace LanvaVo.MVVM
+{
+    /// <summary>
+    /// Prism bootstrapper that builds the shell, registers shared services as single instances in
+    /// Unity and lists the device and page modules to load.
+    /// </summary>
+    public class Bootstrapper : UnityBootstrapper
+    {
+        /// <summary>
+        /// Metoda wywoływana w momencie tworzenia się elementu CoreView (MainWindow) w <c>Bootstrap</c> prism'a
+        /// </summary>
+        /// <returns></returns>
+        protected override DependencyObject CreateShell()
+        {
+            return Container.TryResolve<MainWindow>();
+        }
+        /// <summary>
+        /// Metoda wywoływana na końcu w <c>Bootstrap</c> prism'a
+        /// </summary>
+        protected override void InitializeShell()
+        {
+            // The parser is registered first so it is already available when the services below
+            // are resolved.
+            RegisterTools();
+            this.Container.RegisterInstance(new RemoteFunctions());
+            this.Container.RegisterInstance(new AccessControl());
+            this.Container.RegisterInstance(new DeviceConnection());
+            // These services take controls from the shell created in CreateShell; if the main
+            // window is not yet a MainWindow, they receive null controls.
+            this.Container.RegisterInstance(new RibbonService(((MainWindow)Application.Current.MainWindow)?.ribbonMenu));
+            this.Container.RegisterInstance(new BusyService(((MainWindow)Application.Current.MainWindow)?.BusyTab, ((MainWindow)Application.Current.MainWindow)?.BusyWindow, ((MainWindow)Application.Current.MainWindow)?.BusyCustomWindow));
+            this.Container.RegisterInstance(new ChildWindowService(((MainWindow)Application.Current.MainWindow)?.BusyCustomWindow));
+            this.Container.RegisterType<ZgrzewyFileTools>(new ContainerControlledLifetimeManager());
+            this.Container.RegisterType<IRegistryPropertyService, RegistryPropertyService>(new ContainerControlledLifetimeManager());
+            this.Container.RegisterInstance(new PrintService(), new ContainerControlledLifetimeManager());
+            this.Container.RegisterInstance<INotificationManager>(new NotificationManager(null));
+            this.Container.RegisterInstance(new UsbWatcher());
+            this.Container.RegisterInstance<ITraceabilityDataBase>(new TraceabilityDataBase());
+            // The shell is set as the application main window only after every service is
+            // registered, so its views can resolve them.
+            Application.Current.MainWindow = (Window)this.Shell;
+            Application.Current.MainWindow?.Show();
+        }
+
+        /// <summary>
+        /// Registers the date and time parser
+        /// </summary>
+        private void RegisterTools()
+        {
+            // date formats
+            var dateFormats = new[]
+            {
+                "yyyy-MM-dd",
+                "dd.MM.yyyy",
+                "MM/dd/yyyy",
+                "M/d/yyyy"
+            };
+
+            // date and time formats
+            var dateTimeFormats = new[]
+            {
+                "yyyy-MM-dd HH:mm:ss",
+                "dd.MM.yyyy HH:mm:ss",
+                "M/d/yyyy h:mm:ss tt"
+            };
+
+            // Date-only and date-time patterns are kept as separate lists, for example
+            // "2024-01-31" against "2024-01-31 14:05:00".
+            var dictUtilities = new DateTimeParser(dateFormats, dateTimeFormats);
+
+            this.Container.RegisterInstance<IDateTimeParser>(dictUtilities);
+        }
+
+        /// <summary>
+        /// Metoda wywoływana w <c>Bootstrap</c> prism'a tworzy listę modułów prism'a
+        /// </summary>
+        protected override void ConfigureModuleCatalog()
+        {
+            var values = Enum.GetValues(typeof(DeviceBrand));
+            foreach (var value in values)
+            {
+                if (Branding.Current.IsKnownDevice((DeviceBrand)value))
+                {
+                    // A failure for one brand is swallowed so the remaining brands and the pages
+                    // still register.
+                    try
+                    {
+                        string deviceName = string.Format("{0}", value);
+                        // The module type is found by naming convention, so a brand enum value of
+                        // Foo needs a class named LanvaVo.Device.FooModule in a loaded assembly;
+                        // otherwise deviceType is null and the module gets a null type.
+                        var deviceType = Type.GetType("LanvaVo.Device.{0}Module".Replace("{0}", deviceName));
+                        // DependsOn is read as a static property; a brand module without it
+                        // registers with no dependencies.
+                        var dependsOn = (Collection<string>)deviceType?.GetProperty("DependsOn")?.GetValue(null, null);
+
+                        var pageModuleInfo = new ModuleInfo()
+                        {
+                            InitializationMode = InitializationMode.WhenAvailable,
+                            ModuleName = deviceName,
+                            ModuleType = deviceType?.AssemblyQualifiedName,
+                            DependsOn = dependsOn
+                        };
+
+                        this.ModuleCatalog.AddModule(pageModuleInfo);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+
+            // MainPage loads once the module manager is initialized, while brand and other page
+            // modules load as soon as they are available.
+            var mainPageModuleInfo = new ModuleInfo()
+            {
+                InitializationMode = InitializationMode.OnInitialized,
+                ModuleName = "MainPage",
+                ModuleType = typeof(MainPage).AssemblyQualifiedName
+            };
+            base.ModuleCatalog.AddModule(mainPageModuleInfo);
+
+            var infoPageModuleInfo = new ModuleInfo()
+            {
+                InitializationMode = InitializationMode.WhenAvailable,
+                ModuleName = "InfoPage",
+                ModuleType = typeof(InfoPage).AssemblyQualifiedName
+            };
+            base.ModuleCatalog.AddModule(infoPageModuleInfo);
+
+            var parametersPageModuleInfo = new ModuleInfo()
+            {
+                InitializationMode = InitializationMode.WhenAvailable,
+                ModuleName = "ParametersPage",
+                ModuleType = typeof(ParametersPage).AssemblyQualifiedName
+            };
+            base.ModuleCatalog.AddModule(parametersPageModuleInfo);
+
+            var weldsPageModuleInfo = new ModuleInfo()
+            {
+                InitializationMode = InitializationMode.WhenAvailable,
+                ModuleName = "WeldsPage",
+                ModuleType = typeof(WeldsPage).AssemblyQualifiedName,
+            };
+            base.ModuleCatalog.AddModule(weldsPageModuleInfo);
+        }
+
+        protected override RegionAdapterMappings ConfigureRegionAdapterMappings()
+        {
+            RegionAdapterMappings mappings = base.ConfigureRegionAdapterMappings();
+            if (mappings != null)
+            {
+                // DockingManager has no built-in region adapter, so this mapping is needed before
+                // regions can be placed in AvalonDock.
+                mappings.RegisterMapping(typeof(DockingManager), ServiceLocator.Current.GetInstance<DockingManagerRegionAdapter>());
+            }
+            return mappings;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+using LanvaVo.Device.Parameters;
+using LanvaVo.Services.Brandings.DevicesAccess;
+
+namespace LanvaVo.Services.Brandings.Brands
+{
+    /// <summary>
+    /// The RaltaVio brand, using the base behaviour unchanged.
+    /// </summary>
+    public class RaltaVio : BaseBrand
+    {
+
+        public RaltaVio(BrandCommonInformation brandCommonInformation, BrandCommonSettings brandCommonSettings, IEnumerable<DeviceBrand> accessibleDevicess, IDeviceAccessManager deviceAccessManager) : base(brandCommonInformation, brandCommonSettings, accessibleDevicess, deviceAccessManager)
+        {
+        }
+    }
+}
