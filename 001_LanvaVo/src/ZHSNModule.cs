@@ -6,18 +6,9 @@ using Castle.Core;
 using Microsoft.Practices.Unity;
 using LanvaVo.Device;
 
-using LanvaVo.Messages.Notifications;
-using LanvaVo.Tools.PresenterBase;
-using LanvaVo.Pages.ViewModel;
-using LanvaVo.Pages;
-using LanvaVo.Pages.ZHSN.Views;
 using Microsoft.Practices.ServiceLocation;
 using Prism.Events;
-using LanvaVo.Infrastructure.Services.StyleAndTheme;
 using Media = System.Windows.Media;
-using LanvaVo.Pages.ZHSN.ViewModel;
-using LanvaVo.Common;
-using LanvaVo.PomiarCisnienia.ViewModel;
 
 namespace LanvaVo
 {

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using LanvaVo.Annotations;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
-using LanvaVo.Utilities.Extensions;
 
 namespace LanvaVo.Device
 {

@@ -1,6 +1,5 @@
 #pragma warning disable CS8612
 
-using EkranyLibrary.Node;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;

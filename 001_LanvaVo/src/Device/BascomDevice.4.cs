@@ -8,7 +8,6 @@ using System.Windows;
 using System.Reflection.Emit;
 using System.Linq;
 using System.Linq.Expressions;
-using Syncfusion.UI.Xaml.Grid.Converter;
 using LanvaVo.Tools;
 using System.IO.Compression;
 using System.Xml;

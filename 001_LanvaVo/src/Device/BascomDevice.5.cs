@@ -1,10 +1,8 @@
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using LanvaVo.Database;
 using LanvaVo.Services;
 using PixelFormatsConverter;
-using Prism.Ioc;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -1,14 +1,9 @@
-using DevicesViewer;
-using DevicesViewer.Weld.Metadata;
-using DevicesViewer.Weld.Quality;
 using OxyPlot.Series;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using DevicesViewer.Weld.Progress;
-using LanvaVo.DevicesViewer.Weld.Quality;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
 

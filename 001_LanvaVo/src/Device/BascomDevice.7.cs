@@ -1,11 +1,5 @@
-using EkranyLibrary.Collections;
-using EkranyLibrary.WPF;
-using LanvaVo.Data;
 using LanvaVo.Services;
-using LanvaVo.Tools.Extensions;
-using LanvaVo.Tools.NotifyIcons;
 using LanvaVo.Tools.Parsers;
-using TorleniaGenetics;
 using Syncfusion.Windows.Shared;
 using System;
 using System.Linq;

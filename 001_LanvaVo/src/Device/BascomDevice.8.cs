@@ -1,4 +1,3 @@
-using LanvaVo.OxyPlotStorage;
 using LanvaVo.Services;
 using System;
 using System.IO.Ports;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using LanvaVo.Device.Measurements;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
 namespace LanvaVo.Device;

@@ -6,10 +6,7 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
-using LanvaVo.Tools.Connection;
-using LanvaVo.Tools.MemoryParser;
 using LanvaVo.Tools.Parsers;
-using LanvaVo.Tools.Weld;
 
 namespace LanvaVo.Device
 {

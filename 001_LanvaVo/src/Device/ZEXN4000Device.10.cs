@@ -6,7 +6,6 @@ using System.Linq;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Device.ZEXNv4;
 using LanvaVo.Services;
-using LanvaVo.Tools.Files;
 using LanvaVo.Tools.Parsers;
 
 namespace LanvaVo.Device

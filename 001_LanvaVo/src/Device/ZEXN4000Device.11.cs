@@ -1,10 +1,5 @@
 using Microsoft.Expression.Drawing.Core;
-using LanvaVo.Base;
-using LanvaVo.Controllers;
-using LanvaVo.Database;
-using LanvaVo.Database.Repositories;
 using LanvaVo.Resources;
-using LanvaVo.Settings;
 using LanvaVo.Tools;
 using LanvaVo.Tools.Parsers;
 using System;

@@ -5,20 +5,10 @@ using System.Reflection;
 using System.Security.Principal;
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Practices.ServiceLocation;
-using LanvaVo.BluetoothConnection.BTReader;
-using LanvaVo.BluetoothConnection.Packets.Reader;
-using LanvaVo.BluetoothConnection.RWCommands;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Devices.Packets.Writer;
-using LanvaVo.Logger;
 using LanvaVo.Services;
 using LanvaVo.Tools;
-using LanvaVo.Tools.BitConverters;
-using LanvaVo.Tools.Ext;
-using LanvaVo.Tools.FileProcessors;
-using LanvaVo.Tools.Generics;
 using LanvaVo.Tools.Parsers;
-using LanvaVo.Tools.Readers;
 
 namespace LanvaVo.Device
 {

@@ -1,8 +1,6 @@
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
-using LanvaVo.Globalization;
 using LanvaVo.Services;
-using LanvaVo.Utils;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
-using EkranyLibrary.Views.BlueBoxConfigurator;
 using Microsoft.Win32;
-using LanvaVo.Config;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
 using System;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using LanvaVo.Device.ChangeNotify;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
 using LanvaVo.Device;

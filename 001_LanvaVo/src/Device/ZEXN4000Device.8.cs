@@ -1,9 +1,5 @@
 using LanvaVo.Common.Results;
-using LanvaVo.Common.Services;
-using LanvaVo.Device.Enums;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Exceptions;
-using LanvaVo.Helpers;
 using LanvaVo.Services;
 
 using System.Linq;

@@ -1,15 +1,9 @@
 using ClaySharp;
 using LanvaVo.Common.Results;
-using LanvaVo.Device.Device;
-using LanvaVo.Device.Devices;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Device.Reports;
-using LanvaVo.Device.Types;
 using LanvaVo.Device.ZEXNv4;
-using LanvaVo.Devices.Device.Types;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
-using LanvaVo.Views.ModesPages;
 using Syncfusion.Data.Extensions;
 using System;
 using System.Collections;

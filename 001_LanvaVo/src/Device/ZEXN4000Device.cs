@@ -2,12 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Device.ParameterSets;
 
-using LanvaVo.Device.ParameterSets.Faults;
-using LanvaVo.Device.ParameterSets.Temperature;
-using LanvaVo.Device.ParameterSets.Welding.Types;
-using LanvaVo.Device.ParameterSets.WeldingPower;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
 

@@ -5,13 +5,9 @@ using System.Reflection;
 using System.Security;
 using Microsoft.Practices.ServiceLocation;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Localization;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
-using LanvaVo.Tools.Protocol;
-using LanvaVo.ViewModel.Devices;
 using System.Windows;
-using LanvaVo.Model.Traceabilities;
 using LanvaVo.Resources;
 
 namespace LanvaVo.Device

@@ -1,7 +1,6 @@
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
-using LanvaVo.Tools.Validations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,8 +14,6 @@ using System.Windows.Controls.Ribbon;
 using System.IO;
 using System.Reflection;
 using System.Collections.ObjectModel;
-using Xceed.Wpf.Toolkit.Core.Utilities;
-using LanvaVo.Tools.Messages;
 using Notification.Wpf;
 using Microsoft.Practices.ServiceLocation;
 

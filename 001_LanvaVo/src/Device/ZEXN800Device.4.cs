@@ -3,7 +3,6 @@ using System.Data;
 using System.Net.Security;
 using Syncfusion.UI.Xaml.Grid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using LanvaVo.Dialogs;
 
 namespace LanvaVo.Device
 {

@@ -2,7 +2,6 @@ using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
 using System;
 using System.Linq;
-using LanvaVo.Labels;
 
 namespace LanvaVo.Device
 {

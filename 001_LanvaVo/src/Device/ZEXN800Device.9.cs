@@ -1,13 +1,5 @@
-using LanvaVo.Device.Alerts;
-using LanvaVo.Device.Automat;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Infrastructure.Services.View.ViewData;
-using LanvaVo.Messages;
-using LanvaVo.Pages;
-using LanvaVo.Pages.ViewModel;
-using LanvaVo.Pages.ZHSN.ViewModel;
 using LanvaVo.Services;
-using LanvaVo.Tools.Extensions;
 using LanvaVo.Tools.Parsers;
 using System;
 using System.Linq;

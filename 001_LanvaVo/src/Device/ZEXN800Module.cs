@@ -1,4 +1,3 @@
-using LanvaVo.Controllers;
 using LanvaVo.Services;
 using LanvaVo.Tools;
 using LanvaVo.Tools.Parsers;

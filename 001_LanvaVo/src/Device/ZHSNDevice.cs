@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Linq;
 
 using LanvaVo.Device.Parameters;
-using LanvaVo.Services.ConnectionService;
 using LanvaVo.Services;
 
 namespace LanvaVo.Device

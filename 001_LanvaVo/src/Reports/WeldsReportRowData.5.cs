@@ -1,5 +1,3 @@
-using LanvaVo.Unit;
-using TorleniaGeo.Models;
 
 namespace LanvaVo.Reports
 {

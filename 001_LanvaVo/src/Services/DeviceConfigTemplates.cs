@@ -16,8 +16,6 @@ using LanvaVo.Device.Parameters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
-using Prism.Logging;
-using Syncfusion.Windows.Controls.Input;
 
 
 namespace LanvaVo.Services

@@ -9,8 +9,6 @@ using LanvaVo.Annotations;
 using LanvaVo.Common.Results;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Device.Port;
-using LanvaVo.Device.USART;
 using LanvaVo.Services;
 
 namespace LanvaVo.Services

@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using Microsoft.Practices.Unity;
 using LanvaVo.Annotations;
 using LanvaVo.Device;
-using LanvaVo.Jobs;
 using LanvaVo.Properties;
 using LanvaVo.Resources;
 using LanvaVo.Services;

@@ -3,7 +3,6 @@ using LanvaVo.Annotations;
 using LanvaVo.Common.Results;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Device.Programmer;
 using LanvaVo.Properties;
 using LanvaVo.Resources;
 using LanvaVo.Services;

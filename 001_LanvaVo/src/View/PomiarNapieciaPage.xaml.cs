@@ -1,6 +1,5 @@
 using ClaySharp;
 using Microsoft.Practices.Unity;
-using LanvaVo.Data;
 using LanvaVo.Device;
 using LanvaVo.MVVM;
 using LanvaVo.Properties;

@@ -16,8 +16,6 @@ using LanvaVo.Annotations;
 using LanvaVo.MVVM;
 using LanvaVo.Resources;
 using LanvaVo.Services;
-using LanvaVo.Styles;
-using LanvaVo.ViewModel;
 using Prism.Events;
 using Prism.Regions;
 using System.Xml.Serialization;

@@ -4,7 +4,6 @@ using Microsoft.Practices.Unity;
 using Microsoft.Win32;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Extras;
 using LanvaVo.MVVM;
 using LanvaVo.Properties;
 using LanvaVo.Reports;

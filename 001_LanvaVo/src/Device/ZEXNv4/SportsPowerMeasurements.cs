@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LanvaVo.Services.ConnectionService;
 using LanvaVo.Tools.Parsers;
 using System.Linq;
 using System;
