@@ -1,0 +1,10 @@
+// Stand-in for Xceed.Wpf.Toolkit.PropertyGrid.Attributes (imported by Device/ZEXN800Device.4.cs; no attribute of it is applied).
+using System;
+
+namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Class)]
+    public class ExpandableObjectAttribute : Attribute
+    {
+    }
+}

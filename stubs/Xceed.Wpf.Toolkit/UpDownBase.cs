@@ -1,0 +1,134 @@
+// Stand-in for Xceed.Wpf.Toolkit's up-down controls: a value box with increase/decrease buttons raising Spinned.
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace Xceed.Wpf.Toolkit
+{
+    [TemplatePart(Name = "PART_IncreaseButton", Type = typeof(ButtonBase))]
+    [TemplatePart(Name = "PART_DecreaseButton", Type = typeof(ButtonBase))]
+    public abstract class UpDownBase<T> : Control where T : struct
+    {
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(T?), typeof(UpDownBase<T>),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public static readonly DependencyProperty MinimumProperty =
+            DependencyProperty.Register(nameof(Minimum), typeof(T?), typeof(UpDownBase<T>), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty MaximumProperty =
+            DependencyProperty.Register(nameof(Maximum), typeof(T?), typeof(UpDownBase<T>), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty IncrementProperty =
+            DependencyProperty.Register(nameof(Increment), typeof(T), typeof(UpDownBase<T>), new PropertyMetadata(default(T)));
+
+        private ButtonBase _increase;
+        private ButtonBase _decrease;
+
+        public event EventHandler<SpinEventArgs> Spinned;
+
+        public T? Value
+        {
+            get { return (T?)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        public T? Minimum
+        {
+            get { return (T?)GetValue(MinimumProperty); }
+            set { SetValue(MinimumProperty, value); }
+        }
+
+        public T? Maximum
+        {
+            get { return (T?)GetValue(MaximumProperty); }
+            set { SetValue(MaximumProperty, value); }
+        }
+
+        public T Increment
+        {
+            get { return (T)GetValue(IncrementProperty); }
+            set { SetValue(IncrementProperty, value); }
+        }
+
+        protected abstract T Add(T a, T b);
+
+        protected abstract T Subtract(T a, T b);
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (_increase != null) _increase.Click -= Increase_Click;
+            if (_decrease != null) _decrease.Click -= Decrease_Click;
+            _increase = GetTemplateChild("PART_IncreaseButton") as ButtonBase;
+            _decrease = GetTemplateChild("PART_DecreaseButton") as ButtonBase;
+            if (_increase != null) _increase.Click += Increase_Click;
+            if (_decrease != null) _decrease.Click += Decrease_Click;
+        }
+
+        private void Increase_Click(object sender, RoutedEventArgs e)
+        {
+            OnSpin(SpinDirection.Increase);
+        }
+
+        private void Decrease_Click(object sender, RoutedEventArgs e)
+        {
+            OnSpin(SpinDirection.Decrease);
+        }
+
+        /// <summary>
+        /// Raises Spinned, then steps Value by Increment within Minimum and Maximum.
+        /// </summary>
+        protected virtual void OnSpin(SpinDirection direction)
+        {
+            Spinned?.Invoke(this, new SpinEventArgs(direction));
+            T current = Value ?? default(T);
+            T next = direction == SpinDirection.Increase ? Add(current, Increment) : Subtract(current, Increment);
+            var comparer = Comparer<T>.Default;
+            if (Maximum.HasValue && comparer.Compare(next, Maximum.Value) > 0) next = Maximum.Value;
+            if (Minimum.HasValue && comparer.Compare(next, Minimum.Value) < 0) next = Minimum.Value;
+            Value = next;
+        }
+    }
+
+    public class IntegerUpDown : UpDownBase<int>
+    {
+        static IntegerUpDown()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(IntegerUpDown), new FrameworkPropertyMetadata(typeof(IntegerUpDown)));
+            IncrementProperty.OverrideMetadata(typeof(IntegerUpDown), new PropertyMetadata(1));
+        }
+
+        protected override int Add(int a, int b) { return a + b; }
+
+        protected override int Subtract(int a, int b) { return a - b; }
+    }
+
+    public class DoubleUpDown : UpDownBase<double>
+    {
+        static DoubleUpDown()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DoubleUpDown), new FrameworkPropertyMetadata(typeof(DoubleUpDown)));
+            IncrementProperty.OverrideMetadata(typeof(DoubleUpDown), new PropertyMetadata(1d));
+        }
+
+        protected override double Add(double a, double b) { return a + b; }
+
+        protected override double Subtract(double a, double b) { return a - b; }
+    }
+
+    public class DecimalUpDown : UpDownBase<decimal>
+    {
+        static DecimalUpDown()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DecimalUpDown), new FrameworkPropertyMetadata(typeof(DecimalUpDown)));
+            IncrementProperty.OverrideMetadata(typeof(DecimalUpDown), new PropertyMetadata(1m));
+        }
+
+        protected override decimal Add(decimal a, decimal b) { return a + b; }
+
+        protected override decimal Subtract(decimal a, decimal b) { return a - b; }
+    }
+}
