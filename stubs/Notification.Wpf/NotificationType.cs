@@ -1,0 +1,13 @@
+// Stand-in for Notification.Wpf's NotificationType.
+namespace Notification.Wpf
+{
+    public enum NotificationType
+    {
+        None,
+        Information,
+        Success,
+        Warning,
+        Error,
+        Notification
+    }
+}
