@@ -1,0 +1,19 @@
+// Stand-in for Syncfusion's details view definitions: what a row shows below itself when expanded.
+using System.Collections.ObjectModel;
+using System.Windows;
+
+namespace Syncfusion.UI.Xaml.Grid
+{
+    public class DetailsViewDefinition : ObservableCollection<ViewDefinition>
+    {
+    }
+
+    public abstract class ViewDefinition
+    {
+    }
+
+    public class TemplateViewDefinition : ViewDefinition
+    {
+        public DataTemplate RowTemplate { get; set; }
+    }
+}

@@ -1,0 +1,146 @@
+// Stand-in for Syncfusion's SfDataGrid: hands the records, columns, add-new row and row details on to a WPF DataGrid.
+using System.Collections;
+using System.Collections.Specialized;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace Syncfusion.UI.Xaml.Grid
+{
+    [TemplatePart(Name = "PART_Grid", Type = typeof(DataGrid))]
+    public class SfDataGrid : Control
+    {
+        public static readonly DependencyProperty ItemsSourceProperty =
+            DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(SfDataGrid), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty AutoGenerateColumnsProperty =
+            DependencyProperty.Register(nameof(AutoGenerateColumns), typeof(bool), typeof(SfDataGrid), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty SelectedIndexProperty =
+            DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(SfDataGrid),
+                new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public static readonly DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(SfDataGrid),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public static readonly DependencyProperty AddNewRowPositionProperty =
+            DependencyProperty.Register(nameof(AddNewRowPosition), typeof(AddNewRowPosition), typeof(SfDataGrid),
+                new PropertyMetadata(AddNewRowPosition.None, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
+
+        public static readonly DependencyProperty DetailsViewDefinitionProperty =
+            DependencyProperty.Register(nameof(DetailsViewDefinition), typeof(DetailsViewDefinition), typeof(SfDataGrid),
+                new PropertyMetadata(null, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
+
+        private DataGrid _grid;
+
+        public event GridCellDoubleTappedEventHandler CellDoubleTapped;
+
+        static SfDataGrid()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(SfDataGrid), new FrameworkPropertyMetadata(typeof(SfDataGrid)));
+        }
+
+        public SfDataGrid()
+        {
+            Columns = new Columns();
+            Columns.CollectionChanged += Columns_CollectionChanged;
+            GridColumnSizer = new GridColumnSizer(this);
+        }
+
+        public IEnumerable ItemsSource
+        {
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public bool AutoGenerateColumns
+        {
+            get { return (bool)GetValue(AutoGenerateColumnsProperty); }
+            set { SetValue(AutoGenerateColumnsProperty, value); }
+        }
+
+        public int SelectedIndex
+        {
+            get { return (int)GetValue(SelectedIndexProperty); }
+            set { SetValue(SelectedIndexProperty, value); }
+        }
+
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        public AddNewRowPosition AddNewRowPosition
+        {
+            get { return (AddNewRowPosition)GetValue(AddNewRowPositionProperty); }
+            set { SetValue(AddNewRowPositionProperty, value); }
+        }
+
+        public DetailsViewDefinition DetailsViewDefinition
+        {
+            get { return (DetailsViewDefinition)GetValue(DetailsViewDefinitionProperty); }
+            set { SetValue(DetailsViewDefinitionProperty, value); }
+        }
+
+        public Columns Columns { get; private set; }
+
+        public GridColumnSizer GridColumnSizer { get; private set; }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (_grid != null)
+            {
+                _grid.MouseDoubleClick -= Grid_MouseDoubleClick;
+                _grid.Columns.Clear();
+            }
+            _grid = GetTemplateChild("PART_Grid") as DataGrid;
+            if (_grid != null)
+            {
+                _grid.MouseDoubleClick += Grid_MouseDoubleClick;
+                foreach (var column in Columns) _grid.Columns.Add(column.Column);
+                ApplyToGrid();
+            }
+        }
+
+        private void Columns_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (_grid == null) return;
+            _grid.Columns.Clear();
+            foreach (var column in Columns) _grid.Columns.Add(column.Column);
+        }
+
+        /// <summary>
+        /// The add-new row and the row details (the first template definition, shown for the
+        /// selected row).
+        /// </summary>
+        private void ApplyToGrid()
+        {
+            if (_grid == null) return;
+            _grid.CanUserAddRows = AddNewRowPosition != AddNewRowPosition.None;
+            DataTemplate details = null;
+            if (DetailsViewDefinition != null)
+                foreach (var definition in DetailsViewDefinition)
+                    if (definition is TemplateViewDefinition template)
+                    {
+                        details = template.RowTemplate;
+                        break;
+                    }
+            _grid.RowDetailsTemplate = details;
+            _grid.RowDetailsVisibilityMode = details == null ? DataGridRowDetailsVisibilityMode.Collapsed : DataGridRowDetailsVisibilityMode.VisibleWhenSelected;
+        }
+
+        private void Grid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var element = e.OriginalSource as DependencyObject;
+            while (element != null && !(element is DataGridRow))
+                element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            if (element is DataGridRow row && row.Item != CollectionView.NewItemPlaceholder)
+                CellDoubleTapped?.Invoke(this, new GridCellDoubleTappedEventArgs(row.Item));
+        }
+    }
+}
