@@ -35,6 +35,7 @@ namespace Syncfusion.UI.Xaml.Grid
                 new PropertyMetadata(null, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
 
         private DataGrid _grid;
+        private Columns _columns;
 
         public event GridCellDoubleTappedEventHandler CellDoubleTapped;
 
@@ -46,7 +47,6 @@ namespace Syncfusion.UI.Xaml.Grid
         public SfDataGrid()
         {
             Columns = new Columns();
-            Columns.CollectionChanged += Columns_CollectionChanged;
             GridColumnSizer = new GridColumnSizer(this);
         }
 
@@ -86,7 +86,17 @@ namespace Syncfusion.UI.Xaml.Grid
             set { SetValue(DetailsViewDefinitionProperty, value); }
         }
 
-        public Columns Columns { get; private set; }
+        public Columns Columns
+        {
+            get { return _columns; }
+            set
+            {
+                if (_columns != null) _columns.CollectionChanged -= Columns_CollectionChanged;
+                _columns = value ?? new Columns();
+                _columns.CollectionChanged += Columns_CollectionChanged;
+                Columns_CollectionChanged(_columns, null);
+            }
+        }
 
         public GridColumnSizer GridColumnSizer { get; private set; }
 
