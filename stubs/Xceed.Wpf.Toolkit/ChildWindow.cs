@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Xceed.Wpf.Toolkit.Primitives;
 
 namespace Xceed.Wpf.Toolkit
 {
@@ -15,7 +16,8 @@ namespace Xceed.Wpf.Toolkit
             DependencyProperty.Register(nameof(CloseButtonVisibility), typeof(Visibility), typeof(ChildWindow), new PropertyMetadata(Visibility.Visible));
 
         public static readonly DependencyProperty IsModalProperty =
-            DependencyProperty.Register(nameof(IsModal), typeof(bool), typeof(ChildWindow), new PropertyMetadata(false));
+            DependencyProperty.Register(nameof(IsModal), typeof(bool), typeof(ChildWindow),
+                new PropertyMetadata(false, (d, e) => (((ChildWindow)d).Parent as WindowContainer)?.UpdateModal()));
 
         public static readonly DependencyProperty WindowStartupLocationProperty =
             DependencyProperty.Register(nameof(WindowStartupLocation), typeof(WindowStartupLocation), typeof(ChildWindow), new PropertyMetadata(WindowStartupLocation.Manual));
@@ -81,6 +83,7 @@ namespace Xceed.Wpf.Toolkit
         private void OnWindowStateChanged(WindowState state)
         {
             Visibility = state == WindowState.Open ? Visibility.Visible : Visibility.Collapsed;
+            (Parent as WindowContainer)?.UpdateModal();
             if (state == WindowState.Closed)
                 Closed?.Invoke(this, EventArgs.Empty);
         }
