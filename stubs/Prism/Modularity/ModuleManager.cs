@@ -1,0 +1,92 @@
+// Stand-in for Prism 6 (Prism.Modularity): loads the catalog's modules, each after the modules it depends on.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Practices.ServiceLocation;
+
+namespace Prism.Modularity
+{
+    public interface IModuleManager
+    {
+        /// <summary>Loads the modules of the catalog that are loaded at start.</summary>
+        void Run();
+
+        /// <summary>Loads the named module and, first, the modules it depends on.</summary>
+        void LoadModule(string moduleName);
+    }
+
+    /// <summary>
+    /// Thrown when a module, or a module another depends on, is not in the catalog.
+    /// </summary>
+    public class ModuleNotFoundException : Exception
+    {
+        public ModuleNotFoundException(string moduleName)
+            : base($"Module '{moduleName}' is not in the module catalog.")
+        {
+            ModuleName = moduleName;
+        }
+
+        public string ModuleName { get; }
+    }
+
+    /// <summary>
+    /// Builds each module's type through the service locator and calls <see cref="IModule.Initialize"/>
+    /// once per module.
+    /// </summary>
+    public class ModuleManager : IModuleManager
+    {
+        private readonly IModuleCatalog _moduleCatalog;
+
+        public ModuleManager(IModuleCatalog moduleCatalog)
+        {
+            _moduleCatalog = moduleCatalog;
+        }
+
+        public void Run()
+        {
+            foreach (var mode in new[] { InitializationMode.WhenAvailable, InitializationMode.OnInitialized })
+            {
+                foreach (var module in _moduleCatalog.Modules.Where(m => m.InitializationMode == mode).ToList())
+                {
+                    Load(module);
+                }
+            }
+        }
+
+        public void LoadModule(string moduleName)
+        {
+            Load(FindModule(moduleName));
+        }
+
+        private ModuleInfo FindModule(string moduleName)
+        {
+            return _moduleCatalog.Modules.FirstOrDefault(m => m.ModuleName == moduleName) ?? throw new ModuleNotFoundException(moduleName);
+        }
+
+        private void Load(ModuleInfo module)
+        {
+            // Every module needed is looked up before any is initialised, so a missing dependency
+            // leaves all of them unloaded.
+            var ordered = new List<ModuleInfo>();
+            AddWithDependencies(module, ordered, new HashSet<string>());
+            foreach (var item in ordered)
+            {
+                var instance = (IModule)ServiceLocator.Current.GetInstance(Type.GetType(item.ModuleType, true));
+                instance.Initialize();
+                item.IsInitialized = true;
+            }
+        }
+
+        private void AddWithDependencies(ModuleInfo module, List<ModuleInfo> ordered, HashSet<string> visiting)
+        {
+            if (module.IsInitialized || ordered.Contains(module)) return;
+            if (!visiting.Add(module.ModuleName))
+                throw new InvalidOperationException($"Module '{module.ModuleName}' depends on itself through its dependencies.");
+            foreach (var dependency in module.DependsOn ?? Enumerable.Empty<string>())
+            {
+                AddWithDependencies(FindModule(dependency), ordered, visiting);
+            }
+            ordered.Add(module);
+        }
+    }
+}
