@@ -66,7 +66,7 @@ namespace Prism.Unity
 
         protected virtual void ConfigureServiceLocator()
         {
-            var locator = new UnityServiceLocatorAdapter(Container);
+            var locator = new UnityServiceLocator(Container);
             ServiceLocator.SetLocatorProvider(() => locator);
         }
 
