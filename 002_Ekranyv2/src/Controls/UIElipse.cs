@@ -8,6 +8,11 @@ namespace Ekranyv2.Controls
     [Serializable]
     public class UIElipse : UIRectangle
     {
+        public UIElipse()
+        {
+            TypeID = 3;
+        }
+
         /// <summary>
         /// The ellipse is drawn around the centre of Size with radii of half the width and height.
         /// </summary>
