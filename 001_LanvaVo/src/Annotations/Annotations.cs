@@ -81,4 +81,12 @@ namespace LanvaVo.Annotations
         /// <summary>Method can add new elements to the collection.</summary>
         UpdatedContent = ModifyExistingContent | 4
     }
+
+    /// <summary>
+    /// Marks the method that raises PropertyChanged for the property named by its argument.
+    /// </summary>
+    [System.AttributeUsage(System.AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : System.Attribute
+    {
+    }
 }

@@ -1,0 +1,10 @@
+namespace LanvaVo.Services
+{
+    public enum AccessControlState
+    {
+        Unknown,
+        Initializing,
+        Initialized,
+        ConnectionError
+    }
+}
