@@ -161,6 +161,23 @@ namespace LanvaVo.Converters
                 }
             }
         }
+
+        /// <summary>
+        /// Copies a struct into a byte array of its marshalled size, the inverse of FromBytes.
+        /// </summary>
+        public static byte[] ToBytes<T>(T data)
+            where T : struct
+        {
+            byte[] bytes = new byte[Marshal.SizeOf(typeof(T))];
+            unsafe
+            {
+                fixed (byte* pByteArray = bytes)
+                {
+                    Marshal.StructureToPtr(data, new IntPtr(pByteArray), false);
+                }
+            }
+            return bytes;
+        }
     }
 
     public class EnumToVisibilityConverter : IValueConverter

@@ -47,6 +47,7 @@ namespace LanvaVo.Services
     public RemoteFunctions()
     {
       _remoteFilesMD5 = new Dictionary<string, string>();
+      UserUuid = GetSystemUuid();
       Initialize();
     }
 
