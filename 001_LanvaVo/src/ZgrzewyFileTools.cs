@@ -37,7 +37,7 @@ namespace LanvaVo
                 pDeviceConnection.Device.WeldsFile.FileData = FileData;
 
                 //if bin file loaded then apply device type
-                if (DeviceType != null && pDeviceConnection.Device.DeviceType.DeviceModel == DeviceModel.UNKNOWN && _binMemoryDumpFile)
+                if (DeviceType != null && pDeviceConnection.Device.DeviceType.DeviceModel == DeviceModel.NONE && _binMemoryDumpFile)
                 {
                     pDeviceConnection.Device.DeviceType.DeviceModel = this.DeviceType.DeviceModel;
                     pDeviceConnection.Device.WelidingLostFromMemoryDump = true;
