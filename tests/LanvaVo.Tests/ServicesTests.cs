@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using LanvaVo.Services;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace LanvaVo.Tests
+{
+    /// <summary>
+    /// What the device links and files rest on: the tagged binary format, stream helpers, the
+    /// framed and JSON protocols, traceability codes, weld and firmware files, and the user's roles.
+    /// </summary>
+    public class ServicesTests
+    {
+        #region BinarySerializer
+
+        [Theory]
+        [InlineData(DataType.U8, (byte)200)]
+        [InlineData(DataType.U16, (ushort)0xBEEF)]
+        [InlineData(DataType.U32, 0xDEADBEEFu)]
+        [InlineData(DataType.S8, (sbyte)-5)]
+        [InlineData(DataType.S16, (short)-1234)]
+        [InlineData(DataType.S32, -123456789)]
+        [InlineData(DataType.BOOL, true)]
+        [InlineData(DataType.DOUBLE, 1.5)]
+        [InlineData(DataType.STRING_ACSI, "ZEXN 800")]
+        [InlineData(DataType.STRING_UNICODE, "Zgrzewarka ąę")]
+        [InlineData(DataType.DOUBLE_PC, 0.1)]
+        [InlineData(DataType.ARRAY, new byte[] { 1, 2, 254, 255 })]
+        [InlineData(DataType.STRUCT, (byte)7)]
+        public void EachDataTypeRoundTripsInsideAStruct(DataType type, object value)
+        {
+            var stream = new MemoryStream();
+            var ser = new BinarySerializer(stream) { UseDelays = false };
+            ser.WriteBeginStruct(0);
+            switch (type)
+            {
+                case DataType.U8: ser.WriteData(1, (byte)value); break;
+                case DataType.U16: ser.WriteData(1, (ushort)value); break;
+                case DataType.U32: ser.WriteData(1, (uint)value); break;
+                case DataType.S8: ser.WriteData(1, (sbyte)value); break;
+                case DataType.S16: ser.WriteData(1, (short)value); break;
+                case DataType.S32: ser.WriteHeader(DataType.S32, 1); stream.WriteInt32((int)value); break;
+                case DataType.BOOL: ser.WriteData(1, (bool)value); break;
+                case DataType.DOUBLE: ser.WriteData(1, (double)value); break;
+                case DataType.STRING_ACSI: ser.WriteDataStringACSII(1, (string)value); break;
+                case DataType.STRING_UNICODE: ser.WriteDataStringUNICODE(1, (string)value); break;
+                case DataType.DOUBLE_PC: ser.WriteDataDoublePC(1, (double)value); break;
+                case DataType.ARRAY: ser.WriteDataU8Array(1, (byte[])value); break;
+                case DataType.STRUCT: ser.WriteBeginStruct(1); ser.WriteDataU8(2, (byte)value); ser.WriteEndData(); break;
+            }
+            // A field after the value shows the reader consumed exactly the value's bytes.
+            ser.WriteDataU8(3, 0x5A);
+            ser.WriteEndData();
+
+            stream.Position = 0;
+            var read = BinarySerializer.Deserialize(stream);
+
+            Assert.Equal(DataType.STRUCT, read.Header.Type);
+            Assert.Equal(type, read.Data[0].Header.Type);
+            Assert.Equal(1, read.Data[0].Header.ID);
+            if (type == DataType.STRUCT)
+                Assert.Equal(value, ((SerializableStruct)read.Data[0].Value).GetData<byte>(2));
+            else
+                Assert.Equal(value, read.Data[0].Value);
+            Assert.Equal((byte)0x5A, read.GetData<byte>(3));
+            Assert.Equal(stream.Length, stream.Position);
+        }
+
+        #endregion
+
+        #region StreamExtensions
+
+        [Fact]
+        public void IntegersAreLittleEndianAndReadUint32IsSigned()
+        {
+            var stream = new MemoryStream();
+            stream.WriteUint16(0x1234);
+            stream.WriteUint32(0x11223344);
+            stream.WriteShort(-2);
+            stream.WriteInt32(-1);
+            Assert.Equal(new byte[] { 0x34, 0x12, 0x44, 0x33, 0x22, 0x11, 0xFE, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, stream.ToArray());
+
+            stream.Position = 0;
+            Assert.Equal(0x1234, stream.ReadUint16());
+            Assert.Equal(0x11223344, stream.ReadUint32());
+            Assert.Equal(0xFFFE, stream.ReadUint16());
+            Assert.Equal(-1, stream.ReadUint32());
+            // Past the end ReadBuff stores -1 as 0xFF.
+            Assert.Equal(new byte[] { 0xFF, 0xFF }, stream.ReadBuff(2));
+        }
+
+        [Fact]
+        public void DateTimeAndLengthPrefixedStringsRoundTrip()
+        {
+            var date = new DateTime(2024, 2, 29, 23, 59, 58, 123);
+            var stream = new MemoryStream();
+            stream.WriteDateTime(date);
+            stream.WriteByte(3);
+            stream.Write(Encoding.ASCII.GetBytes("abc"));
+            var text = Encoding.UTF8.GetBytes("Łódź");
+            stream.Write(new byte[] { (byte)text.Length, 0 });
+            stream.Write(text);
+
+            stream.Position = 0;
+            Assert.Equal(date, stream.ReadDateTime());
+            Assert.Equal("abc", stream.ReadString());
+            Assert.Equal("Łódź", stream.ReadString(2));
+
+            stream = new MemoryStream(new byte[] { 10, 0, 0, 0, (byte)'x' });
+            Assert.Throws<EndOfStreamException>(() => stream.ReadString(4));
+        }
+
+        #endregion
+
+        #region EthProtocol
+
+        private static readonly Type EthType = typeof(EthProtocol);
+
+        private static object Header(uint type, uint id, uint packets, uint size)
+        {
+            var header = Activator.CreateInstance(EthType.GetNestedType("NcHeader", BindingFlags.NonPublic));
+            foreach (var f in new[] { ("Id", (object)id), ("Packets", packets), ("DataSize", size) })
+                header.GetType().GetField(f.Item1).SetValue(header, f.Item2);
+            var typeField = header.GetType().GetField("Type");
+            typeField.SetValue(header, Enum.ToObject(typeField.FieldType, type));
+            return header;
+        }
+
+        private static object Call(string name, Type[] types, params object[] args)
+        {
+            return EthType.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static, null, types, null).Invoke(null, args);
+        }
+
+        [Fact]
+        public void EthFramesAre20ByteHeadersWithTheStm32CrcOfTheirFirst16Bytes()
+        {
+            // The STM32 CRC unit gives 0xDF8A8A2B for the word 0x12345678.
+            Assert.Equal(0xDF8A8A2Bu, Call("GetCRC", new[] { typeof(uint[]) }, new object[] { new[] { 0x12345678u } }));
+
+            var header = Header(0, 3, 3, 1300);
+            var headerType = header.GetType();
+            uint crc = (uint)Call("GetCRC", new[] { headerType }, header);
+            headerType.GetField("Crc").SetValue(header, crc);
+
+            var serialize = EthType.GetMethod("SerializeValueType", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(headerType);
+            var bytes = (byte[])serialize.Invoke(null, new[] { header });
+
+            Assert.Equal(20, bytes.Length);
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 3, 0, 0, 0, 3, 0, 0, 0, 0x14, 0x05, 0, 0 }, bytes.Take(16).ToArray());
+            Assert.Equal(crc, BitConverter.ToUInt32(bytes, 16));
+            Assert.Equal(crc, Call("GetCRC", new[] { typeof(uint[]) }, new object[] { new uint[] { 0, 3, 3, 1300 } }));
+
+            var deserialize = EthType.GetMethod("DeserializeValueType", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(headerType);
+            Assert.Equal(header, deserialize.Invoke(null, new object[] { bytes }));
+        }
+
+        #endregion
+
+        #region JsonCommunication
+
+        private class MemoryPeer : IProtocol
+        {
+            public readonly List<string> Sent = new List<string>();
+            public readonly Queue<string> Replies = new Queue<string>();
+
+            public bool Send(byte[] data)
+            {
+                Sent.Add(Encoding.UTF8.GetString(data));
+                return true;
+            }
+
+            public byte[] Read()
+            {
+                return Encoding.UTF8.GetBytes(Replies.Dequeue());
+            }
+        }
+
+        [Fact]
+        public void JsonRequestCarriesEndpointParamsAndBodyAndReturnsTheReplyBody()
+        {
+            var peer = new MemoryPeer();
+            peer.Replies.Enqueue("{\"response\":{\"status\":0,\"message\":\"\"},\"body\":{\"Value\":42}}");
+            peer.Replies.Enqueue("{\"response\":{\"status\":0}}");
+
+            Assert.True(new JsonCommunication(peer).Transmit<JObject, object>("welds", new { Index = 5 }, out var result, new List<string> { "all" }));
+            Assert.Equal(42, (int)result["Value"]);
+            Assert.Equal("{\"request\":{\"endpoint\":\"welds\",\"params\":[\"all\"]},\"body\":{\"Index\":5}}", peer.Sent[0]);
+
+            // With no params and no body both keys are left out.
+            Assert.True(new JsonCommunication(peer).Transmit("ping"));
+            Assert.Equal("{\"request\":{\"endpoint\":\"ping\"}}", peer.Sent[1]);
+        }
+
+        [Fact]
+        public void JsonFailureStatusThrowsFromTheValueFormAndIsFalseFromTheBoolForm()
+        {
+            var peer = new MemoryPeer();
+            var reply = "{\"response\":{\"status\":1,\"message\":\"busy\"},\"body\":1}";
+            peer.Replies.Enqueue(reply);
+            peer.Replies.Enqueue(reply);
+
+            var ex = Assert.Throws<JsonCommunicationException>(() => new JsonCommunication(peer).Transmit<int>("settings"));
+            Assert.Equal("busy", ex.Header.Message);
+            Assert.False(new JsonCommunication(peer).Transmit<int>("settings", out var value));
+            Assert.Equal(0, value);
+        }
+
+        #endregion
+
+        #region Files
+
+        [Fact]
+        public void HexRecordsAreJoinedAndPaddedToWholePages()
+        {
+            var hex = Path.GetTempFileName() + ".hex";
+            File.WriteAllLines(hex, new[] { ":0400000001020304F2", ":02000400AABB93", ":020000040000FA", ":00000001FF" });
+            var flash = new FlashFile();
+            flash.LoadFile(hex);
+
+            Assert.Equal(256, flash.Length);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 0xAA, 0xBB, 0xFF }, flash.Data.Take(7).ToArray());
+            File.Delete(hex);
+
+            var bin = Path.GetTempFileName() + ".BIN";
+            File.WriteAllBytes(bin, Enumerable.Range(0, 300).Select(i => (byte)i).ToArray());
+            flash.LoadFile(bin);
+
+            Assert.Equal(2, flash.PagesCount);
+            Assert.Equal(512, flash.Length);
+            Assert.Equal((byte)43, flash.Page(1)[43]);
+            Assert.Equal((byte)0xFF, flash.Page(1)[44]);
+            File.Delete(bin);
+        }
+
+        [Fact]
+        public void ChaCha20EnvelopeDecryptsToWhatWasEncrypted()
+        {
+            var data = Encoding.UTF8.GetBytes("{\"global\":{},\"welds\":[]}");
+            var cipher = new ChaCha20().Encrypt(data);
+
+            Assert.NotEqual(data, cipher.Skip(44).ToArray());
+            Assert.Equal(data, new ChaCha20().Decrypt(cipher));
+        }
+
+        #endregion
+
+        #region Users
+
+        [Fact]
+        public void RolesAndPermissionsStayInStep()
+        {
+            var user = JObject.Parse("{\"User_Id\":\"7\",\"Name\":\"Jan\",\"Roles\":\"Client, Vendor,Vendor Service Mode\",\"ValidUntil\":1700000000,\"Ticket\":\"t\"}").ToObject<UserData>();
+
+            Assert.Equal(new[] { "Client", "Vendor", "Vendor Service Mode" }, user.Permissions);
+            Assert.Equal(1700000000, user.ValidUntil);
+
+            user.Permissions.Remove("Vendor");
+            Assert.Equal("Client, Vendor Service Mode", user.Roles);
+
+            var copy = (UserData)user.Clone();
+            copy.Roles = "";
+            Assert.Empty(copy.Permissions);
+            Assert.Equal(2, user.Permissions.Count);
+            Assert.DoesNotContain("Permissions", JsonConvert.SerializeObject(user));
+        }
+
+        #endregion
+    }
+}
