@@ -1,0 +1,10 @@
+namespace LanvaVo.Services.Brandings
+{
+    /// <summary>
+    /// The culture (date and time formats) a brand uses for each UI language.
+    /// </summary>
+    public interface IBrandCultureInfoSettings
+    {
+        string GetCurrentOrDefaultLang();
+    }
+}
