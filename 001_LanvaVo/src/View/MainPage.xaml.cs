@@ -9,6 +9,7 @@ using System.Windows.Media.Animation;
 using Microsoft.Practices.Unity;
 using LanvaVo.Annotations;
 using LanvaVo.Device;
+using LanvaVo.MVVM;
 using LanvaVo.Properties;
 using LanvaVo.Resources;
 using LanvaVo.Services;
@@ -24,7 +25,7 @@ namespace LanvaVo.View
     /// <summary>
     /// MainPage of the application.
     /// </summary>
-    public partial class MainPage : IModule, INotifyPropertyChanged
+    public partial class MainPage : IModule, IView, INotifyPropertyChanged
     {
         private readonly IRegionManager _regionManager;
         private readonly IEventAggregator _eventAggregator;
