@@ -53,6 +53,12 @@ namespace LanvaVo.MVVM
             this.Container.RegisterInstance<INotificationManager>(new NotificationManager(null));
             this.Container.RegisterInstance(new UsbWatcher());
             this.Container.RegisterInstance<ITraceabilityDataBase>(new TraceabilityDataBase());
+            // One shared instance each, made on first use: the programmer pages and UsbProgrammer
+            // share the tool list, MainWindow activates the InfoPage module's own view, and the
+            // templates follow the connection for service users.
+            this.Container.RegisterType<ProgrammerService>(new ContainerControlledLifetimeManager());
+            this.Container.RegisterType<InfoPage>(new ContainerControlledLifetimeManager());
+            this.Container.RegisterType<DeviceConfigTemplates>(new ContainerControlledLifetimeManager());
             // The shell is set as the application main window only after every service is
             // registered, so its views can resolve them.
             Application.Current.MainWindow = (Window)this.Shell;
@@ -107,6 +113,9 @@ namespace LanvaVo.MVVM
                         // Foo needs a class named LanvaVo.Device.FooModule in a loaded assembly;
                         // otherwise deviceType is null and the module gets a null type.
                         var deviceType = Type.GetType("LanvaVo.Device.{0}Module".Replace("{0}", deviceName));
+                        // A known brand without a module class (e.g. a service device) is left out
+                        // of the catalog, which rejects a module with no type.
+                        if (deviceType == null) continue;
                         // DependsOn is read as a static property; a brand module without it
                         // registers with no dependencies.
                         var dependsOn = (Collection<string>)deviceType?.GetProperty("DependsOn")?.GetValue(null, null);
@@ -160,6 +169,38 @@ namespace LanvaVo.MVVM
                 ModuleType = typeof(WeldsPage).AssemblyQualifiedName,
             };
             base.ModuleCatalog.AddModule(weldsPageModuleInfo);
+
+            // Pages named in the brand modules' DependsOn load with them, so they are available
+            // like the pages above (the module name of the LCD screens page is "EkranyLCD").
+            var dependencyPages = new[]
+            {
+                Tuple.Create("PomiarCisnieniaPage", typeof(PomiarCisnieniaPage)),
+                Tuple.Create("PomiarNapieciaPage", typeof(PomiarNapieciaPage)),
+                Tuple.Create("LoggingPage", typeof(LoggingPage)),
+                Tuple.Create("EkranyLCD", typeof(EkranyLCD)),
+            };
+            foreach (var page in dependencyPages)
+            {
+                base.ModuleCatalog.AddModule(new ModuleInfo()
+                {
+                    InitializationMode = InitializationMode.WhenAvailable,
+                    ModuleName = page.Item1,
+                    ModuleType = page.Item2.AssemblyQualifiedName
+                });
+            }
+
+            // Service and admin pages are loaded by name from MainWindow (LoadServiceModules,
+            // LoadAdminModules) once the user's roles allow it.
+            var onDemandPages = new[] { typeof(ProgrammerPage), typeof(EkranyPage), typeof(TekstyPage), typeof(BoardWiperPage), typeof(UsersPermissionsPage) };
+            foreach (var page in onDemandPages)
+            {
+                base.ModuleCatalog.AddModule(new ModuleInfo()
+                {
+                    InitializationMode = InitializationMode.OnDemand,
+                    ModuleName = page.Name,
+                    ModuleType = page.AssemblyQualifiedName
+                });
+            }
         }
 
         protected override RegionAdapterMappings ConfigureRegionAdapterMappings()
