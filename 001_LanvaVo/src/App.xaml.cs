@@ -1,8 +1,11 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows;
 
 using LanvaVo.MVVM;
+using LanvaVo.Properties;
 
 namespace LanvaVo
 {
@@ -26,6 +29,11 @@ namespace LanvaVo
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // The language chosen in the main menu (saved before the restart) and the brand's
+            // date and time formats for it.
+            CultureInfo.DefaultThreadCurrentUICulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo(Settings.Default.Language);
+            CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture =
+                Branding.Current.BrandSettings.CustomCultureInfo.GetCustomCultureInfoForUILang(Settings.Default.Language);
             new Bootstrapper().Run();
         }
     }

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace LanvaVo.Services.Brandings
 {
     /// <summary>
@@ -5,6 +7,7 @@ namespace LanvaVo.Services.Brandings
     /// </summary>
     public interface IBrandCultureInfoSettings
     {
+        CultureInfo GetCustomCultureInfoForUILang(string uiLang);
         string GetCurrentOrDefaultLang();
     }
 }
