@@ -422,7 +422,7 @@ namespace LanvaVo.Device
         /// </summary>
         private Func<object, object, object> SelectParser(Type inputType, DeviceBrand deviceBrand, DeviceModel deviceModel, Version version, IDateTimeParser dateTimeParser)
         {
-            if (deviceModel.ToString().StartsWith(nameof(DeviceModel.BASCOM_ZE)))
+            if (deviceModel.ToString().StartsWith("BASCOM_ZE"))
             {
                 if (inputType == typeof(string))
                 {
@@ -435,8 +435,8 @@ namespace LanvaVo.Device
                 }
             }
 
-            if (deviceModel.ToString().StartsWith(nameof(DeviceModel.BASCOM_UH)) ||
-                deviceModel.ToString().StartsWith(nameof(DeviceModel.BASCOM_ZH)))
+            if (deviceModel.ToString().StartsWith("BASCOM_UH") ||
+                deviceModel.ToString().StartsWith("BASCOM_ZH"))
             {
                 if (inputType == typeof(string))
                 {

@@ -673,7 +673,7 @@ namespace LanvaVo.Device
         #region INotifyPropertyChanged
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public void NotifyPropertyChanged(string propName)
+        public void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propName = null)
         {
             // Raised on whatever thread made the change, including the timer thread and Task.Run
             // actions.

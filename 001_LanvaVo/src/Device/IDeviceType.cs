@@ -6,7 +6,7 @@ namespace LanvaVo.Device
     /// <summary>
     /// DeviceModelList maps selectable models to their display names.
     /// </summary>
-    public interface IDeviceType
+    public interface IDeviceType : System.ComponentModel.INotifyPropertyChanged
     {
         DeviceBrand DeviceBrand { get; set; }
         DeviceModel DeviceModel { get; set; }

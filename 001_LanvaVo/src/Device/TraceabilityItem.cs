@@ -3,9 +3,9 @@ using LanvaVo.Services;
 namespace LanvaVo.Device
 {
     /// <summary>
-    /// A struct, so assignment copies it. Changing a copy does not update the original.
+    /// A class, so an absent item is null.
     /// </summary>
-    public struct TraceabilityItem
+    public class TraceabilityItem
     {
         public string Code;
         public int Length;

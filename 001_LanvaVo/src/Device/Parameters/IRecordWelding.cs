@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace LanvaVo.Device.Parameters
 {
-    public interface IRecordWelding
+    public interface IRecordWelding : System.ComponentModel.INotifyPropertyChanged
     {
         IList<string> CanConfigure { get; set; }
         bool Enabled { get; set; }

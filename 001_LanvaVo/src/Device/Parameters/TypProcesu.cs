@@ -19,11 +19,11 @@ namespace LanvaVo.Device.Parameters
                 case RodzajElementu.Katowy:
                     return Lang.Typ_Luk;
                 case RodzajElementu.Trojnik_T:
-                    return Lang.Typ_Trojnik_T + " " + (Etap == EtapProcesu.I ? Lang.Etap_I : Lang.Etap_II);
+                    return Lang.Typ_Trojnik_T + " " + (Etap == EtapProcesu.Etap_I ? Lang.Etap_I : Lang.Etap_II);
                 case RodzajElementu.Trojnik_Y_45:
-                    return Lang.Typ_Trojnik_Y_45 + " " + (Etap == EtapProcesu.I ? Lang.Etap_I : Lang.Etap_II);
+                    return Lang.Typ_Trojnik_Y_45 + " " + (Etap == EtapProcesu.Etap_I ? Lang.Etap_I : Lang.Etap_II);
                 case RodzajElementu.Czwornik:
-                    return Lang.Typ_Czwornik + " " + (Etap == EtapProcesu.I ? Lang.Etap_I : Lang.Etap_II);
+                    return Lang.Typ_Czwornik + " " + (Etap == EtapProcesu.Etap_I ? Lang.Etap_I : Lang.Etap_II);
                 case RodzajElementu.TrojnikNierownoprzelotowy:
                     return "Trójnik Nierównoprzelotowy";
                 case RodzajElementu.Filtr_110:
