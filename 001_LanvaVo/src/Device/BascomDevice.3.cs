@@ -117,9 +117,7 @@ namespace LanvaVo.Device
             XmlSerializer reader = new XmlSerializer(typeof(BascomDevice));
 
             FileStream writer = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-            // The serializer is built for BascomDevice, but it writes Connection.Device, not this
-            // instance.
-            reader.Serialize(writer, this.Connection.Device);
+            reader.Serialize(writer, this);
             writer.Close();
         }
 
@@ -215,9 +213,8 @@ namespace LanvaVo.Device
                             break;
                         case "CalibrationDates":   
                             // Unlike the file loaders, this branch runs whether or not
-                            // CalibrationDateIncluded is set. It uses ParseDateTime, not
-                            // ParseDate.
-                            CalibrationDates.ValidityDate = dateTimeParser.ParseDateTime(reader.GetAttribute("ValidityDate"));
+                            // CalibrationDateIncluded is set. WriteXml writes a short date.
+                            CalibrationDates.ValidityDate = dateTimeParser.ParseDate(reader.GetAttribute("ValidityDate"));
                             break;
                         case "Name1":
                             WelderOwner.Name1 = reader.ReadString();

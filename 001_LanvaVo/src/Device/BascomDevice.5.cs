@@ -50,8 +50,8 @@ public partial class BascomDevice : DeviceBase, IXmlSerializable
             // A field 29 starting with "." means the requested temperature was not stored.
             // Example: an average of 236 snaps to 240.
             result.HotplateReqTemp = Pieces.Length > 29 && !Pieces[29].StartsWith(".") ? Pieces[29].ToInt() : (int)Math.Round((double)result.HotplateAvgTemp / 10d) * 10;  // if the requested temp wasn't saved as a field, take the average from the log as the requested temp ensuring that the value is snapped to an integer multiple of 10
-            result.HotplateMinTemp = Pieces.Length > 29 && !Pieces[29].StartsWith(".") ? Pieces[30].ToInt() : result.HotplateAvgTemp; // default is the same as Average Temperature when Req. temp wasn't previously stored
-            result.HotplateMaxTemp = Pieces.Length > 29 && !Pieces[29].StartsWith(".") ? Pieces[31].ToInt() : result.HotplateAvgTemp; // default is the same as Average Temperature when Req. temp wasn't previously stored
+            result.HotplateMinTemp = Pieces.Length > 30 && !Pieces[29].StartsWith(".") ? Pieces[30].ToInt() : result.HotplateAvgTemp; // default is the same as Average Temperature when Req. temp wasn't previously stored
+            result.HotplateMaxTemp = Pieces.Length > 31 && !Pieces[29].StartsWith(".") ? Pieces[31].ToInt() : result.HotplateAvgTemp; // default is the same as Average Temperature when Req. temp wasn't previously stored
             result.DnI = Dns.Count > 0 ? Dns[0].ToDouble() : 0;
             result.DnII = Dns.Count > 1 ? Dns[1].ToDouble() : (double?)null;
             result.Dn = (result.DnII == null ? $"{result.DnI}" : $"{result.DnI}/{result.DnII}");
@@ -68,7 +68,7 @@ public partial class BascomDevice : DeviceBase, IXmlSerializable
             result.PIII = Pieces[22].ToDouble();
             // PS1 and PIII both come from field 22.
             result.PS1 = Pieces[22].ToDouble(); //in fact these are PS2, but PS2 is not measured, so that it can be multiplied by 0.75 as Pt, if needed
-            result.PS2 = Pieces.Length > 35 ? Pieces[36].ToDouble() : 0;
+            result.PS2 = Pieces.Length > 36 ? Pieces[36].ToDouble() : 0;
             // T1 to T4 are read as seconds, T5 and T6 as minutes.
             result.T1 = new TimeSpan(0, 0, Pieces[16].ToInt());
             result.T2 = new TimeSpan(0, 0, Pieces[17].ToInt());
@@ -83,7 +83,7 @@ public partial class BascomDevice : DeviceBase, IXmlSerializable
             result.ErrorCode = (Pieces[25].ToInt() >= 10) ? Pieces[25].ToInt() - 10 : Pieces[25].ToInt();
             result.P2 = Pieces[23].ToDouble();
             result.Material = Pieces[24];
-            result.Norm = Pieces.Length > 35 ? Pieces[37] : "";
+            result.Norm = Pieces.Length > 37 ? Pieces[37] : "";
             result.CalibrationValidity = (Pieces[25].ToInt() < 10);
 
             // Only error code 7 counts as no error.
@@ -101,7 +101,7 @@ public partial class BascomDevice : DeviceBase, IXmlSerializable
             result.Angle = (Pieces.Length > 28) ? Pieces[28].ToDouble() : 0;
 
             // Coordinates in fields 33 and 34 are used only when field 32 is exactly "1".
-            result.Location = (Pieces.Length > 32 && Pieces[32] == "1") ? new Location(Pieces[33], Pieces[34]) : new Location();
+            result.Location = (Pieces.Length > 34 && Pieces[32] == "1") ? new Location(Pieces[33], Pieces[34]) : new Location();
             // Details are flagged from the location alone.
             result._HasDetails = result.Location.HasValue;
 

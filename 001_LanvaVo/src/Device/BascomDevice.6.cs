@@ -31,7 +31,7 @@ namespace LanvaVo.Device
                 result.HotplateMaxTemp = uhxWeld.Attributes("HotplateMaxTemp").FirstOrDefault()?.Value.ToInt();
                 result.DnI = uhxWeld.Attributes("DnI").FirstOrDefault()?.Value.ToDouble();
                 result.DnII = uhxWeld.Attributes("DnII").FirstOrDefault()?.Value.ToDouble();
-                result.Dn = uhxWeld.Attributes("Dn").FirstOrDefault()?.Value.ToDouble();
+                result.Dn = uhxWeld.Attributes("Dn").FirstOrDefault()?.Value;
                 result.EnI = uhxWeld.Attributes("EnI").FirstOrDefault()?.Value.ToDouble();
                 result.EnII = uhxWeld.Attributes("EnII").FirstOrDefault()?.Value.ToDouble();
                 // This must run after EnI and EnII are read. With both walls set, for example 5.8

@@ -34,7 +34,7 @@ namespace LanvaVo.Device
                 result.ConstructionSite = uhnxWeld.Attributes("ConstructionSite").FirstOrDefault()?.Value;
                 result.DnI = uhnxWeld.Attributes("DnI").FirstOrDefault()?.Value.ToDouble();
                 result.DnII = uhnxWeld.Attributes("DnII").FirstOrDefault()?.Value.ToDouble();
-                result.Dn = uhnxWeld.Attributes("Dn").FirstOrDefault()?.Value.ToDouble();
+                result.Dn = uhnxWeld.Attributes("Dn").FirstOrDefault()?.Value;
                 result.EnvironmentTemp = uhnxWeld.Attributes("EnvironmentTemp").FirstOrDefault()?.Value.ToInt();
                 result.InputPowerVoltage = uhnxWeld.Attributes("InputPowerVoltage").FirstOrDefault()?.Value.ToInt();
                 result.WeldingVoltage = uhnxWeld.Attribute("WeldingVoltage")?.Value.ToDouble();

@@ -183,15 +183,15 @@ namespace LanvaVo.Device
                     {
                         if (_zexnDevice)
                         {
-                            WeldingPower.Voltage = Double.Parse(ReadLine(), NumberStyles.Any, CultureInfo.InvariantCulture);
-                            WeldingPower.Current = Double.Parse(ReadLine(), NumberStyles.Any, CultureInfo.InvariantCulture);
+                            WeldingPower.Voltage = Double.Parse(ReadLine().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture);
+                            WeldingPower.Current = Double.Parse(ReadLine().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            Hotplate.Temperature = Double.Parse(ReadLine(), NumberStyles.Any, CultureInfo.InvariantCulture);
+                            Hotplate.Temperature = Double.Parse(ReadLine().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture);
                         }
 
-                        InputPower.Voltage = Double.Parse(ReadLine(), NumberStyles.Any, CultureInfo.InvariantCulture);
+                        InputPower.Voltage = Double.Parse(ReadLine().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture);
                         WriteByte(1);
 
                         NotifyPropertyChanged(nameof(InputPower));
