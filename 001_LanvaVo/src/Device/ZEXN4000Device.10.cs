@@ -18,158 +18,158 @@ namespace LanvaVo.Device
         {
             public ParametryZgrzewaniaWyk ParametryWyk
             {
-                get => crm;
+                get => parametryWyk;
                 set
                 {
                     // Setters raise PropertyChanged only when the value actually changes, so
                     // bindings are not refreshed by repeated assignments.
-                    if (EqualityComparer<ParametryZgrzewaniaWyk>.Default.Equals(crm, value)) return;
-                    crm = value;
+                    if (EqualityComparer<ParametryZgrzewaniaWyk>.Default.Equals(parametryWyk, value)) return;
+                    parametryWyk = value;
                     OnPropertyChanged(@"ParametryWyk");
                 }
             }
 
             public WelderOperator Operator
             {
-                get => crn;
+                get => welderOperator;
                 set
                 {
-                    if (Equals(crn, value)) return;
-                    crn = value;
+                    if (Equals(welderOperator, value)) return;
+                    welderOperator = value;
                     OnPropertyChanged(@"Operator");
                 }
             }
 
             public ConstructionSite Budowa
             {
-                get => cro;
+                get => constructionSite;
                 set
                 {
-                    if (Equals(cro, value)) return;
-                    cro = value;
+                    if (Equals(constructionSite, value)) return;
+                    constructionSite = value;
                     OnPropertyChanged(@"Budowa");
                 }
             }
 
             public DateTime DataWykonania
             {
-                get => crp;
+                get => dateTime;
                 set
                 {
-                    if (DateTime.Equals(crp, value)) return;
-                    crp = value;
+                    if (DateTime.Equals(dateTime, value)) return;
+                    dateTime = value;
                     OnPropertyChanged(@"DataWykonania");
                 }
             }
 
             public OcenaZgrzewu Ocena
             {
-                get => crq;
+                get => ocena;
                 set
                 {
-                    if (Equals(crq, value)) return;
-                    crq = value;
+                    if (Equals(ocena, value)) return;
+                    ocena = value;
                     OnPropertyChanged(@"Ocena");
                 }
             }
 
             public bool Kalibracja
             {
-                get => crr;
+                get => flag;
                 set
                 {
-                    if (crr == value) return;
-                    crr = value;
+                    if (flag == value) return;
+                    flag = value;
                     OnPropertyChanged(@"Kalibracja");
                 }
             }
 
             public int Numer
             {
-                get => crs;
+                get => firstNumber;
                 set
                 {
-                    if (crs == value) return;
-                    crs = value;
+                    if (firstNumber == value) return;
+                    firstNumber = value;
                     OnPropertyChanged(@"Numer");
                 }
             }
 
             public int NumerGlobalny
             {
-                get => crt;
+                get => secondNumber;
                 set
                 {
-                    if (crt == value) return;
-                    crt = value;
+                    if (secondNumber == value) return;
+                    secondNumber = value;
                     OnPropertyChanged(@"NumerGlobalny");
                 }
             }
 
             public OutdoorConditions Srodowisko
             {
-                get => cru;
+                get => outdoorConditions;
                 set
                 {
-                    if (Equals(cru, value)) return;
-                    cru = value;
+                    if (Equals(outdoorConditions, value)) return;
+                    outdoorConditions = value;
                     OnPropertyChanged(@"Srodowisko");
                 }
             }
 
             public TraceabilityCodes KodyTraceability
             {
-                get => crv;
+                get => traceabilityCodes;
                 set
                 {
-                    if (Equals(crv, value)) return;
-                    crv = value;
+                    if (Equals(traceabilityCodes, value)) return;
+                    traceabilityCodes = value;
                     OnPropertyChanged(@"KodyTraceability");
                 }
             }
 
             public string InfoTekst
             {
-                get => crw;
+                get => text;
                 set
                 {
                     // The comparison is ordinal, so text that differs only in case still counts as
                     // a change.
-                    if (string.Equals(crw, value, StringComparison.Ordinal)) return;
-                    crw = value;
+                    if (string.Equals(text, value, StringComparison.Ordinal)) return;
+                    text = value;
                     OnPropertyChanged(@"InfoTekst");
                 }
             }
 
             public Location Lokalizacja
             {
-                get => crx;
+                get => location;
                 set
                 {
-                    if (Equals(crx, value)) return;
-                    crx = value;
+                    if (Equals(location, value)) return;
+                    location = value;
                     OnPropertyChanged(@"Lokalizacja");
                 }
             }
 
             public SupplyType Zasilanie
             {
-                get => cry;
+                get => supplyType;
                 set
                 {
-                    if (cry == value) return;
-                    cry = value;
+                    if (supplyType == value) return;
+                    supplyType = value;
                     OnPropertyChanged(@"Zasilanie");
                 }
             }
 
             public ZEXN4000Device Device
             {
-                get => crz;
+                get => device;
                 set
                 {
-                    if (Equals(crz, value)) return;
-                    crz = value;
+                    if (Equals(device, value)) return;
+                    device = value;
                     OnPropertyChanged(nameof(Device));
                 }
             }

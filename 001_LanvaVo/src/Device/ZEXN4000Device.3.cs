@@ -8,8 +8,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using static LanvaVo.Utils.EnumTools;
-using static LanvaVo.Utils.ImageTools;
 
 namespace LanvaVo.Device
 {

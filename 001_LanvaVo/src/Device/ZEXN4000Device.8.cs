@@ -29,7 +29,7 @@ namespace LanvaVo.Device {
             _welderOperatorList.Clear();
             _constructionSiteList.AutoFillEmptyList = false;
             _constructionSiteList.Clear();
-            foreach(var zgrzew in WeldList) {
+            foreach(dynamic zgrzew in WeldList) {
                 // Linear search keeps each operator code once; with n welds the loop is O(n²).
                 if (!_welderOperatorList.Any(oper => {
                     return oper.Code == zgrzew._Weld.Operator.Code;

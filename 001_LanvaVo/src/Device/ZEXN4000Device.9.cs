@@ -18,8 +18,6 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using static LanvaVo.Device.Device.ZEXNv3Device;
-using static LanvaVo.Services.ReportDb.ClsSchemaBiletListaZeswData;
 
 namespace LanvaVo.Device
 {

@@ -12,8 +12,8 @@ namespace LanvaVo.Device
   {
     #region Fields
     private bool _stopCalibrationPending;
-    private object _otherSettings;
-    private object _savedSettings;
+    private dynamic _otherSettings;
+    private dynamic _savedSettings;
 
     /// <summary>
     /// Connected welder operator.

@@ -17,7 +17,7 @@ namespace LanvaVo.Device
         public ZEXN800Device(IDateTimeParser dateTimeParser)
         {
             // Welds parser delegates choice of parser back to this device.
-            this.WeldsParser.SelectParser = this.SelectParser;
+            WeldsParser.SelectParser = this.SelectParser;
             _accessControl = ServiceLocator.Current.GetInstance<AccessControl>();
             // Subscribed here and not removed in this constructor, so the AccessControl instance
             // keeps this device alive.

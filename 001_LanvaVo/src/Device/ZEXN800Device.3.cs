@@ -64,7 +64,7 @@ namespace LanvaVo.Device {
 				// Scans one byte at a time for the marker: reading a uint32 advances 4 bytes, so
 				// stepping back 3 moves the window forward by a single byte.
 				while (ms.Position < ms.Length - 4) {
-					if (ms.ReadUint32() != odbyt) {
+					if ((uint)ms.ReadUint32() != odbyt) {
 						//znaleziono niepoprawne dane, więc cofnij się do początku przesunięcia i szukaj dalej
 						ms.Position -= 3;
 						continue;
@@ -145,7 +145,7 @@ namespace LanvaVo.Device {
 			_constructionSiteList.AutoFillEmptyList = false;
 			_constructionSiteList.Clear();
 
-			foreach (var zgrzew in WeldList) {
+			foreach (dynamic zgrzew in WeldList) {
 				// Adds each operator and site code once, in first-seen order across the welds.
 				if (_welderOperatorList.FirstOrDefault(oper => oper.Code == zgrzew.Operator) == null) {
 					WelderOperator newOperator = new WelderOperator {

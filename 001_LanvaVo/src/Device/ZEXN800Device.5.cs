@@ -64,9 +64,9 @@ namespace LanvaVo.Device
             if (data.ExistsID((byte)PowerSourceSettings.GPS))
             {
                 var validGps = data.GetData<byte>((byte)PowerSourceSettings.GPS);
-                // The GPS entry has three states. Any state other than Off enables GPS, but
+                // The GPS entry has three states. Any state other than Disabled enables GPS, but
                 // location recording is on only for the exact On state.
-                GpsOnOff = validGps != (byte)ThreeState.Off;
+                GpsOnOff = validGps != (byte)ThreeState.Disabled;
                 RecordWelding.Location = (validGps == (byte)ThreeState.On);
             }
             if (data.ExistsID((byte)PowerSourceSettings.WeryfikacjaSpawnia))

@@ -99,7 +99,7 @@ namespace LanvaVo.Device
                 if (VerifyWeldFitting?.PowerSourceMessage != null)
                     ser.WriteDataBool(26, VerifyWeldFitting.PowerSourceMessage.Value);
                 if (VerifyWeldFitting?.AlignerMessage != null)
-                    ser.WriteDataBool(26, VerifyWeldFitting.AlignerMessage.Value);
+                    ser.WriteDataBool((byte)WorkingSettings.KomunikatPozycjonera, VerifyWeldFitting.AlignerMessage.Value);
                 ser.WriteEndData();
             }
             ser.WriteEndData();

@@ -43,8 +43,8 @@ namespace LanvaVo.Device
         private LimitedConstructionSiteList _constructionSiteList = new LimitedConstructionSiteList() { MaxCount = 10 };
         private AccessControl _accessControl;
         private bool _stopCalibrationPending;
-        private object _otherSettings;
-        private object _savedSettings;
+        private dynamic _otherSettings;
+        private dynamic _savedSettings;
         private Dictionary<DeviceModel, byte> DeviceModelAdapter;
         private int _parseErrors = 0;
         private MemoryStream _memoryStream;

@@ -1,6 +1,7 @@
 using LanvaVo.Services;
 using LanvaVo.Tools;
 using LanvaVo.Tools.Parsers;
+using LanvaVo.View;
 using System.Collections.ObjectModel;
 using Castle.Core;
 using Microsoft.Practices.Unity;
