@@ -27,7 +27,7 @@ namespace LanvaVo.Device
             var devModelName = DeviceType.DeviceModelList.FirstOrDefault(x=>x.Value == devName);
             // The name stored under ID 1 is matched first. Only when no model name matches does
             // the numeric model code from ID 9 decide the model, through DeviceModelAdapter.
-            DeviceType.DeviceModel = devModelName.Key != DeviceModel.None ? devModelName.Key : DeviceModelAdapter.FirstOrDefault(x => x.Value == devModel).Key;
+            DeviceType.DeviceModel = devModelName.Key != DeviceModel.NONE ? devModelName.Key : DeviceModelAdapter.FirstOrDefault(x => x.Value == devModel).Key;
             RecordWelding.Enabled = data.GetData<bool>(10);
             RecordWelding.Traceability = data.GetData<bool>(11);
             RecordWelding.Location = data.GetData<bool>(12);

@@ -27,7 +27,7 @@ namespace LanvaVo.Device
             // The model is matched by name first. If the name finds nothing, FirstOrDefault
             // returns a default pair whose Key is used as the no-match marker here, and the
             // numeric model code is then looked up in DeviceModelAdapter.
-            DeviceType.DeviceModel = (dt.Key != DeviceModel.Currently) ? dt.Key : DeviceModelAdapter.FirstOrDefault(x => x.Value == devModel).Key;
+            DeviceType.DeviceModel = (dt.Key != DeviceModel.NONE) ? dt.Key : DeviceModelAdapter.FirstOrDefault(x => x.Value == devModel).Key;
             // Recording is switched on only for models whose enum name starts with "ZEEN".
             RecordWelding.Enabled = DeviceType.DeviceModel.ToString().StartsWith("ZEEN");
             RecordWelding.Traceability = data.GetData<bool>((byte)PowerSourceSettings.SledzenieSkładu);
