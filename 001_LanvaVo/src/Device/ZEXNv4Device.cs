@@ -54,6 +54,10 @@ namespace LanvaVo.Device
             // Needs the parser because weld records are parsed through it when downloading and
             // when loading from file.
             this.dateTimeParser = dateTimeParser ?? throw new ArgumentNullException("dateTimeParser");
+            // Registers this device's parser selector. WeldsParser then routes raw Weld objects
+            // through ZEXNv4WeldParser. Only here: a device built without a parser (the firmware
+            // export's) must not take the selector from the connected device.
+            WeldsParser.SelectParser = SelectParser;
         }
 
         public TextsResource TextsResource { get { return textsResource; } set { if (Equals(textsResource, value)) return; textsResource = value; this.NotifyPropertyChanged("TextsResource"); } }
@@ -71,9 +75,6 @@ namespace LanvaVo.Device
 
         public ZEXNv4Device()
         {
-            // Registers this device's parser selector. WeldsParser then routes raw Weld objects
-            // through ZEXNv4WeldParser.
-            WeldsParser.SelectParser = SelectParser;
             // Maps each UI action to its handler. SaveWelds reads WeldsFile.FileName when the
             // action runs, not when the table is built. The brightness actions do nothing on this
             // device.
@@ -875,7 +876,7 @@ namespace LanvaVo.Device
             {
                 WeldsMemoryCapacity = (uint)RecordWelding.Capacity,
                 WeldsMemoryUsage = (uint)RecordWelding.UsedSpace,
-                Firmware = new EmbeddedVersion() { Major = SoftwareVersion.Major, Minor = SoftwareVersion.Minor, Patch = SoftwareVersion.Revision, Build = SoftwareVersion.Build },
+                Firmware = new EmbeddedVersion() { Major = SoftwareVersion.Major, Minor = SoftwareVersion.Minor, Patch = SoftwareVersion.Build, Build = SoftwareVersion.Revision },
             };
         }
 
