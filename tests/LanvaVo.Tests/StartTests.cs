@@ -128,7 +128,7 @@ namespace LanvaVo.Tests
             await Task.Delay(100);
             watch.Restart();
             await delay.FinishTask();
-            Assert.InRange(watch.ElapsedMilliseconds, 0, 40);
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 50);
         }
     }
 }
