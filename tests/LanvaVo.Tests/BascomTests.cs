@@ -36,7 +36,7 @@ namespace LanvaVo.Tests
         /// </summary>
         private static BascomDevice Open(string file)
         {
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("pl-PL");
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             var container = new UnityContainer();
             container.RegisterInstance(new DeviceConnection());
             container.RegisterInstance(new ZgrzewyFileTools());
