@@ -9,12 +9,13 @@ namespace LanvaVo.View
     using Microsoft.Practices.Unity;
     using MVVM;
     using Prism.Events;
+    using Prism.Modularity;
     using Prism.Regions;
     using Resources;
     using Services;
     using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
 
-    public partial class ParametersPage : IViewPage
+    public partial class ParametersPage : IViewPage, IModule
     {
         public string Title => Lang.Parameters;
         

@@ -20,7 +20,7 @@ namespace LanvaVo.View
     /// <summary>
     /// Interaction logic for PomiarCisnieniaPage.xaml
     /// </summary>
-    public partial class PomiarCisnieniaPage : UserControl, IViewPage
+    public partial class PomiarCisnieniaPage : UserControl, IViewPage, IModule
     {
         public string Title => Lang.PomiarCisnienia;
 
@@ -50,14 +50,14 @@ namespace LanvaVo.View
             _container.Resolve<RibbonService>().AddContextualTabGroup((ControlTemplate)Resources["pressureContextual"]);
             DataContext = _connection.Device;
 
-            Model = new PlotModel(Lang.Wykres);
+            Model = new PlotModel { Title = Lang.Wykres };
             Model.LegendOrientation = LegendOrientation.Horizontal;
             Model.LegendPlacement = LegendPlacement.Outside;
             Model.LegendPosition = LegendPosition.BottomCenter;
 
-            axisX = new DateTimeAxis(AxisPosition.Bottom, Lang.Czas);
+            axisX = new DateTimeAxis { Position = AxisPosition.Bottom, Title = Lang.Czas };
             axisX.IntervalType = DateTimeIntervalType.Seconds;
-            Axis axisCisnienie = new LinearAxis(AxisPosition.Left, Lang.Pressure);
+            Axis axisCisnienie = new LinearAxis { Position = AxisPosition.Left, Title = Lang.Pressure };
             axisCisnienie.MajorGridlineStyle = LineStyle.Solid;
             axisCisnienie.MinorGridlineStyle = LineStyle.Solid;
             axisCisnienie.MaximumPadding = 0.1;

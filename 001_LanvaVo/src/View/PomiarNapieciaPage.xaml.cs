@@ -104,20 +104,24 @@ namespace LanvaVo.View
             Timer = new System.Timers.Timer(1000);
             Timer.Elapsed += Timer_Tick;
 
-            Model = new OxyPlot.PlotModel(Lang.Wykres);
+            Model = new OxyPlot.PlotModel { Title = Lang.Wykres };
             Model.LegendOrientation = OxyPlot.LegendOrientation.Horizontal;
             Model.LegendPlacement = OxyPlot.LegendPlacement.Outside;
             Model.LegendPosition = OxyPlot.LegendPosition.BottomCenter;
 
-            axisX = new DateTimeAxis(AxisPosition.Bottom, Lang.Czas, null)
+            axisX = new DateTimeAxis
             {
+                Position = AxisPosition.Bottom,
+                Title = Lang.Czas,
                 IntervalType = DateTimeIntervalType.Seconds,
             };
 
 
             // MaximumPadding 0.1 leaves about 10% headroom above the highest plotted value.
-            var axisY1 = new LinearAxis(AxisPosition.Left, Lang.RequiredVoltage)
+            var axisY1 = new LinearAxis
             {
+                Position = AxisPosition.Left,
+                Title = Lang.RequiredVoltage,
                 MajorGridlineStyle = LineStyle.Solid,
                 MinorGridlineStyle = LineStyle.Solid,
                 MaximumPadding = 0.1
@@ -127,7 +131,7 @@ namespace LanvaVo.View
             axisX.MajorGridlineStyle = LineStyle.Solid;
             axisX.MinorGridlineStyle = LineStyle.Solid;
 
-            var axisY2 = new LinearAxis(AxisPosition.Left, Lang.Temp);
+            var axisY2 = new LinearAxis { Position = AxisPosition.Left, Title = Lang.Temp };
 
             Model.Axes.Add(axisX);
 
@@ -202,7 +206,9 @@ namespace LanvaVo.View
 
         public void OnActivate()
         {
-            
+            // The page is built before any device is connected: bindings and the timer follow the
+            // device connected now.
+            this.DataContext = Device = _connection.Device;
         }
 
         public void OnDeactivate()

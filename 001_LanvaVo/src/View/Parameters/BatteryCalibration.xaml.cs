@@ -25,14 +25,14 @@ namespace LanvaVo.View.Parameters
     }
 
     /// <summary>
-    /// Each spin step sends one correction command to the device. Decrease maps to the JSD action
-    /// and increase maps to the JSG action.
+    /// Each spin step sends one correction command to the device. Decrease maps to the battery voltage
+    /// decrease action and increase to the increase action.
     /// </summary>
     private async void InputVoltageCorrection_Spinned(object sender, Xceed.Wpf.Toolkit.SpinEventArgs e)
     {
       await _device.ExecuteAsync(e.Direction == Xceed.Wpf.Toolkit.SpinDirection.Decrease
-        ? DeviceAction.InputVoltageCorrectionJSD
-        : DeviceAction.InputVoltageCorrectionJSG);
+        ? DeviceAction.DecreaseBatteryVoltageCorrection
+        : DeviceAction.IncreaseBatteryVoltageCorrection);
     }
   }
 }

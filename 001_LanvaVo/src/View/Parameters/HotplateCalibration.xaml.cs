@@ -31,8 +31,8 @@ namespace LanvaVo.View.Parameters
 		private async void HotPlateTempCorrection_Spinned(object sender, SpinEventArgs e)
 		{
 			await _device.ExecuteAsync(e.Direction == SpinDirection.Increase
-				? DeviceAction.HotPlateTempCorrectionInc
-				: DeviceAction.HotPlateTempCorrectionDec);
+				? DeviceAction.IncreaseHotPlateTemperatureCorrection
+				: DeviceAction.DecreaseHotPlateTemperatureCorrection);
 		}
 	}
 }

@@ -95,8 +95,8 @@ namespace LanvaVo.View.Parameters
 		private async void PressureCorrection_Spinned(object sender, SpinEventArgs e)
 		{
 			await _device.ExecuteAsync(e.Direction == SpinDirection.Increase
-				? DeviceAction.PressureCorrectionInc
-				: DeviceAction.PressureCorrectionDec);
+				? DeviceAction.IncreasePressureCorrection
+				: DeviceAction.DecreasePressureCorrection);
 		}
 	}
 }

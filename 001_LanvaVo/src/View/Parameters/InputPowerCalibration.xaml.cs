@@ -30,8 +30,8 @@ namespace LanvaVo.View.Parameters
 		private async void InputVoltageCorrection_Spinned(object sender, SpinEventArgs e)
 		{
 			await _device.ExecuteAsync(e.Direction == SpinDirection.Increase
-				? DeviceAction.InputVoltageCorrectionInc
-				: DeviceAction.InputVoltageCorrectionDec);
+				? DeviceAction.IncreaseInputVoltageCorrection
+				: DeviceAction.DecreaseInputVoltageCorrection);
 		}
 	}
 }

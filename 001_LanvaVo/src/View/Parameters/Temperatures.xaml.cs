@@ -39,15 +39,15 @@ namespace LanvaVo.View.Parameters
         private async void TemperaturesOutsideCorrection_Spinned(object sender, SpinEventArgs e)
         {
             await _device.ExecuteAsync(e.Direction == SpinDirection.Increase
-                ? DeviceAction.OutsideTemperatureCorrectionInc
-                : DeviceAction.OutsideTemperatureCorrectionDec);
+                ? DeviceAction.IncreaseOutsideTemperatureCorrection
+                : DeviceAction.DecreaseOutsideTemperatureCorrection);
         }
 
         private async void TemperaturesTransformerCorrection_Spinned(object sender, SpinEventArgs e)
         {
             await _device.ExecuteAsync(e.Direction == SpinDirection.Increase
-                ? DeviceAction.TransformerTemperatureCorrectionInc 
-                : DeviceAction.TransformerTemperatureCorrectionDec);
+                ? DeviceAction.IncreaseTransformerTemperatureCorrection 
+                : DeviceAction.DecreaseTransformerTemperatureCorrection);
         }
     }
 }

@@ -32,15 +32,15 @@ namespace LanvaVo.View.Parameters
 		private async void WeldingVoltageCorrection_Spinned(object sender, SpinEventArgs e)
 		{
 			await _device.ExecuteAsync(e.Direction == SpinDirection.Increase
-				? DeviceAction.WeldingVoltageCorrectionInc
-				: DeviceAction.WeldingVoltageCorrectionDec);
+				? DeviceAction.IncreaseWeldingVoltageCorrection
+				: DeviceAction.DecreaseWeldingVoltageCorrection);
 		}
 
 		private async void WeldingCurrentCorrection_Spinned(object sender, SpinEventArgs e)
 		{
 			await _device.ExecuteAsync(e.Direction == SpinDirection.Increase
-				? DeviceAction.WeldingCurrentCorrectionInc
-				: DeviceAction.WeldingCurrentCorrectionDec);
+				? DeviceAction.IncreaseWeldingCurrentCorrection
+				: DeviceAction.DecreaseWeldingCurrentCorrection);
 		}
 
 		/// <summary>
