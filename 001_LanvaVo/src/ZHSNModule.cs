@@ -10,7 +10,7 @@ using Microsoft.Practices.ServiceLocation;
 using Prism.Events;
 using Media = System.Windows.Media;
 
-namespace LanvaVo
+namespace LanvaVo.Device
 {
     public class ZHSNModule : IModule, IStartable
     {
