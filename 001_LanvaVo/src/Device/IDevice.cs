@@ -43,7 +43,7 @@ namespace LanvaVo.Device
         event OnTimerTickActionsHandler OnTimerTickActions;
 
         IList<string> WeldRecordPropertyNameList { get; set; }
-        ObservableCollection<object> WeldList { get; set; }
+        ObservableCollection<dynamic> WeldList { get; set; }
 
         bool IsWeldListFromMemoryDump();
         void Initialize();

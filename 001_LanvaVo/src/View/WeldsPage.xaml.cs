@@ -9,6 +9,7 @@ using LanvaVo.Properties;
 using LanvaVo.Reports;
 using LanvaVo.Resources;
 using LanvaVo.Services;
+using LanvaVo.Utilities;
 using Prism.Events;
 using Prism.Modularity;
 using Prism.Regions;
@@ -26,6 +27,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Xceed.Wpf.Toolkit;
+using Location = Microsoft.Maps.MapControl.WPF.Location;
 
 namespace LanvaVo.View
 {
