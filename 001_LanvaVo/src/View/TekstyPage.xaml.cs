@@ -17,6 +17,7 @@ using LanvaVo.MVVM;
 using LanvaVo.Resources;
 using LanvaVo.Services;
 using Prism.Events;
+using Prism.Modularity;
 using Prism.Regions;
 using System.Xml.Serialization;
 
@@ -25,7 +26,7 @@ namespace LanvaVo.View
     /// <summary>
     /// Logika interakcji dla klasy TekstyPage.xaml
     /// </summary>
-    public partial class TekstyPage : UserControl, IViewPage, INotifyPropertyChanged
+    public partial class TekstyPage : UserControl, IModule, IViewPage, INotifyPropertyChanged
     {
         private DeviceConnection Connection;
 

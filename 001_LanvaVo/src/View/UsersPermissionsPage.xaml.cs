@@ -15,13 +15,14 @@ using LanvaVo.Resources;
 using LanvaVo.Services;
 using Newtonsoft.Json;
 using Prism.Events;
+using Prism.Modularity;
 using Prism.Regions;
 using Syncfusion.UI.Xaml.Grid;
 using Microsoft.Practices.Unity;
 
 namespace LanvaVo.View
 {
-	public partial class UsersPermissionsPage : UserControl, IViewPage, INotifyPropertyChanged
+	public partial class UsersPermissionsPage : UserControl, IModule, IViewPage, INotifyPropertyChanged
 	{
 		#region Properties
 
