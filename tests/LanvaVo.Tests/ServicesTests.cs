@@ -4,7 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
+using LanvaVo.Device.Parameters;
+using LanvaVo.Device.ZEXNv4;
 using LanvaVo.Services;
+using Microsoft.Practices.ServiceLocation;
+using Microsoft.Practices.Unity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -213,7 +218,120 @@ namespace LanvaVo.Tests
 
         #endregion
 
+        #region Traceability
+
+        private class TraceabilityData : ITraceabilityDataBase
+        {
+            public ICollection<ITraceabilityCompound> Compounds { get; set; } = new List<ITraceabilityCompound> { new Compound { Code = "C45", Name = "PE100 RC" } };
+            public ICollection<ITraceabilityComponent> Components { get; set; } = new List<ITraceabilityComponent> { new Component { Code = "12", Name = "Kolano" } };
+            public ICollection<ITraceabilityManufacturer> Manufacturers { get; set; } = new List<ITraceabilityManufacturer> { new Manufacturer { Code = "AB", Name = "Acme" } };
+            public ICollection<ITraceabilityManufacturer> CustomManufacturers { get; set; } = new List<ITraceabilityManufacturer>();
+        }
+
+        [Theory]
+        // Two diameters packed in base 31 (99 = 3*31+6: 25 and 50), names found in the data.
+        [InlineData("01021209912345607703451239", "Acme", TypKodowaniaSrednicy.Dwie, false, "Kolano", 25, 50, 11.0, "PE100 RC")]
+        // First digit 6: one diameter in centimetres; third digit 3: checksum flag; unknown codes stand for their names.
+        [InlineData("6135340256543210142600000000000000000000", "AE", TypKodowaniaSrednicy.Jedna_Centymetry, true, null, 250, 0, 17.6, "Z00")]
+        public void TraceabilityCodesDecodeAgainstTheData(string code, string producer, TypKodowaniaSrednicy coding, bool checksum,
+            string component, double d1, double d2, double sdr, string element)
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance<ITraceabilityDataBase>(new TraceabilityData());
+            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
+
+            var data = new TraceabilityCode(TraceabilityElement.Ksztaltka) { Code = code }.Data;
+
+            Assert.Equal(producer, data.ProducentNazwa);
+            Assert.Equal(coding, data.KodowanieSrednicy);
+            Assert.Equal(checksum, data.KodowanieSumyKontrolnej);
+            Assert.Equal(component, data.RodzajElementuNazwa);
+            Assert.Equal(new[] { d1, d2, sdr }, new[] { data.Srednica_1, data.Srednica_2, data.SDR });
+            Assert.Equal(element, data.NazwaElementu);
+            Assert.Equal(code.Substring(9, 6), data.NumerPartii);
+            Assert.Equal(code.Substring(22, 3), $"{(int)data.Sklad}{(int)data.RodzajMaterialu}{(int)data.MRF}");
+
+            // A code of another length keeps the last decoded data.
+            var keep = new TraceabilityCode(TraceabilityElement.Element_I) { Code = code };
+            keep.Code = code.Substring(1);
+            Assert.Equal(producer, keep.Data.ProducentNazwa);
+        }
+
+        #endregion
+
         #region Files
+
+        [Theory]
+        [InlineData(".ZEE4", null, DeviceBrand.ZEXNv4)]
+        [InlineData(".nzg", DeviceBrand.ZEXNv4, DeviceBrand.ZEXNv4)]
+        // Brands the program's branding does not serve, and unknown extensions, stay unknown.
+        [InlineData(".nzg", DeviceBrand.ZEXN800, DeviceBrand.UNKNOWN)]
+        [InlineData(".uhn", null, DeviceBrand.UNKNOWN)]
+        [InlineData(".txt", null, DeviceBrand.UNKNOWN)]
+        public void WeldFileBrandComesFromTheExtensionOrTheNzgHeader(string extension, DeviceBrand? stored, DeviceBrand expected)
+        {
+            var path = Path.GetTempFileName() + extension;
+            using (var file = File.Create(path))
+            {
+                var ser = new BinarySerializer(file) { UseDelays = false };
+                ser.WriteBeginStruct(0);
+                ser.WriteBeginStruct(1);
+                ser.WriteDataU8(8, (byte)(stored ?? 0));
+                ser.WriteEndData();
+                ser.WriteEndData();
+            }
+
+            var tools = new ZgrzewyFileTools();
+            tools.SetFileName(path, null);
+            File.Delete(path);
+
+            Assert.Equal(expected, tools.DeviceBrand);
+        }
+
+        [Fact]
+        public async Task ZexnV4FirmwareFileReadsBackAsItsPartitionTable()
+        {
+            var bin = Path.GetTempFileName() + ".bin";
+            File.WriteAllBytes(bin, Enumerable.Range(0, 0x4000 + 10).Select(i => (byte)(i * 7)).ToArray());
+            var firmware = new Firmware { DeviceBrand = DeviceBrand.ZEXNv4, Version = new EmbeddedVersion { Major = 4, Minor = 2, Patch = 1, Build = 9 } };
+            firmware.Flash.LoadFile(bin);
+            File.Delete(bin);
+
+            var stream = new MemoryStream();
+            await firmware.SaveAsync(stream);
+            var plain = new MemoryStream(new ChaCha20().Decrypt(stream.ToArray()));
+
+            // Header (count, version), ten 12-byte items, then the CRC of all that.
+            var table = plain.ReadBuff(2 + 10 * 12);
+            Assert.Equal(new byte[] { 1, 1 }, table.Take(2).ToArray());
+            Assert.Equal(StmCRC32Of(table), (uint)plain.ReadUint32());
+            Assert.Equal(1, BitConverter.ToInt32(table, 2));
+            int size = BitConverter.ToInt32(table, 6);
+            var image = plain.ReadBuff(size);
+            Assert.Equal(plain.Length, plain.Position);
+            Assert.Equal(StmCRC32Of(image), BitConverter.ToUInt32(table, 10));
+
+            // The image: version bytes, brand, then the flash after the 16 KiB boot loader, padded to a page.
+            Assert.Equal(8 + 256, size);
+            Assert.Equal(new byte[] { 4, 2, 1, 9, 54, 0, 0, 0 }, image.Take(8).ToArray());
+            Assert.Equal(firmware.Flash.Data.Skip(0x4000), image.Skip(8));
+        }
+
+        /// <summary>
+        /// The STM32 CRC as the device computes it: words little-endian, tail zero-padded.
+        /// </summary>
+        private static uint StmCRC32Of(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            var padded = data.Concat(new byte[(4 - data.Length % 4) % 4]).ToArray();
+            for (int i = 0; i < padded.Length; i += 4)
+            {
+                crc ^= BitConverter.ToUInt32(padded, i);
+                for (int b = 0; b < 32; b++)
+                    crc = (crc & 0x80000000) != 0 ? (crc << 1) ^ 0x04C11DB7 : crc << 1;
+            }
+            return crc;
+        }
 
         [Fact]
         public void HexRecordsAreJoinedAndPaddedToWholePages()
@@ -251,6 +369,29 @@ namespace LanvaVo.Tests
         #endregion
 
         #region Users
+
+        [Fact]
+        public void VendorRolesCountOnlyWhileTheVendorIsNotBlocked()
+        {
+            var access = new AccessControl();
+            Assert.Equal(AccessControlState.Unknown, access.State);
+            Assert.False(access.ServiceMode || access.IsVendor || access.IsService || access.IsClient);
+
+            access.AddRole("Vendor");
+            access.AddRole("Vendor Service Mode");
+            access.AddRole("Vendor Calibration Date");
+            Assert.True(access.ServiceMode && access.CalibrationDate);
+
+            access.AddRole("Service Blocked");
+            Assert.False(access.IsVendor || access.ServiceMode || access.CalibrationDate);
+
+            access.RemoveRole("Service Blocked");
+            access.AddRole("Service Boosted");
+            // Service staff have the service mode but not the vendor's calibration date.
+            Assert.True(access.IsService && access.ServiceMode);
+            Assert.False(access.CalibrationDate);
+            Assert.Equal("Vendor, Vendor Service Mode, Vendor Calibration Date, Service Boosted", access.UserData.Roles);
+        }
 
         [Fact]
         public void RolesAndPermissionsStayInStep()
