@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using LanvaVo;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
@@ -25,6 +27,33 @@ namespace LanvaVo.Tests
     {
         static readonly DateTime Day = new DateTime(2026, 3, 4, 10, 20, 30);
 
+        /// <summary>
+        /// Mono has no PresentationCore, yet device objects name two of its types (IWelderOwner.Logo
+        /// is a BitmapSource, VisibilityManager uses Visibility): where it is missing, those two
+        /// are given in an assembly of that name made at run time. No WPF element is involved.
+        /// </summary>
+        static ZexnTests()
+        {
+            Assembly core = null;
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                if (!e.Name.StartsWith("PresentationCore,"))
+                    return null;
+                if (core != null)
+                    return core;
+                var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationCore, Version=4.0.0.0"), AssemblyBuilderAccess.Run);
+                var mb = ab.DefineDynamicModule("PresentationCore");
+                var image = mb.DefineType("System.Windows.Media.ImageSource", TypeAttributes.Public | TypeAttributes.Abstract);
+                mb.DefineType("System.Windows.Media.Imaging.BitmapSource", TypeAttributes.Public | TypeAttributes.Abstract, image.CreateType()).CreateType();
+                var visibility = mb.DefineEnum("System.Windows.Visibility", TypeAttributes.Public, typeof(int));
+                visibility.DefineLiteral("Visible", 0);
+                visibility.DefineLiteral("Hidden", 1);
+                visibility.DefineLiteral("Collapsed", 2);
+                visibility.CreateType();
+                return core = ab;
+            };
+        }
+
         class Traceability : ITraceabilityDataBase
         {
             public ICollection<ITraceabilityCompound> Compounds { get; set; } = new ObservableCollection<ITraceabilityCompound>();
@@ -46,15 +75,29 @@ namespace LanvaVo.Tests
             return c;
         }
 
-        /// <summary>As MainWindow.OpenFile: brand from the file, its module started, file published.</summary>
+        /// <summary>
+        /// As MainWindow.OpenFile: the brand's module started, the file handed on as PublishFileOpen
+        /// does. (ZgrzewyFileTools.SetFileName itself cannot run under Mono: its Dispatcher.Invoke(Action)
+        /// overload is missing there.)
+        /// </summary>
         static T Open<T>(IUnityContainer c, string path) where T : DeviceBase
         {
-            var files = c.Resolve<ZgrzewyFileTools>();
-            files.SetFileName(path, null);
-            var module = typeof(T).Assembly.GetType("LanvaVo.Device." + files.DeviceBrand + "Module");
+            SerializableStruct data;
+            using (var fs = File.OpenRead(path))
+                data = BinarySerializer.Deserialize(fs);
+            var brand = (DeviceBrand)data.GetData<SerializableStruct>(1).GetData<byte>(8);
+            var module = typeof(T).Assembly.GetType("LanvaVo.Device." + brand + "Module");
             ((Castle.Core.IStartable)c.Resolve(module)).Start();
-            files.PublishFileOpen(out var status);
-            return (T)c.Resolve<DeviceConnection>().Device;
+            var dev = (T)c.Resolve<DeviceConnection>().Device;
+            if (dev.CanExecute(DeviceAction.LoadWelds))
+            {
+                dev.WeldsFile.FileName = path;
+                dev.WeldsFile.FileData = data;
+                dev.Execute(DeviceAction.LoadWelds);
+            }
+            else
+                c.Resolve<ZgrzewyFileTools>().FileOpened(data);
+            return dev;
         }
 
         static string Save(Action<string> save)

@@ -317,7 +317,7 @@ namespace LanvaVo.Device
             {
                 Zgrzew Weld = Zgrzew.Deserialize(data);
                 {
-                    IZexn4000Weld w = (IZexn4000Weld)result;
+                    IZexn4000Weld w = result;
                     w._Weld = Weld;
                     w.Number = Weld.Numer;
                     w.Date = Weld.DataWykonania;

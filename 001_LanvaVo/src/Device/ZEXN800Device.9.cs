@@ -108,7 +108,7 @@ namespace LanvaVo.Device
             {
                 var weld = Zgrzew.Deserialize(data);
 
-                IZexn800Weld item = (IZexn800Weld)result;
+                IZexn800Weld item = result;
                 item._Weld = weld;
                 item.Number = weld.Numer;
                 item.Date = weld.DataWykonania;

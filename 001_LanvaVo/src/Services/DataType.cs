@@ -13,11 +13,11 @@ namespace LanvaVo.Services
         S32 = 5,
         BOOL = 6,
         DOUBLE = 7,
-        STRING_ACSI = 8,
+        STRING_ACSI = 12,
         STRING_UNICODE = 9,
         DOUBLE_PC = 10,
         ARRAY = 11,
-        STRUCT = 12
+        STRUCT = 8
     }
 
     /// <summary>
