@@ -932,7 +932,9 @@ namespace LanvaVo.Device
 
             public static object Parse(SerializableStruct data, IDateTimeParser dateTimeParser, ref dynamic result)
             {
-                var bw = (IButtWeld)result;
+                // Converted implicitly: the weld object gives its IButtWeld view on conversion, which
+                // Mono's runtime binder offers only for an implicit one.
+                IButtWeld bw = result;
 
                 var rawwld = Zgrzew.Deserialize(data);
 
