@@ -213,8 +213,9 @@ namespace LanvaVo.Tests
         }
 
         /// <summary>
-        /// A record that does not parse sends LoadWelds to scan the raw file for record markers:
-        /// the intact records are kept once each, in weld-number order.
+        /// A record that does not parse sends LoadWelds to scan the raw file for the record marker
+        /// 0xFE000008 (a struct header with id 0 and its begin mark): the intact records are kept
+        /// once each, in weld-number order.
         /// </summary>
         [Fact]
         public void DamagedNzgFile_IntactWeldsSalvagedOnceEachInNumberOrder()
