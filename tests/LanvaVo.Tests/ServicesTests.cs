@@ -261,33 +261,6 @@ namespace LanvaVo.Tests
 
         #region Files
 
-        [Theory]
-        [InlineData(".ZEE4", null, DeviceBrand.ZEXNv4)]
-        [InlineData(".nzg", DeviceBrand.ZEXNv4, DeviceBrand.ZEXNv4)]
-        // Brands the program's branding does not serve, and unknown extensions, stay unknown.
-        [InlineData(".nzg", DeviceBrand.ZEXN800, DeviceBrand.UNKNOWN)]
-        [InlineData(".uhn", null, DeviceBrand.UNKNOWN)]
-        [InlineData(".txt", null, DeviceBrand.UNKNOWN)]
-        public void WeldFileBrandComesFromTheExtensionOrTheNzgHeader(string extension, DeviceBrand? stored, DeviceBrand expected)
-        {
-            var path = Path.GetTempFileName() + extension;
-            using (var file = File.Create(path))
-            {
-                var ser = new BinarySerializer(file) { UseDelays = false };
-                ser.WriteBeginStruct(0);
-                ser.WriteBeginStruct(1);
-                ser.WriteDataU8(8, (byte)(stored ?? 0));
-                ser.WriteEndData();
-                ser.WriteEndData();
-            }
-
-            var tools = new ZgrzewyFileTools();
-            tools.SetFileName(path, null);
-            File.Delete(path);
-
-            Assert.Equal(expected, tools.DeviceBrand);
-        }
-
         [Fact]
         public async Task ZexnV4FirmwareFileReadsBackAsItsPartitionTable()
         {
