@@ -8,3 +8,8 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapSource { }
 }
+
+namespace System.Windows.Media
+{
+    public abstract class DrawingContext { }
+}

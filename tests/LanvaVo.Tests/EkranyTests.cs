@@ -9,29 +9,6 @@ namespace LanvaVo.Tests
 {
     public class EkranyTests
     {
-        /// <summary>
-        /// Ekranyv2's elements override Render(DrawingContext), so loading any of them needs
-        /// PresentationCore, which Mono lacks: these tests run only where WPF is installed.
-        /// </summary>
-        private static readonly string NoWpf = WpfPresent() ? null : "PresentationCore is missing (Mono); Ekranyv2 elements cannot be loaded";
-
-        private static bool WpfPresent()
-        {
-            try
-            {
-                return Type.GetType("System.Windows.Media.DrawingContext, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", false) != null;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        public sealed class WpfTheoryAttribute : TheoryAttribute
-        {
-            public WpfTheoryAttribute() { Skip = NoWpf; }
-        }
-
         private static UIElement Create(string kind)
         {
             switch (kind)
@@ -50,7 +27,7 @@ namespace LanvaVo.Tests
         }
 
         // Header: type, 16-bit ID low byte first, X, Y, width, height; then the element's own bytes.
-        [WpfTheory]
+        [Theory]
         [InlineData("Rectangle", "01-34-12-05-06-1E-28-01-00-01")]
         [InlineData("Elipse", "03-34-12-05-06-1E-28-01-00-01")]
         [InlineData("Label", "02-34-12-05-06-1E-28-01-00-01-03-05-01-02-01")]
@@ -73,7 +50,7 @@ namespace LanvaVo.Tests
         }
 
         // X or Y above 127 becomes 127 minus the width or height; below 0 becomes 0.
-        [WpfTheory]
+        [Theory]
         [InlineData(130, 10, 20, 8, 107, 10)]
         [InlineData(10, 200, 20, 27, 10, 100)]
         [InlineData(-5, -1, 20, 8, 0, 0)]

@@ -21,17 +21,6 @@ namespace LanvaVo.Tests
     /// </summary>
     public class ViewsTests
     {
-        /// <summary>
-        /// A device's owner carries a BitmapSource logo, so building any device needs PresentationCore,
-        /// which Mono lacks: the device tests run only where WPF is installed.
-        /// </summary>
-        static readonly string NoWpf = Type.GetType("System.Windows.Media.Imaging.BitmapSource, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", false) != null
-            ? null : "PresentationCore is missing (Mono); devices cannot be built";
-
-        public sealed class DeviceTheoryAttribute : TheoryAttribute { public DeviceTheoryAttribute() { Skip = NoWpf; } }
-
-        public sealed class DeviceFactAttribute : FactAttribute { public DeviceFactAttribute() { Skip = NoWpf; } }
-
         class NoTraceability : ITraceabilityDataBase
         {
             public ICollection<ITraceabilityCompound> Compounds { get; set; } = new List<ITraceabilityCompound>();
@@ -69,7 +58,7 @@ namespace LanvaVo.Tests
         /// Each spin step (either way) queues one correction on the part it belongs to and tells the
         /// bindings; the value itself comes through the up-down control's binding.
         /// </summary>
-        [DeviceTheory]
+        [Theory]
         // InputPowerCalibration
         [InlineData("ZEXN800", DeviceAction.IncreaseInputVoltageCorrection, DeviceAction.DecreaseInputVoltageCorrection, "InputPower")]
         // Temperatures
@@ -95,7 +84,7 @@ namespace LanvaVo.Tests
         /// A requested-voltage change (WeldingPowerCalibration) is queued only while calibration mode
         /// is on.
         /// </summary>
-        [DeviceFact]
+        [Fact]
         public async Task ARequestedVoltageChangeIsQueuedOnlyInCalibrationMode()
         {
             var device = NewDevice("ZEXN800");
