@@ -11,6 +11,7 @@ using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using Xceed.Wpf.AvalonDock;
@@ -100,6 +101,7 @@ namespace LanvaVo.MVVM
         protected override void ConfigureModuleCatalog()
         {
             var values = Enum.GetValues(typeof(DeviceBrand));
+            var brandDependencies = new HashSet<string>();
             foreach (var value in values)
             {
                 if (Branding.Current.IsKnownDevice((DeviceBrand)value))
@@ -111,7 +113,7 @@ namespace LanvaVo.MVVM
                         string deviceName = string.Format("{0}", value);
                         // The module type is found by naming convention, so a brand enum value of
                         // Foo needs a class named LanvaVo.Device.FooModule in a loaded assembly;
-                        // otherwise deviceType is null and the module gets a null type.
+                        // otherwise deviceType is null.
                         var deviceType = Type.GetType("LanvaVo.Device.{0}Module".Replace("{0}", deviceName));
                         // A known brand without a module class (e.g. a service device) is left out
                         // of the catalog, which rejects a module with no type.
@@ -129,6 +131,7 @@ namespace LanvaVo.MVVM
                         };
 
                         this.ModuleCatalog.AddModule(pageModuleInfo);
+                        if (dependsOn != null) brandDependencies.UnionWith(dependsOn);
                     }
                     catch
                     {
@@ -170,22 +173,17 @@ namespace LanvaVo.MVVM
             };
             base.ModuleCatalog.AddModule(weldsPageModuleInfo);
 
-            // Pages named in the brand modules' DependsOn load with them, so they are available
-            // like the pages above (the module name of the LCD screens page is "EkranyLCD").
-            var dependencyPages = new[]
-            {
-                Tuple.Create("PomiarCisnieniaPage", typeof(PomiarCisnieniaPage)),
-                Tuple.Create("PomiarNapieciaPage", typeof(PomiarNapieciaPage)),
-                Tuple.Create("LoggingPage", typeof(LoggingPage)),
-                Tuple.Create("EkranyLCD", typeof(EkranyLCD)),
-            };
+            // Pages named in the DependsOn of a catalogued brand module load at start with it
+            // (a module loaded at start cannot depend on one loaded on demand); the others wait
+            // for a brand (or the service mode, "EkranyLCD") to ask for them.
+            var dependencyPages = new[] { typeof(PomiarCisnieniaPage), typeof(PomiarNapieciaPage), typeof(LoggingPage), typeof(EkranyLCD) };
             foreach (var page in dependencyPages)
             {
                 base.ModuleCatalog.AddModule(new ModuleInfo()
                 {
-                    InitializationMode = InitializationMode.WhenAvailable,
-                    ModuleName = page.Item1,
-                    ModuleType = page.Item2.AssemblyQualifiedName
+                    InitializationMode = brandDependencies.Contains(page.Name) ? InitializationMode.WhenAvailable : InitializationMode.OnDemand,
+                    ModuleName = page.Name,
+                    ModuleType = page.AssemblyQualifiedName
                 });
             }
 
