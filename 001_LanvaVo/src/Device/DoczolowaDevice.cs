@@ -543,7 +543,7 @@ namespace LanvaVo.Device
                 Connection.Stream.WriteByte(0);
                 Connection.Stream.WriteByte((byte)(RecordWelding.Enabled ? 1 : 0));
                 Thread.Sleep(200);
-                if (DeviceType.DeviceBrand == DeviceBrand.EN3000 && SoftwareVersion > new Version(2, 0, 36))
+                if (DeviceType.DeviceBrand == DeviceBrand.UHEN25 && SoftwareVersion > new Version(2, 0, 36))
                     Connection.Stream.WriteByte((byte)(RecordWelding.Location ? 1 : 0));
                 if (DeviceType.DeviceBrand == DeviceBrand.RZEN2000 && SoftwareVersion > new Version(1, 0, 6))
                 {
@@ -796,7 +796,7 @@ namespace LanvaVo.Device
                 {
                     // Each candidate record starts with the 4-byte marker 0xFE00_0008; anything
                     // else is treated as damaged or foreign data.
-                    uint key = stream.ReadUint32();
+                    uint key = (uint)stream.ReadUint32();
                     if (key != 0xFE00_0008)
                     {
                         // Stepping back 3 after a 4-byte read advances the scan by a single byte,
