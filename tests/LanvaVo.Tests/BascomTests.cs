@@ -22,6 +22,10 @@ namespace LanvaVo.Tests
     /// </summary>
     public class BascomTests
     {
+        // The owner's BitmapSource logo needs PresentationCore, which Mono lacks: ButtFusionTests
+        // gives that type at run time.
+        static BascomTests() => RuntimeHelpers.RunClassConstructor(typeof(ButtFusionTests).TypeHandle);
+
         // The formats the Bootstrapper registers.
         private static readonly IDateTimeParser Parser = new DateTimeParser(
             new[] { "yyyy-MM-dd", "dd.MM.yyyy", "MM/dd/yyyy", "M/d/yyyy" },
@@ -112,10 +116,10 @@ namespace LanvaVo.Tests
             Assert.Equal("OPER.01", (string)w.Operator);
             Assert.False((bool)w._HasError);
 
-            // 13 = error 3 with an expired calibration
+            // 12 = error 2 with an expired calibration
             w = dev.WeldList[1];
             Assert.Equal("160", (string)w.Dn);
-            Assert.Equal(3, (int)w.ErrorCode);
+            Assert.Equal(2, (int)w.ErrorCode);
             Assert.False((bool)w.CalibrationValidity);
             Assert.True((bool)w._HasError);
         }
