@@ -20,6 +20,8 @@ namespace LanvaVo.Tests
     /// What the device links and files rest on: the tagged binary format, stream helpers, the
     /// framed and JSON protocols, traceability codes, weld and firmware files, and the user's roles.
     /// </summary>
+    // The traceability test sets the process-wide service locator, as other areas' tests do.
+    [Collection("ServiceLocator")]
     public class ServicesTests
     {
         #region BinarySerializer
