@@ -18,7 +18,9 @@ namespace LanvaVo.Tests
 {
     /// <summary>
     /// What the device links and files rest on: the tagged binary format, stream helpers, the
-    /// framed and JSON protocols, traceability codes, weld and firmware files, and the user's roles.
+    /// framed and JSON protocols, traceability codes, flash and firmware files, and the user's roles.
+    /// Under Mono, what touches App (ticket files) or a WPF dispatcher overload (weld-file brand
+    /// detection) cannot run, so those paths are not here.
     /// </summary>
     // The traceability test sets the process-wide service locator, as other areas' tests do.
     [Collection("ServiceLocator")]
