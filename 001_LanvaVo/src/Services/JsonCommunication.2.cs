@@ -20,7 +20,6 @@ namespace LanvaVo.Services
     /// </summary>
     public enum JsonResponseStatus
     {
-        Success = 0,
-        Error = 1
+        Success = 0
     }
 }
