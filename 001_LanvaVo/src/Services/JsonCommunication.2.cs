@@ -20,6 +20,7 @@ namespace LanvaVo.Services
     /// </summary>
     public enum JsonResponseStatus
     {
-        Success = 0
+        Success = 0,
+        Error = 1
     }
 }
