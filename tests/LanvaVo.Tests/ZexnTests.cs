@@ -19,10 +19,17 @@ using Z4000 = LanvaVo.Device.ZEXN4000Device;
 
 namespace LanvaVo.Tests
 {
+    /// <summary>The service locator is one for the process: these tests run alone.</summary>
+    [CollectionDefinition(nameof(ZexnTests), DisableParallelization = true)]
+    public class ZexnTestsCollection
+    {
+    }
+
     /// <summary>
     /// ZEXN800 and ZEXN4000 jobs through the program's own code, up to the serial cable: weld
     /// files (.nzg) opened the way MainWindow.OpenFile does, saved again, memory dumps salvaged.
     /// </summary>
+    [Collection(nameof(ZexnTests))]
     public class ZexnTests
     {
         static readonly DateTime Day = new DateTime(2026, 3, 4, 10, 20, 30);
@@ -30,9 +37,11 @@ namespace LanvaVo.Tests
         /// <summary>
         /// Mono has no PresentationCore, yet device objects name two of its types (IWelderOwner.Logo
         /// is a BitmapSource, VisibilityManager uses Visibility): where it is missing, those two
-        /// are given in an assembly of that name made at run time. No WPF element is involved.
+        /// are given in an assembly of that name made at run time. No WPF element is involved. Set
+        /// when the test assembly loads, before any test asks for the assembly.
         /// </summary>
-        static ZexnTests()
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void WithoutPresentationCore()
         {
             Assembly core = null;
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
@@ -374,5 +383,13 @@ namespace LanvaVo.Tests
             Assert.Equal(new[] { 1, 2 }, dev.WeldList.Cast<dynamic>().Select(w => (int)w.Number));
             Assert.Equal("Odzyskano dane", dev.Status);
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }
