@@ -94,19 +94,26 @@ namespace LanvaVo.Tests
             SerializableStruct data;
             using (var fs = File.OpenRead(path))
                 data = BinarySerializer.Deserialize(fs);
-            var brand = (DeviceBrand)data.GetData<SerializableStruct>(1).GetData<byte>(8);
-            var module = typeof(T).Assembly.GetType("LanvaVo.Device." + brand + "Module");
-            ((Castle.Core.IStartable)c.Resolve(module)).Start();
-            var dev = (T)c.Resolve<DeviceConnection>().Device;
+            var dev = Start<T>(c, (DeviceBrand)data.GetData<SerializableStruct>(1).GetData<byte>(8));
             if (dev.CanExecute(DeviceAction.LoadWelds))
-            {
-                dev.WeldsFile.FileName = path;
-                dev.WeldsFile.FileData = data;
-                dev.Execute(DeviceAction.LoadWelds);
-            }
+                LoadWelds(dev, path, data);
             else
                 c.Resolve<ZgrzewyFileTools>().FileOpened(data);
             return dev;
+        }
+
+        static T Start<T>(IUnityContainer c, DeviceBrand brand) where T : DeviceBase
+        {
+            var module = typeof(T).Assembly.GetType("LanvaVo.Device." + brand + "Module");
+            ((Castle.Core.IStartable)c.Resolve(module)).Start();
+            return (T)c.Resolve<DeviceConnection>().Device;
+        }
+
+        static void LoadWelds(DeviceBase dev, string path, object data)
+        {
+            dev.WeldsFile.FileName = path;
+            dev.WeldsFile.FileData = data;
+            dev.Execute(DeviceAction.LoadWelds);
         }
 
         static string Save(Action<string> save)
@@ -360,25 +367,30 @@ namespace LanvaVo.Tests
             Assert.Equal(12.5, (double?)welds[1].OutputEnergy);
         }
 
-        /// <summary>A damaged memory dump: weld records found by their struct marker, junk skipped.</summary>
+        /// <summary>
+        /// A damaged memory dump (.bin, handed on by its path): weld records found by their struct
+        /// marker, junk and a cut-off record skipped.
+        /// </summary>
         [Fact]
         public void Zexn4000_DamagedMemoryDump_IntactWeldsSalvaged()
         {
-            var c = Container();
-            var dev = Open<Z4000>(c, Nzg4000());
             var dump = new MemoryStream();
-            var s = new BinarySerializer(dump) { UseDelays = false };
-            byte[] Bytes(Z4000.Zgrzew w) { var m = new MemoryStream(); w.Serialize(new BinarySerializer(m) { UseDelays = false }, 0); return m.ToArray(); }
+            void Weld(int n, int cut = 0)
+            {
+                var m = new MemoryStream();
+                Weld4000(n).Serialize(new BinarySerializer(m) { UseDelays = false }, 0);
+                dump.Write(m.ToArray(), 0, cut > 0 ? cut : (int)m.Length);
+            }
             dump.Write(new byte[] { 0x13, 0x08, 0x00, 0x00, 0x07 }, 0, 5);
-            dump.Write(Bytes(Weld4000(2)), 0, Bytes(Weld4000(2)).Length);
+            Weld(2);
             dump.Write(new byte[] { 0xAA, 0x55, 0x00 }, 0, 3);
-            dump.Write(Bytes(Weld4000(1)), 0, Bytes(Weld4000(1)).Length);
-            dump.Write(Bytes(Weld4000(3)), 0, 40);
+            Weld(1);
+            Weld(3, cut: 40);
             var bin = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             File.WriteAllBytes(bin, dump.ToArray());
 
-            dev.WeldsFile.FileData = bin;
-            dev.Execute(DeviceAction.LoadWelds);
+            var dev = Start<Z4000>(Container(), DeviceBrand.ZEXN4000);
+            LoadWelds(dev, bin, bin);
 
             Assert.Equal(new[] { 1, 2 }, dev.WeldList.Cast<dynamic>().Select(w => (int)w.Number));
             Assert.Equal("Odzyskano dane", dev.Status);
