@@ -155,13 +155,10 @@ namespace LanvaVo.Tests
             device.WeldsFile.FileName = fileName;
             device.Execute(DeviceAction.SaveWelds);
 
-            // Opened as MainWindow.OpenFile does: brand from the extension, module started, file published.
+            // Opened through the handler the module hooks on ZgrzewyFileTools.
             var c = Container();
-            var files = c.Resolve<ZgrzewyFileTools>();
-            files.SetFileName(fileName, null);
-            Assert.Equal(DeviceBrand.ZEXNv4, files.DeviceBrand);
             var opened = Start(c, null);
-            files.PublishFileOpen(out var status);
+            c.Resolve<ZgrzewyFileTools>().FileOpened(fileName);
             opened.WeldsFile.FileName = fileName + ".zee4";
             opened.Execute(DeviceAction.SaveWelds);
 
@@ -207,13 +204,11 @@ namespace LanvaVo.Tests
             }
             peer.Bodies["GetWeld"] = body.ToString();
             var device = Start(Container(), peer);
-            // A device built only to export firmware must not take the weld parser away.
-            new ZEXNv4Device();
             device.RecordWelding.UsedSpace = 1;
 
             device.Execute(DeviceAction.DownloadWelds);
 
-            var weld = (IZEXNv4Weld)(dynamic)Assert.Single(device.WeldList);
+            IZEXNv4Weld weld = (dynamic)Assert.Single(device.WeldList);
             Assert.Equal(0, peer.Body("GetWeld").Value<int>("WeldIndex"));
             Assert.Equal("110/90", weld.Dn);
             Assert.Equal(TimeSpan.FromSeconds(95), weld.WeldingTime);
@@ -228,6 +223,18 @@ namespace LanvaVo.Tests
                 Assert.Equal(100.0, weld.Location.Altitude.Meters, 6);
                 Assert.Equal("first\nsecond", weld.WeldDescription);
             }
+        }
+
+        [Fact]
+        public void DeviceBuiltOnlyForAFirmwareExportKeepsTheConnectedDevicesWeldParser()
+        {
+            Start(Container(), null);
+            var selector = WeldsParser.SelectParser;
+
+            // As Firmware.GetTranslationsPacket does.
+            new ZEXNv4Device();
+
+            Assert.Same(selector, WeldsParser.SelectParser);
         }
 
         [Theory]
