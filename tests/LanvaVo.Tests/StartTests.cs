@@ -7,19 +7,20 @@ using System.Threading.Tasks;
 
 using LanvaVo.Device.Parameters;
 using LanvaVo.MVVM;
+using LanvaVo.Properties;
 using LanvaVo.Resources;
 using LanvaVo.Services.Brandings;
-using LanvaVo.Services.Brandings.DevicesAccess;
 using LanvaVo.Services.UIAccess;
+using LanvaVo.Services.UIAccess.SettingsTypes;
 
 using Xunit;
 
 namespace LanvaVo.Tests
 {
     /// <summary>
-    /// What of the program's start Mono can load: the UI strings, the brand rules (device access,
-    /// culture per language, UI settings store) and the busy indicator's minimum time. The brand
-    /// builders themselves set WPF Visibility values, which Mono cannot load.
+    /// What of the program's start Mono can load: the UI strings, the brand the program runs as
+    /// (known device brands, device access, menu items, culture per language), the UI settings
+    /// store and the busy indicator's minimum time.
     /// </summary>
     public class StartTests
     {
@@ -38,34 +39,51 @@ namespace LanvaVo.Tests
         }
 
         [Fact]
-        public void DeviceAccessIsGrantedOnlyToConfiguredModels()
+        public void TheProgramRunsAsThePrivotecBrand()
         {
-            IDeviceAccessManager access = new StandardDeviceAccessManager();
-            access.Configure(new[] { DeviceModel.ZEEN_2000_TELROREL_Privotec, DeviceModel.ZERN_800_TELROREL }, config =>
-            {
-                config.OpenWelds = true;
-                config.CanConnect = true;
-            });
-
-            Assert.True(access.GetSettings(DeviceModel.ZERN_800_TELROREL).CanConnect);
-            Assert.True(access.GetSettings(DeviceModel.ZEEN_2000_TELROREL_Privotec).OpenWelds);
-
-            var other = access.GetSettings(DeviceModel.ZERN_800);
-            Assert.False(other.CanConnect);
-            Assert.False(other.OpenWelds);
-            Assert.Equal(DeviceModel.NONE, other.Device);
+            Assert.Equal("Privotec", Branding.Current.BrandInfo.Name);
+            Assert.Equal("RalroLin", Branding.Current.BrandInfo.MainWindowTitle);
+            // The default language (pl-PL) has no culture of its own: the Czech one stands for it.
+            Assert.Equal("cs-CZ", Branding.Current.BrandSettings.Lang);
         }
 
-        [Fact]
-        public void ABrandKnowsOnlyItsDeviceBrands()
+        [Theory]
+        [InlineData(DeviceBrand.ZEXNv4, true)]
+        [InlineData(DeviceBrand.ZEXN800, false)]
+        [InlineData(DeviceBrand.BASCOM, false)]
+        [InlineData(DeviceBrand.UNKNOWN, false)]
+        public void TheBrandKnowsOnlyItsDeviceBrands(DeviceBrand deviceBrand, bool known)
         {
-            var settings = new BrandCommonSettings(new UIAccessManager(), new StandardBrandCultureInfoSettings());
-            IBrandType brand = new Services.Brandings.Brands.SYREVANBrand(new BrandCommonInformation { Name = "Privotec" }, settings,
-                new[] { DeviceBrand.ZEXNv4 }, new StandardDeviceAccessManager());
+            Assert.Equal(known, Branding.Current.IsKnownDevice(deviceBrand));
+        }
 
-            Assert.True(brand.IsKnownDevice(DeviceBrand.ZEXNv4));
-            Assert.False(brand.IsKnownDevice(DeviceBrand.ZEXN800));
-            Assert.False(brand.IsKnownDevice(DeviceBrand.UNKNOWN));
+        [Theory]
+        [InlineData(DeviceModel.ZEEN_2000_TELROREL_Privotec, true)]
+        [InlineData(DeviceModel.ZERN_800_TELROREL, true)]
+        [InlineData(DeviceModel.ZERN_800, false)]
+        [InlineData(DeviceModel.NONE, false)]
+        public void TheBrandLetsConnectAndOpenWeldsOnlyOfItsModels(DeviceModel model, bool granted)
+        {
+            var access = Branding.Current.DeviceAcces().GetSettings(model);
+
+            Assert.Equal(granted, access.CanConnect);
+            Assert.Equal(granted, access.OpenWelds);
+        }
+
+        [Theory]
+        [InlineData(UIElementType.MainContextMenu, "Visible")]
+        [InlineData(UIElementType.MainContextMenu_Lang_ENG, "Visible")]
+        [InlineData(UIElementType.MainContextMenu_Lang_POL, "Collapsed")]
+        [InlineData(UIElementType.MainContextMenu_UserRegistration, "Collapsed")]
+        [InlineData(UIElementType.ProductSerialNumber, "Hidden")]
+        [InlineData(UIElementType.CheckForUpdatesFunctionality, "Hidden")]
+        public void TheBrandShowsOnlyItsMenuItems(UIElementType element, string expected)
+        {
+            var settings = Branding.Current.BrandSettings.UIAccessManager.GetSettings<UIElementVisiblitySettings>();
+            // Called by reflection: the tests are not compiled against WPF's Visibility.
+            var visibility = typeof(UIElementVisiblitySettings).GetMethod("IsElementVisible").Invoke(settings, new object[] { element });
+
+            Assert.Equal(expected, visibility.ToString());
         }
 
         [Theory]
