@@ -996,14 +996,15 @@ namespace LanvaVo.Device
         }
 
         /// <summary>
-        /// Each item in WeldList must implement IZEXNv4Weld, or the cast throws.
+        /// Each item in WeldList must convert to IZEXNv4Weld, or the conversion throws.
         /// </summary>
         private List<Weld> CreateWeldsList()
         {
             var welds = new List<Weld>();
             foreach (dynamic weldNew in WeldList)
             {
-                welds.Add(((IZEXNv4Weld)weldNew)._Weld);
+                IZEXNv4Weld weld = weldNew;
+                welds.Add(weld._Weld);
             }
             return welds;
         }

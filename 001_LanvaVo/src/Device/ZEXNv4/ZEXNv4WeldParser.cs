@@ -14,7 +14,7 @@ namespace LanvaVo.Device.ZEXNv4
     {
         public static dynamic Parse(Weld data, Tools.Parsers.IDateTimeParser dateTimeParser, ref dynamic result)
         {
-            IZEXNv4Weld res = (IZEXNv4Weld)result;
+            IZEXNv4Weld res = result;
 
             res._Weld = data;
             res.Number = data.Number;
