@@ -54,6 +54,9 @@ namespace LanvaVo.Services
             OnPublishLog = programmerService.PublishLog;
             List<ProgrammerTool> list = new List<ProgrammerTool>();
             var connection = ServiceLocator.Current.GetInstance<DeviceConnection>();
+            // Follows the connection so the USB tool comes and goes with the device.
+            connection.PropertyChanged -= OnConnectionPropertiesChanged;
+            connection.PropertyChanged += OnConnectionPropertiesChanged;
             if (connection.Connected && connection.DeviceBrand == connection.Device?.DeviceType.DeviceBrand)
             {
                 if (connection.Device?.CanExecute(DeviceAction.FirmwareUpgrade) == true)
