@@ -19,8 +19,8 @@ namespace LanvaVo.Tests
     /// <summary>
     /// What the device links and files rest on: the tagged binary format, stream helpers, the
     /// framed and JSON protocols, traceability codes, flash and firmware files, and the user's roles.
-    /// Under Mono, what touches App (ticket files) or a WPF dispatcher overload (weld-file brand
-    /// detection) cannot run, so those paths are not here.
+    /// Under Mono, what calls a WPF dispatcher overload (weld-file brand detection) cannot run, so
+    /// that path is not here.
     /// </summary>
     // The traceability test sets the process-wide service locator, as other areas' tests do.
     [Collection("ServiceLocator")]
@@ -368,6 +368,37 @@ namespace LanvaVo.Tests
             Assert.True(access.IsService && access.ServiceMode);
             Assert.False(access.CalibrationDate);
             Assert.Equal("Vendor, Vendor Service Mode, Vendor Calibration Date, Service Boosted", access.UserData.Roles);
+        }
+
+        /// <summary>
+        /// With no answer from the back end, LoadData takes the user's roles from the stored ticket
+        /// only while the ticket is still valid.
+        /// </summary>
+        [Theory]
+        [InlineData(3600, true)]
+        [InlineData(-60, false)]
+        public void StoredTicketGivesTheRolesOnlyUntilItExpires(int secondsLeft, bool rolesGiven)
+        {
+            var container = new UnityContainer();
+            var remote = new RemoteFunctions();
+            var uuid = Guid.NewGuid().ToString();
+            // What GetSystemUuid reads from the machine on Windows.
+            typeof(RemoteFunctions).GetProperty("UserUuid").SetValue(remote, uuid);
+            container.RegisterInstance(remote);
+            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
+
+            var access = new AccessControl();
+            Func<string, string, string, string> encrypt = (text, pass, iv) =>
+                (string)typeof(AccessControl).GetMethod("EncryptString", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(access, new object[] { text, pass, iv });
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), stored = now - 7200, validUntil = now + secondsLeft;
+            var raw = encrypt("{\"Name\":\"Jan\",\"Roles\":\"Service\"}", uuid.Replace("-", ""), $"{validUntil}".PadRight(16, '$'));
+            File.WriteAllText(App.LocalApplicationDataDirectory + "\\" + uuid + ".json", JsonConvert.SerializeObject(
+                new { CurrentTime = stored, ValidUntil = validUntil, Ticket = encrypt(raw, $"{stored}".PadRight(32, '$'), $"{stored}".PadRight(16, '$')) }));
+
+            access.LoadData();
+
+            Assert.Equal(AccessControlState.ConnectionError, access.State);
+            Assert.Equal(rolesGiven, access.IsService);
         }
 
         [Fact]
