@@ -35,7 +35,7 @@ namespace LanvaVo.Tests
             Path.Combine(Path.GetDirectoryName(source), "Data", "Bascom", name);
 
         /// <summary>
-        /// Starts the brand module as MainWindow.StartModule does and opens the file through the
+        /// Starts the brand module as MainWindow.StartModule does on connect and opens the file through the
         /// handler the module hooks on ZgrzewyFileTools.
         /// </summary>
         private static BascomDevice Open(string file)
@@ -45,9 +45,12 @@ namespace LanvaVo.Tests
             container.RegisterInstance(new DeviceConnection());
             container.RegisterInstance(new ZgrzewyFileTools());
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            container.RegisterInstance(Parser);
             ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
 
-            new BASCOMModule(container, Parser).Start();
+            // The module is found by the brand's name, as MainWindow.StartModule finds it.
+            var module = typeof(DeviceBase).Assembly.GetType("LanvaVo.Device." + DeviceBrand.BASCOM + "Module");
+            ((Castle.Core.IStartable)container.Resolve(module)).Start();
             var dev = (BascomDevice)container.Resolve<DeviceConnection>().Device;
             if (file != null)
                 container.Resolve<ZgrzewyFileTools>().FileOpened(file);
