@@ -20,7 +20,7 @@ namespace LanvaVo.Tests
     /// Bascom welders: weld files opened, saved and parsed through BASCOMModule and BascomDevice,
     /// everything short of the serial cable.
     /// </summary>
-    public class BascomTests
+    public class BascomTests : IDisposable
     {
         // The owner's BitmapSource logo needs PresentationCore, which Mono lacks: ButtFusionTests
         // gives that type at run time.
@@ -31,16 +31,22 @@ namespace LanvaVo.Tests
             new[] { "yyyy-MM-dd", "dd.MM.yyyy", "MM/dd/yyyy", "M/d/yyyy" },
             new[] { "yyyy-MM-dd HH:mm:ss", "dd.MM.yyyy HH:mm:ss", "M/d/yyyy h:mm:ss tt" });
 
+        // Dates and numbers are written in the culture the program runs in; restored afterwards.
+        private readonly CultureInfo _culture = Thread.CurrentThread.CurrentCulture;
+
+        public BascomTests() => Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+
+        public void Dispose() => Thread.CurrentThread.CurrentCulture = _culture;
+
         private static string Data(string name, [CallerFilePath] string source = "") =>
             Path.Combine(Path.GetDirectoryName(source), "Data", "Bascom", name);
 
         /// <summary>
-        /// Starts the brand module as MainWindow.StartModule does on connect and opens the file through the
-        /// handler the module hooks on ZgrzewyFileTools.
+        /// Starts the brand module as MainWindow.StartModule does on connect and opens the file
+        /// through the handler the module hooks on ZgrzewyFileTools.
         /// </summary>
         private static BascomDevice Open(string file)
         {
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             var container = new UnityContainer();
             container.RegisterInstance(new DeviceConnection());
             container.RegisterInstance(new ZgrzewyFileTools());
