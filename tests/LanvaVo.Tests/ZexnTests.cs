@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using LanvaVo;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
@@ -19,49 +17,13 @@ using Z4000 = LanvaVo.Device.ZEXN4000Device;
 
 namespace LanvaVo.Tests
 {
-    /// <summary>The service locator is one for the process: these tests run alone.</summary>
-    [CollectionDefinition(nameof(ZexnTests), DisableParallelization = true)]
-    public class ZexnTestsCollection
-    {
-    }
-
     /// <summary>
     /// ZEXN800 and ZEXN4000 jobs through the program's own code, up to the serial cable: weld
     /// files (.nzg) opened the way MainWindow.OpenFile does, saved again, memory dumps salvaged.
     /// </summary>
-    [Collection(nameof(ZexnTests))]
     public class ZexnTests
     {
         static readonly DateTime Day = new DateTime(2026, 3, 4, 10, 20, 30);
-
-        /// <summary>
-        /// Mono has no PresentationCore, yet device objects name two of its types (IWelderOwner.Logo
-        /// is a BitmapSource, VisibilityManager uses Visibility): where it is missing, those two
-        /// are given in an assembly of that name made at run time. No WPF element is involved. Set
-        /// when the test assembly loads, before any test asks for the assembly.
-        /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void WithoutPresentationCore()
-        {
-            Assembly core = null;
-            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
-            {
-                if (!e.Name.StartsWith("PresentationCore,"))
-                    return null;
-                if (core != null)
-                    return core;
-                var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationCore, Version=4.0.0.0"), AssemblyBuilderAccess.Run);
-                var mb = ab.DefineDynamicModule("PresentationCore");
-                var image = mb.DefineType("System.Windows.Media.ImageSource", TypeAttributes.Public | TypeAttributes.Abstract);
-                mb.DefineType("System.Windows.Media.Imaging.BitmapSource", TypeAttributes.Public | TypeAttributes.Abstract, image.CreateType()).CreateType();
-                var visibility = mb.DefineEnum("System.Windows.Visibility", TypeAttributes.Public, typeof(int));
-                visibility.DefineLiteral("Visible", 0);
-                visibility.DefineLiteral("Hidden", 1);
-                visibility.DefineLiteral("Collapsed", 2);
-                visibility.CreateType();
-                return core = ab;
-            };
-        }
 
         class Traceability : ITraceabilityDataBase
         {
@@ -395,13 +357,5 @@ namespace LanvaVo.Tests
             Assert.Equal(new[] { 1, 2 }, dev.WeldList.Cast<dynamic>().Select(w => (int)w.Number));
             Assert.Equal("Odzyskano dane", dev.Status);
         }
-    }
-}
-
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method)]
-    internal sealed class ModuleInitializerAttribute : Attribute
-    {
     }
 }
