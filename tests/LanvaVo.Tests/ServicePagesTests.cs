@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml.Serialization;
 using LanvaVo.Device;
+using LanvaVo.Device.Parameters;
 using LanvaVo.Device.ZEXNv4;
 using LanvaVo.Resources;
 using LanvaVo.Services;
@@ -201,6 +202,27 @@ namespace LanvaVo.Tests
             Assert.Empty(AspProgrammer.GetConnectedTools(service));
         }
 
+        [Fact]
+        public void TheUsbToolComesAndGoesWithTheConnectionOfADeviceTheFirmwareIsFor()
+        {
+            var c = Container();
+            var service = Service();
+            service.Tools = new List<ProgrammerTool> { new AspProgrammer { Name = "USBasp" } };
+            c.RegisterInstance(service);
+            var connection = c.Resolve<DeviceConnection>();
+            connection.Device = new ZEXN800Device(new DateTimeParser(new string[0], new string[0])) { SoftwareVersion = new Version(2, 5, 1) };
+            connection.Device.DeviceType.DeviceModel = DeviceModel.ZEEN_800;
+            typeof(DeviceConnection).GetProperty("DeviceBrand").SetValue(connection, DeviceBrand.ZEXN800);
+
+            // As ProgrammerPage hands on its selected firmware.
+            UsbProgrammer.SelectedFirmware = new AVRSettings { ApplicableTo = new List<CompatibleDevice> { new CompatibleDevice { DeviceBrand = DeviceBrand.ZEXN800, DeviceModelPattern = "ZEEN_800", VersionPattern = @"^2\.5\." } } };
+            Assert.Equal(new[] { "USBasp" }, service.Tools.Select(t => t.Name));
+            connection.Connected = true;
+            Assert.Equal(new[] { "USBasp", "USB" }, service.Tools.Select(t => t.Name));
+            connection.Connected = false;
+            Assert.Equal(new[] { "USBasp" }, service.Tools.Select(t => t.Name));
+        }
+
         #endregion
 
         #region Texts
@@ -321,6 +343,35 @@ namespace LanvaVo.Tests
             device.TextsResource = large;
             device.WriteTexts();
             Assert.Equal("Ilość języków poza zakresem!", device.TextsErrorMessage);
+        }
+
+        #endregion
+
+        #region Roles
+
+        [Theory]
+        [InlineData("Vendor, Vendor ZEEN, Vendor Advanced Parameters", true, "Vendor, Vendor ZEEN, Vendor Advanced Parameters, Service Boosted")]
+        [InlineData("Vendor, Vendor Advanced Parameters", false, "Vendor, Vendor Advanced Parameters, Service Blocked")]
+        [InlineData("Service", true, "Service")]
+        [InlineData("Client, Vendor ZEEN", false, "Client, Vendor ZEEN")]
+        public void AModelsTemplatesOpenOnlyToTheRolesItsAccessFilterNames(string roles, bool open, string rolesAfter)
+        {
+            var c = Container();
+            var access = c.Resolve<AccessControl>();
+            access.UserData.Roles = roles;
+            c.RegisterInstance((RemoteFunctions)FormatterServices.GetUninitializedObject(typeof(RemoteFunctions)));
+            var templates = new DeviceConfigTemplates();
+            // The sign-in service's file is read through App, which Mono cannot load: it is set as read.
+            typeof(DeviceConfigTemplates).GetField("_configData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(templates,
+                JObject.Parse("{'ZEEN-800 PLUS':{'Settings:AccessFilter':['Vendor ZEEN','Service'],'Standard':{},'Cold':{}}}"));
+
+            c.Resolve<ZEXNv4Module>().Start();
+            var device = c.Resolve<DeviceConnection>().Device;
+            device.DeviceType.DeviceModel = DeviceModel.ZEEN_800;
+            device.Initialized = true;
+
+            Assert.Equal(open ? new[] { "Standard", "Cold" } : new string[0], templates.TemplateList);
+            Assert.Equal(rolesAfter, access.UserData.Roles);
         }
 
         #endregion
