@@ -204,6 +204,8 @@ namespace LanvaVo.View
             _moduleManager = _container.Resolve<IModuleManager>();
             AccessControl = _container.Resolve<AccessControl>();
             AccessControl.PropertyChanged += OnAccessControlPropertyChanged;
+            // The roles come from the back end (or the stored ticket); the device templates depend on them.
+            Task.Run(() => { AccessControl.LoadData(); _container.Resolve<DeviceConfigTemplates>(); });
             _connection = _container.Resolve<DeviceConnection>();
             _connection.PropertyChanged += OnConnectionPropertiesChanged;
             // A large maximum width lets notifications stretch instead of wrapping at the library
