@@ -22,10 +22,6 @@ namespace LanvaVo.Tests
     /// </summary>
     public class BascomTests : IDisposable
     {
-        // The owner's BitmapSource logo needs PresentationCore, which Mono lacks: ButtFusionTests
-        // gives that type at run time.
-        static BascomTests() => RuntimeHelpers.RunClassConstructor(typeof(ButtFusionTests).TypeHandle);
-
         // The formats the Bootstrapper registers.
         private static readonly IDateTimeParser Parser = new DateTimeParser(
             new[] { "yyyy-MM-dd", "dd.MM.yyyy", "MM/dd/yyyy", "M/d/yyyy" },
