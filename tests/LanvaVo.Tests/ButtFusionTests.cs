@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
@@ -24,30 +23,6 @@ namespace LanvaVo.Tests
     public class ButtFusionTests
     {
         static readonly DateTime Day = new DateTime(2026, 3, 4, 10, 20, 0);
-
-        /// <summary>
-        /// Mono has no PresentationCore, yet the owner (IWelderOwner.Logo, Wlasciciel) names its
-        /// BitmapSource: where it is missing, that type is given in an assembly of that name made at
-        /// run time. No WPF element is involved.
-        /// </summary>
-        static ButtFusionTests()
-        {
-            Assembly core = null;
-            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
-            {
-                if (!e.Name.StartsWith("PresentationCore,"))
-                    return null;
-                if (core == null)
-                {
-                    var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationCore, Version=4.0.0.0"), AssemblyBuilderAccess.Run);
-                    var mb = ab.DefineDynamicModule("PresentationCore");
-                    var image = mb.DefineType("System.Windows.Media.ImageSource", TypeAttributes.Public | TypeAttributes.Abstract).CreateType();
-                    mb.DefineType("System.Windows.Media.Imaging.BitmapSource", TypeAttributes.Public | TypeAttributes.Abstract, image).CreateType();
-                    core = ab;
-                }
-                return core;
-            };
-        }
 
         class Traceability : ITraceabilityDataBase
         {
