@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using LanvaVo.Tools;
 using LanvaVo.Tools.Parsers;
 using System;
-using Prism.Commands;
 using Microsoft.Practices.Unity;
 using Prism.Unity;
 using LanvaVo.Services;
