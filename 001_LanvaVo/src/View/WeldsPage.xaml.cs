@@ -31,7 +31,7 @@ using Location = Microsoft.Maps.MapControl.WPF.Location;
 
 namespace LanvaVo.View
 {
-    public partial class WeldsPage : UserControl, IViewPage
+    public partial class WeldsPage : UserControl, IModule, IViewPage
     {
         DeviceConnection _connection;
         IUnityContainer _container;
