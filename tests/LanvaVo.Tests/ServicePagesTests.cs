@@ -23,7 +23,8 @@ namespace LanvaVo.Tests
 {
     /// <summary>
     /// The service pages' jobs below their views: the command lines each programmer types into
-    /// cmd.exe and what it reads back from the tool, and the texts resource a welder is sent.
+    /// cmd.exe and what it reads back from the tool, the texts resource a welder is sent, and the
+    /// device models and templates a user's roles open.
     /// The programmer tools themselves never run: cmd.exe is a stand-in that echoes what it is
     /// typed and gives the tool output and exit code the test sets.
     /// </summary>
