@@ -360,11 +360,12 @@ namespace LanvaVo.Tests
             var c = Container();
             var access = c.Resolve<AccessControl>();
             access.UserData.Roles = roles;
+            // Built without its constructor, which asks the back end: files come from the cache.
             c.RegisterInstance((RemoteFunctions)FormatterServices.GetUninitializedObject(typeof(RemoteFunctions)));
+            var cache = App.LocalApplicationDataDirectory + "/cache/configtemplates.json";
+            File.WriteAllText(cache, "{'ZEEN-800 PLUS':{'Settings:AccessFilter':['Vendor ZEEN','Service'],'Standard':{},'Cold':{}}}");
             var templates = new DeviceConfigTemplates();
-            // The sign-in service's file is read through App, which Mono cannot load: it is set as read.
-            typeof(DeviceConfigTemplates).GetField("_configData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(templates,
-                JObject.Parse("{'ZEEN-800 PLUS':{'Settings:AccessFilter':['Vendor ZEEN','Service'],'Standard':{},'Cold':{}}}"));
+            File.Delete(cache);
 
             c.Resolve<ZEXNv4Module>().Start();
             var device = c.Resolve<DeviceConnection>().Device;
