@@ -23,7 +23,8 @@ namespace LanvaVo.Tests
 {
     /// <summary>
     /// The service pages' jobs below their views: the command lines each programmer types into
-    /// cmd.exe and what it reads back from the tool, and the texts resource a welder is sent.
+    /// cmd.exe and what it reads back from the tool, the texts resource a welder is sent, and the
+    /// device models and templates a user's roles open.
     /// The programmer tools themselves never run: cmd.exe is a stand-in that echoes what it is
     /// typed and gives the tool output and exit code the test sets.
     /// </summary>
@@ -359,11 +360,12 @@ namespace LanvaVo.Tests
             var c = Container();
             var access = c.Resolve<AccessControl>();
             access.UserData.Roles = roles;
+            // Built without its constructor, which asks the back end: files come from the cache.
             c.RegisterInstance((RemoteFunctions)FormatterServices.GetUninitializedObject(typeof(RemoteFunctions)));
+            var cache = App.LocalApplicationDataDirectory + "/cache/configtemplates.json";
+            File.WriteAllText(cache, "{'ZEEN-800 PLUS':{'Settings:AccessFilter':['Vendor ZEEN','Service'],'Standard':{},'Cold':{}}}");
             var templates = new DeviceConfigTemplates();
-            // The sign-in service's file is read through App, which Mono cannot load: it is set as read.
-            typeof(DeviceConfigTemplates).GetField("_configData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(templates,
-                JObject.Parse("{'ZEEN-800 PLUS':{'Settings:AccessFilter':['Vendor ZEEN','Service'],'Standard':{},'Cold':{}}}"));
+            File.Delete(cache);
 
             c.Resolve<ZEXNv4Module>().Start();
             var device = c.Resolve<DeviceConnection>().Device;
