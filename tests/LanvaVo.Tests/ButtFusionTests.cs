@@ -24,29 +24,14 @@ namespace LanvaVo.Tests
     {
         static readonly DateTime Day = new DateTime(2026, 3, 4, 10, 20, 0);
 
-        class Traceability : ITraceabilityDataBase
-        {
-            public ICollection<ITraceabilityCompound> Compounds { get; set; } = new ObservableCollection<ITraceabilityCompound>();
-            public ICollection<ITraceabilityComponent> Components { get; set; } = new ObservableCollection<ITraceabilityComponent>();
-            public ICollection<ITraceabilityManufacturer> Manufacturers { get; set; } = new ObservableCollection<ITraceabilityManufacturer>();
-            public ICollection<ITraceabilityManufacturer> CustomManufacturers { get; set; } = new ObservableCollection<ITraceabilityManufacturer>();
-        }
-
         /// <summary>
         /// Starts the module found by the brand name as MainWindow.StartModule does. The busy
         /// overlays are WPF controls Mono lacks; the file jobs never show them.
         /// </summary>
         static T Start<T>(DeviceBrand brand) where T : DeviceBase
         {
-            var c = new UnityContainer();
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(c));
-            c.RegisterInstance(new AccessControl());
-            c.RegisterInstance(new DeviceConnection());
+            var c = TestContainer.Create();
             c.RegisterInstance<BusyService>(null);
-            c.RegisterInstance<ITraceabilityDataBase>(new Traceability());
-            c.RegisterInstance<IDateTimeParser>(new DateTimeParser(new string[0], new string[0]));
-            c.RegisterInstance<IEventAggregator>(new EventAggregator());
-            c.RegisterType<ZgrzewyFileTools>(new ContainerControlledLifetimeManager());
 
             var module = typeof(DeviceBase).Assembly.GetType("LanvaVo.Device." + brand + "Module");
             ((Castle.Core.IStartable)c.Resolve(module)).Start();

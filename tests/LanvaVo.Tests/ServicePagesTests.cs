@@ -206,7 +206,7 @@ namespace LanvaVo.Tests
         [Fact]
         public void TheUsbToolComesAndGoesWithTheConnectionOfADeviceTheFirmwareIsFor()
         {
-            var c = Container();
+            var c = TestContainer.Create();
             var service = Service();
             service.Tools = new List<ProgrammerTool> { new AspProgrammer { Name = "USBasp" } };
             c.RegisterInstance(service);
@@ -244,27 +244,6 @@ namespace LanvaVo.Tests
             }
         }
 
-        class NoTraceability : ITraceabilityDataBase
-        {
-            public ICollection<ITraceabilityCompound> Compounds { get; set; } = new List<ITraceabilityCompound>();
-            public ICollection<ITraceabilityComponent> Components { get; set; } = new List<ITraceabilityComponent>();
-            public ICollection<ITraceabilityManufacturer> Manufacturers { get; set; } = new List<ITraceabilityManufacturer>();
-            public ICollection<ITraceabilityManufacturer> CustomManufacturers { get; set; } = new List<ITraceabilityManufacturer>();
-        }
-
-        static IUnityContainer Container()
-        {
-            var c = new UnityContainer();
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(c));
-            c.RegisterInstance(new AccessControl());
-            c.RegisterInstance(new DeviceConnection());
-            c.RegisterInstance<ITraceabilityDataBase>(new NoTraceability());
-            c.RegisterInstance<IDateTimeParser>(new DateTimeParser(new string[0], new string[0]));
-            c.RegisterInstance<IEventAggregator>(new EventAggregator());
-            c.RegisterType<ZgrzewyFileTools>(new ContainerControlledLifetimeManager());
-            return c;
-        }
-
         /// <summary>Two languages, a Polish letter mapped to LCD code 1, one glyph for it.</summary>
         static TextsResource Texts()
         {
@@ -294,7 +273,7 @@ namespace LanvaVo.Tests
             file.Position = 0;
             var texts = (TextsResource)new XmlSerializer(typeof(TextsResource)).Deserialize(file);
 
-            var c = Container();
+            var c = TestContainer.Create();
             c.Resolve<ZEXNv4Module>().Start();
             var device = (ZEXNv4Device)c.Resolve<DeviceConnection>().Device;
             var welder = new Welder();
@@ -324,7 +303,7 @@ namespace LanvaVo.Tests
         [Fact]
         public void AZexn800IsSentOneTextImageAndNothingWhenItIsTooLarge()
         {
-            Container();
+            TestContainer.Create();
             var device = new ZEXN800Device(new DateTimeParser(new string[0], new string[0])) { TextsResource = Texts() };
             typeof(ZEXN800Device).GetMethod("ConvertTexts", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(device, null);
             var image = ((MemoryStream)typeof(ZEXN800Device).GetField("_memoryStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device)).ToArray();
@@ -357,7 +336,7 @@ namespace LanvaVo.Tests
         [InlineData("Client, Vendor ZEEN", false, "Client, Vendor ZEEN")]
         public void AModelsTemplatesOpenOnlyToTheRolesItsAccessFilterNames(string roles, bool open, string rolesAfter)
         {
-            var c = Container();
+            var c = TestContainer.Create();
             var access = c.Resolve<AccessControl>();
             access.UserData.Roles = roles;
             // Built without its constructor, which asks the back end: files come from the cache.

@@ -21,22 +21,9 @@ namespace LanvaVo.Tests
     /// </summary>
     public class ViewsTests
     {
-        class NoTraceability : ITraceabilityDataBase
-        {
-            public ICollection<ITraceabilityCompound> Compounds { get; set; } = new List<ITraceabilityCompound>();
-            public ICollection<ITraceabilityComponent> Components { get; set; } = new List<ITraceabilityComponent>();
-            public ICollection<ITraceabilityManufacturer> Manufacturers { get; set; } = new List<ITraceabilityManufacturer>();
-            public ICollection<ITraceabilityManufacturer> CustomManufacturers { get; set; } = new List<ITraceabilityManufacturer>();
-        }
-
         static DeviceBase NewDevice(string family)
         {
-            var c = new UnityContainer();
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(c));
-            c.RegisterInstance(new AccessControl());
-            c.RegisterInstance(new DeviceConnection());
-            c.RegisterInstance<ITraceabilityDataBase>(new NoTraceability());
-            c.RegisterInstance<IDateTimeParser>(new DateTimeParser(new string[0], new string[0]));
+            var c = TestContainer.Create();
             return (DeviceBase)c.Resolve(typeof(DeviceBase).Assembly.GetType("LanvaVo.Device." + family + "Device", true));
         }
 

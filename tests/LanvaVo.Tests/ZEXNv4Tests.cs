@@ -91,27 +91,6 @@ namespace LanvaVo.Tests
   ""Infotext"": { ""Line1"": ""first"", ""Line2"": ""second"" }
 }";
 
-        class Traceability : ITraceabilityDataBase
-        {
-            public ICollection<ITraceabilityCompound> Compounds { get; set; } = new List<ITraceabilityCompound>();
-            public ICollection<ITraceabilityComponent> Components { get; set; } = new List<ITraceabilityComponent>();
-            public ICollection<ITraceabilityManufacturer> Manufacturers { get; set; } = new List<ITraceabilityManufacturer>();
-            public ICollection<ITraceabilityManufacturer> CustomManufacturers { get; set; } = new List<ITraceabilityManufacturer>();
-        }
-
-        static IUnityContainer Container()
-        {
-            var c = new UnityContainer();
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(c));
-            c.RegisterInstance(new AccessControl());
-            c.RegisterInstance(new DeviceConnection());
-            c.RegisterInstance<ITraceabilityDataBase>(new Traceability());
-            c.RegisterInstance<IDateTimeParser>(new DateTimeParser(new string[0], new string[0]));
-            c.RegisterInstance<IEventAggregator>(new EventAggregator());
-            c.RegisterType<ZgrzewyFileTools>(new ContainerControlledLifetimeManager());
-            return c;
-        }
-
         /// <summary>
         /// As MainWindow.StartModule: the module builds the device and puts it on the connection.
         /// With a peer, the device's JSON channel runs over it instead of EthProtocol on the cable.
@@ -146,7 +125,7 @@ namespace LanvaVo.Tests
             var peer = new DevicePeer();
             peer.Bodies["GetDeviceSettings"] = SettingsBody;
             peer.Bodies["GetWeld"] = WeldWith();
-            var device = Start(Container(), peer);
+            var device = Start(TestContainer.Create(), peer);
             device.Execute(DeviceAction.ReadBasicParameters);
             device.RecordWelding.UsedSpace = 2;
             device.Execute(DeviceAction.DownloadWelds);
@@ -156,7 +135,7 @@ namespace LanvaVo.Tests
             device.Execute(DeviceAction.SaveWelds);
 
             // Opened through the handler the module hooks on ZgrzewyFileTools.
-            var c = Container();
+            var c = TestContainer.Create();
             var opened = Start(c, null);
             c.Resolve<ZgrzewyFileTools>().FileOpened(fileName);
             opened.WeldsFile.FileName = fileName + ".zee4";
@@ -175,7 +154,7 @@ namespace LanvaVo.Tests
         {
             var peer = new DevicePeer();
             peer.Bodies["GetDeviceSettings"] = SettingsBody;
-            var device = Start(Container(), peer);
+            var device = Start(TestContainer.Create(), peer);
 
             device.Execute(DeviceAction.ReadBasicParameters);
             Assert.Equal(DeviceModel.ZEEN_800, device.DeviceType.DeviceModel);
@@ -203,7 +182,7 @@ namespace LanvaVo.Tests
                 body.Remove("Infotext");
             }
             peer.Bodies["GetWeld"] = body.ToString();
-            var device = Start(Container(), peer);
+            var device = Start(TestContainer.Create(), peer);
             device.RecordWelding.UsedSpace = 1;
 
             device.Execute(DeviceAction.DownloadWelds);
@@ -228,7 +207,7 @@ namespace LanvaVo.Tests
         [Fact]
         public void DeviceBuiltOnlyForAFirmwareExportKeepsTheConnectedDevicesWeldParser()
         {
-            Start(Container(), null);
+            Start(TestContainer.Create(), null);
             var selector = WeldsParser.SelectParser;
 
             // As Firmware.GetTranslationsPacket does.
@@ -249,7 +228,7 @@ namespace LanvaVo.Tests
             {
                 peer.Failing.Add("GetMeasurements");
             }
-            var device = Start(Container(), peer);
+            var device = Start(TestContainer.Create(), peer);
 
             device.Execute(DeviceAction.ReadMeasurements);
 
@@ -270,7 +249,7 @@ namespace LanvaVo.Tests
                 { ""Count"": 2, ""FirstTimePoint"": ""2024-02-01T00:00:00"", ""LastTimePoint"": ""2024-02-02T00:00:00"" } ] },
                 ""OutputVoltage"": " + empty + @", ""OutputCurrent"": " + empty + @", ""TempTransformer"": " + empty + @",
                 ""TempOutside"": " + empty + @", ""PowerOn"": " + empty + " }";
-            var device = Start(Container(), peer);
+            var device = Start(TestContainer.Create(), peer);
 
             device.Execute(DeviceAction.ReadLog);
 

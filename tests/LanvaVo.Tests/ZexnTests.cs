@@ -25,27 +25,6 @@ namespace LanvaVo.Tests
     {
         static readonly DateTime Day = new DateTime(2026, 3, 4, 10, 20, 30);
 
-        class Traceability : ITraceabilityDataBase
-        {
-            public ICollection<ITraceabilityCompound> Compounds { get; set; } = new ObservableCollection<ITraceabilityCompound>();
-            public ICollection<ITraceabilityComponent> Components { get; set; } = new ObservableCollection<ITraceabilityComponent>();
-            public ICollection<ITraceabilityManufacturer> Manufacturers { get; set; } = new ObservableCollection<ITraceabilityManufacturer>();
-            public ICollection<ITraceabilityManufacturer> CustomManufacturers { get; set; } = new ObservableCollection<ITraceabilityManufacturer>();
-        }
-
-        static IUnityContainer Container()
-        {
-            var c = new UnityContainer();
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(c));
-            c.RegisterInstance(new AccessControl());
-            c.RegisterInstance(new DeviceConnection());
-            c.RegisterInstance<ITraceabilityDataBase>(new Traceability());
-            c.RegisterInstance<IDateTimeParser>(new DateTimeParser(new string[0], new string[0]));
-            c.RegisterInstance<IEventAggregator>(new EventAggregator());
-            c.RegisterType<ZgrzewyFileTools>(new ContainerControlledLifetimeManager());
-            return c;
-        }
-
         /// <summary>
         /// As MainWindow.OpenFile: the brand's module started, the file handed on as PublishFileOpen
         /// does. (ZgrzewyFileTools.SetFileName itself cannot run under Mono: its Dispatcher.Invoke(Action)
@@ -200,7 +179,7 @@ namespace LanvaVo.Tests
         [Fact]
         public void Zexn800_WeldFile_SavedAndOpenedAgain_Unchanged()
         {
-            var c = Container();
+            var c = TestContainer.Create();
             var first = Open<Z800>(c, Nzg800(2, true, false, 1, 2, 3));
             var saved = Save(first.SaveToFile);
             var again = Open<Z800>(c, saved);
@@ -234,7 +213,7 @@ namespace LanvaVo.Tests
         [InlineData(2, false, false)]
         public void Zexn800_Set_FlagsKeepTheirIds(byte gps, bool powerSourceMessage, bool alignerMessage)
         {
-            var c = Container();
+            var c = TestContainer.Create();
             var dev = Open<Z800>(c, Nzg800(gps, powerSourceMessage, alignerMessage, 1));
             var saved = Save(dev.SaveToFile);
             SerializableStruct set, working;
@@ -303,7 +282,7 @@ namespace LanvaVo.Tests
         [Fact]
         public void Zexn4000_WeldFile_SavedAndOpenedAgain_Unchanged()
         {
-            var c = Container();
+            var c = TestContainer.Create();
             var error = new[] { new WeldError { Stage = (ProcessStage)3, Error = (ProcessError)12 }, new WeldError { Stage = (ProcessStage)4, Error = (ProcessError)7 } };
             var first = Open<Z4000>(c, Nzg4000(Weld4000(1), Weld4000(2, error), Weld4000(3)));
             var saved = Save(first.SaveToFile);
@@ -351,7 +330,7 @@ namespace LanvaVo.Tests
             var bin = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             File.WriteAllBytes(bin, dump.ToArray());
 
-            var dev = Start<Z4000>(Container(), DeviceBrand.ZEXN4000);
+            var dev = Start<Z4000>(TestContainer.Create(), DeviceBrand.ZEXN4000);
             LoadWelds(dev, bin, bin);
 
             Assert.Equal(new[] { 1, 2 }, dev.WeldList.Cast<dynamic>().Select(w => (int)w.Number));
