@@ -62,6 +62,23 @@ namespace LanvaVo.Tests
             Assert.Equal(new[] { "en", "pl" }, ReportsFactory.GetAvalilableReportCultures(brand, model, new Version(version)).Select(c => c.Name).OrderBy(n => n));
         }
 
+        /// <summary>
+        /// The report number and its year are kept under the RegistryPath setting (its default key): the first read
+        /// stores the default, later reads give what was set.
+        /// </summary>
+        [Fact]
+        public void ReportNumberIsKeptInTheRegistry()
+        {
+            var registry = new RegistryPropertyService();
+            var name = "NumerRaportu" + Guid.NewGuid().ToString("N");
+
+            Assert.Equal(2020, registry.GetValue(name, 2020));
+            Assert.Equal(2020, registry.GetValue(name, 0));
+            registry.SetValue(name, 8);
+            Assert.Equal(8, registry.GetValue(name, 0));
+            Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Torlenia\LanvaVo", true).DeleteValue(name);
+        }
+
         private static string Data(string name, [CallerFilePath] string source = "") =>
             Path.Combine(Path.GetDirectoryName(source), "Data", "Bascom", name);
     }
