@@ -7,11 +7,8 @@ using System.Threading;
 using System.Xml;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
-using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
-using Prism.Events;
 using Xunit;
 
 namespace LanvaVo.Tests
@@ -34,26 +31,18 @@ namespace LanvaVo.Tests
 
         public void Dispose() => Thread.CurrentThread.CurrentCulture = _culture;
 
-        private static string Data(string name, [CallerFilePath] string source = "") =>
+        internal static string Data(string name, [CallerFilePath] string source = "") =>
             Path.Combine(Path.GetDirectoryName(source), "Data", "Bascom", name);
 
         /// <summary>
-        /// Starts the brand module as MainWindow.StartModule does on connect and opens the file
-        /// through the handler the module hooks on ZgrzewyFileTools.
+        /// Starts the brand module on connect and opens the file through the handler the module
+        /// hooks on ZgrzewyFileTools.
         /// </summary>
-        private static BascomDevice Open(string file)
+        internal static BascomDevice Open(string file)
         {
-            var container = new UnityContainer();
-            container.RegisterInstance(new DeviceConnection());
-            container.RegisterInstance(new ZgrzewyFileTools());
-            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            var container = TestContainer.Create();
             container.RegisterInstance(Parser);
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
-
-            // The module is found by the brand's name, as MainWindow.StartModule finds it.
-            var module = typeof(DeviceBase).Assembly.GetType("LanvaVo.Device." + DeviceBrand.BASCOM + "Module");
-            ((Castle.Core.IStartable)container.Resolve(module)).Start();
-            var dev = (BascomDevice)container.Resolve<DeviceConnection>().Device;
+            var dev = (BascomDevice)container.Start(DeviceBrand.BASCOM);
             if (file != null)
                 container.Resolve<ZgrzewyFileTools>().FileOpened(file);
             return dev;

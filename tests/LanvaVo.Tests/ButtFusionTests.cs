@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -7,10 +6,8 @@ using System.Reflection;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
-using LanvaVo.Tools.Parsers;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
-using Prism.Events;
 using Xunit;
 
 namespace LanvaVo.Tests
@@ -25,17 +22,13 @@ namespace LanvaVo.Tests
         static readonly DateTime Day = new DateTime(2026, 3, 4, 10, 20, 0);
 
         /// <summary>
-        /// Starts the module found by the brand name as MainWindow.StartModule does. The busy
-        /// overlays are WPF controls Mono lacks; the file jobs never show them.
+        /// The busy overlays are WPF controls Mono lacks; the file jobs never show them.
         /// </summary>
         static T Start<T>(DeviceBrand brand) where T : DeviceBase
         {
             var c = TestContainer.Create();
             c.RegisterInstance<BusyService>(null);
-
-            var module = typeof(DeviceBase).Assembly.GetType("LanvaVo.Device." + brand + "Module");
-            ((Castle.Core.IStartable)c.Resolve(module)).Start();
-            return (T)c.Resolve<DeviceConnection>().Device;
+            return (T)c.Start(brand);
         }
 
         /// <summary>As ZgrzewyFileTools.SetFileName and PublishFileOpen do for a device that loads welds.</summary>

@@ -1,13 +1,9 @@
 using System;
-using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.IO;
-using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Reports;
 using LanvaVo.Services;
-using LanvaVo.Tools.Parsers;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using Prism.Events;
@@ -24,14 +20,7 @@ namespace LanvaVo.Tests
         [Fact]
         public void RowsHandedToTheReportCarryEachWeldsFields()
         {
-            var container = new UnityContainer();
-            container.RegisterInstance(new DeviceConnection());
-            container.RegisterInstance(new ZgrzewyFileTools());
-            container.RegisterInstance<IEventAggregator>(new EventAggregator());
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
-            new BASCOMModule(container, new DateTimeParser(new[] { "dd.MM.yyyy" }, new[] { "dd.MM.yyyy HH:mm:ss" })).Start();
-            var device = container.Resolve<DeviceConnection>().Device;
-            container.Resolve<ZgrzewyFileTools>().FileOpened(Data("welds.zee"));
+            var device = BascomTests.Open(BascomTests.Data("welds.zee"));
 
             var info = new WeldsRaportHeaderData { NumerRaportu = "7/2026" };
             var report = new PrintReport(ReportsFactory.GetWeldsReportPath(device.DeviceType.DeviceBrand, device.DeviceType.DeviceModel, device.SoftwareVersion, "en"));
@@ -78,8 +67,5 @@ namespace LanvaVo.Tests
             Assert.Equal(8, registry.GetValue(name, 0));
             Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Torlenia\LanvaVo", true).DeleteValue(name);
         }
-
-        private static string Data(string name, [CallerFilePath] string source = "") =>
-            Path.Combine(Path.GetDirectoryName(source), "Data", "Bascom", name);
     }
 }

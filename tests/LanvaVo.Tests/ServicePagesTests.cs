@@ -4,18 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Text;
 using System.Xml.Serialization;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Device.ZEXNv4;
 using LanvaVo.Resources;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
 using LanvaVo.View;
-using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
-using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Xunit;
 
@@ -28,7 +24,6 @@ namespace LanvaVo.Tests
     /// The programmer tools themselves never run: cmd.exe is a stand-in that echoes what it is
     /// typed and gives the tool output and exit code the test sets.
     /// </summary>
-    [Collection("ServiceLocator")]
     public class ServicePagesTests
     {
         #region Programmers
@@ -228,22 +223,6 @@ namespace LanvaVo.Tests
 
         #region Texts
 
-        class Welder : IProtocol
-        {
-            public readonly List<JObject> Requests = new List<JObject>();
-
-            public bool Send(byte[] data)
-            {
-                Requests.Add(JObject.Parse(Encoding.UTF8.GetString(data)));
-                return true;
-            }
-
-            public byte[] Read()
-            {
-                return Encoding.UTF8.GetBytes("{\"response\":{\"status\":0,\"message\":\"\"}}");
-            }
-        }
-
         /// <summary>Two languages, a Polish letter mapped to LCD code 1, one glyph for it.</summary>
         static TextsResource Texts()
         {
@@ -273,11 +252,8 @@ namespace LanvaVo.Tests
             file.Position = 0;
             var texts = (TextsResource)new XmlSerializer(typeof(TextsResource)).Deserialize(file);
 
-            var c = TestContainer.Create();
-            c.Resolve<ZEXNv4Module>().Start();
-            var device = (ZEXNv4Device)c.Resolve<DeviceConnection>().Device;
-            var welder = new Welder();
-            typeof(ZEXNv4Device).GetField("communication", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(device, new JsonCommunication(welder));
+            var welder = new ZEXNv4Tests.DevicePeer();
+            var device = ZEXNv4Tests.Start(TestContainer.Create(), welder);
             var progress = new List<int>();
 
             // As TekstyPage.Send.
@@ -346,8 +322,7 @@ namespace LanvaVo.Tests
             var templates = new DeviceConfigTemplates();
             File.Delete(cache);
 
-            c.Resolve<ZEXNv4Module>().Start();
-            var device = c.Resolve<DeviceConnection>().Device;
+            var device = c.Start(DeviceBrand.ZEXNv4);
             device.DeviceType.DeviceModel = DeviceModel.ZEEN_800;
             device.Initialized = true;
 

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using LanvaVo.Device;
+using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
 using Microsoft.Practices.ServiceLocation;
@@ -32,6 +34,17 @@ namespace LanvaVo.Tests
             c.RegisterInstance<IEventAggregator>(new EventAggregator());
             c.RegisterType<ZgrzewyFileTools>(new ContainerControlledLifetimeManager());
             return c;
+        }
+
+        /// <summary>
+        /// Starts the module found by the brand's name, as MainWindow.StartModule does on connect,
+        /// and gives the device it puts on the connection.
+        /// </summary>
+        internal static DeviceBase Start(this IUnityContainer c, DeviceBrand brand)
+        {
+            var module = typeof(DeviceBase).Assembly.GetType("LanvaVo.Device." + brand + "Module");
+            ((Castle.Core.IStartable)c.Resolve(module)).Start();
+            return c.Resolve<DeviceConnection>().Device;
         }
     }
 }

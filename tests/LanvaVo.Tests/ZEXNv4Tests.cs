@@ -8,11 +8,9 @@ using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Device.ZEXNv4;
 using LanvaVo.Services;
-using LanvaVo.Tools.Parsers;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using Newtonsoft.Json.Linq;
-using Prism.Events;
 using Xunit;
 
 namespace LanvaVo.Tests
@@ -27,7 +25,7 @@ namespace LanvaVo.Tests
         /// Device end of the JSON channel: keeps every request and answers it with the body set
         /// for its endpoint; an endpoint listed in Failing gets a non-success status.
         /// </summary>
-        class DevicePeer : IProtocol
+        internal class DevicePeer : IProtocol
         {
             public readonly Dictionary<string, string> Bodies = new Dictionary<string, string>();
             public readonly HashSet<string> Failing = new HashSet<string>();
@@ -95,10 +93,9 @@ namespace LanvaVo.Tests
         /// As MainWindow.StartModule: the module builds the device and puts it on the connection.
         /// With a peer, the device's JSON channel runs over it instead of EthProtocol on the cable.
         /// </summary>
-        static ZEXNv4Device Start(IUnityContainer c, DevicePeer peer)
+        internal static ZEXNv4Device Start(IUnityContainer c, DevicePeer peer)
         {
-            c.Resolve<ZEXNv4Module>().Start();
-            var device = (ZEXNv4Device)c.Resolve<DeviceConnection>().Device;
+            var device = (ZEXNv4Device)c.Start(DeviceBrand.ZEXNv4);
             if (peer != null)
             {
                 typeof(ZEXNv4Device).GetField("communication", BindingFlags.NonPublic | BindingFlags.Instance)

@@ -1,16 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using LanvaVo;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
-using LanvaVo.Tools.Parsers;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
-using Prism.Events;
 using Xunit;
 using Z800 = LanvaVo.Device.ZEXN800Device;
 using Z4000 = LanvaVo.Device.ZEXN4000Device;
@@ -35,19 +31,12 @@ namespace LanvaVo.Tests
             SerializableStruct data;
             using (var fs = File.OpenRead(path))
                 data = BinarySerializer.Deserialize(fs);
-            var dev = Start<T>(c, (DeviceBrand)data.GetData<SerializableStruct>(1).GetData<byte>(8));
+            var dev = (T)c.Start((DeviceBrand)data.GetData<SerializableStruct>(1).GetData<byte>(8));
             if (dev.CanExecute(DeviceAction.LoadWelds))
                 LoadWelds(dev, path, data);
             else
                 c.Resolve<ZgrzewyFileTools>().FileOpened(data);
             return dev;
-        }
-
-        static T Start<T>(IUnityContainer c, DeviceBrand brand) where T : DeviceBase
-        {
-            var module = typeof(T).Assembly.GetType("LanvaVo.Device." + brand + "Module");
-            ((Castle.Core.IStartable)c.Resolve(module)).Start();
-            return (T)c.Resolve<DeviceConnection>().Device;
         }
 
         static void LoadWelds(DeviceBase dev, string path, object data)
@@ -330,7 +319,7 @@ namespace LanvaVo.Tests
             var bin = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             File.WriteAllBytes(bin, dump.ToArray());
 
-            var dev = Start<Z4000>(TestContainer.Create(), DeviceBrand.ZEXN4000);
+            var dev = (Z4000)TestContainer.Create().Start(DeviceBrand.ZEXN4000);
             LoadWelds(dev, bin, bin);
 
             Assert.Equal(new[] { 1, 2 }, dev.WeldList.Cast<dynamic>().Select(w => (int)w.Number));
