@@ -76,18 +76,9 @@ namespace LanvaVo.Tests
 
             Assert.Equal("Zgrzew", s["PL"]);
             Assert.Equal("Welding", s["EN"]);
-            Assert.Equal(new[] { "PL", "EN" }, s.Languages.Select(l => l.LangName).ToArray());
-        }
-
-        [Fact]
-        public void ResourceString_ReadOfMissingLanguageAddsEmptyEntry()
-        {
-            var s = new UIResourceString();
-            s["PL"] = "Tekst";
-
+            // Reading a missing language adds an empty entry.
             Assert.Null(s["DE"]);
-            Assert.Equal(2, s.Languages.Count);
-            Assert.Equal("Tekst", s["PL"]);
+            Assert.Equal(new[] { "PL", "EN", "DE" }, s.Languages.Select(l => l.LangName).ToArray());
         }
     }
 }

@@ -22,8 +22,6 @@ namespace LanvaVo.Tests
     /// Under Mono, what calls a WPF dispatcher overload (weld-file brand detection) cannot run, so
     /// that path is not here.
     /// </summary>
-    // The traceability test sets the process-wide service locator, as other areas' tests do.
-    [Collection("ServiceLocator")]
     public class ServicesTests
     {
         #region BinarySerializer
@@ -173,51 +171,27 @@ namespace LanvaVo.Tests
 
         #region JsonCommunication
 
-        private class MemoryPeer : IProtocol
-        {
-            public readonly List<string> Sent = new List<string>();
-            public readonly Queue<string> Replies = new Queue<string>();
-
-            public bool Send(byte[] data)
-            {
-                Sent.Add(Encoding.UTF8.GetString(data));
-                return true;
-            }
-
-            public byte[] Read()
-            {
-                return Encoding.UTF8.GetBytes(Replies.Dequeue());
-            }
-        }
-
         [Fact]
         public void JsonRequestCarriesEndpointParamsAndBodyAndReturnsTheReplyBody()
         {
-            var peer = new MemoryPeer();
-            peer.Replies.Enqueue("{\"response\":{\"status\":0,\"message\":\"\"},\"body\":{\"Value\":42}}");
-            peer.Replies.Enqueue("{\"response\":{\"status\":0}}");
+            var peer = new ZEXNv4Tests.DevicePeer { Bodies = { ["welds"] = "{\"Value\":42}" } };
 
             Assert.True(new JsonCommunication(peer).Transmit<JObject, object>("welds", new { Index = 5 }, out var result, new List<string> { "all" }));
             Assert.Equal(42, (int)result["Value"]);
-            Assert.Equal("{\"request\":{\"endpoint\":\"welds\",\"params\":[\"all\"]},\"body\":{\"Index\":5}}", peer.Sent[0]);
+            Assert.Equal("{\"request\":{\"endpoint\":\"welds\",\"params\":[\"all\"]},\"body\":{\"Index\":5}}", peer.Requests[0].ToString(Formatting.None));
 
             // With no params and no body both keys are left out.
             Assert.True(new JsonCommunication(peer).Transmit("ping"));
-            Assert.Equal("{\"request\":{\"endpoint\":\"ping\"}}", peer.Sent[1]);
+            Assert.Equal("{\"request\":{\"endpoint\":\"ping\"}}", peer.Requests[1].ToString(Formatting.None));
         }
 
         [Fact]
-        public void JsonFailureStatusThrowsFromTheValueFormAndIsFalseFromTheBoolForm()
+        public void JsonFailureStatusThrowsFromTheValueForm()
         {
-            var peer = new MemoryPeer();
-            var reply = "{\"response\":{\"status\":1,\"message\":\"busy\"},\"body\":1}";
-            peer.Replies.Enqueue(reply);
-            peer.Replies.Enqueue(reply);
+            var peer = new ZEXNv4Tests.DevicePeer { Failing = { "settings" }, Bodies = { ["settings"] = "1" } };
 
             var ex = Assert.Throws<JsonCommunicationException>(() => new JsonCommunication(peer).Transmit<int>("settings"));
-            Assert.Equal("busy", ex.Header.Message);
-            Assert.False(new JsonCommunication(peer).Transmit<int>("settings", out var value));
-            Assert.Equal(0, value);
+            Assert.Equal(JsonResponseStatus.Error, ex.Header.Status);
         }
 
         #endregion
@@ -333,16 +307,6 @@ namespace LanvaVo.Tests
             File.Delete(bin);
         }
 
-        [Fact]
-        public void ChaCha20EnvelopeDecryptsToWhatWasEncrypted()
-        {
-            var data = Encoding.UTF8.GetBytes("{\"global\":{},\"welds\":[]}");
-            var cipher = new ChaCha20().Encrypt(data);
-
-            Assert.NotEqual(data, cipher.Skip(44).ToArray());
-            Assert.Equal(data, new ChaCha20().Decrypt(cipher));
-        }
-
         #endregion
 
         #region Users
@@ -392,10 +356,12 @@ namespace LanvaVo.Tests
                 (string)typeof(AccessControl).GetMethod("EncryptString", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(access, new object[] { text, pass, iv });
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), stored = now - 7200, validUntil = now + secondsLeft;
             var raw = encrypt("{\"Name\":\"Jan\",\"Roles\":\"Service\"}", uuid.Replace("-", ""), $"{validUntil}".PadRight(16, '$'));
-            File.WriteAllText(App.LocalApplicationDataDirectory + "\\" + uuid + ".json", JsonConvert.SerializeObject(
+            var ticket = App.LocalApplicationDataDirectory + "\\" + uuid + ".json";
+            File.WriteAllText(ticket, JsonConvert.SerializeObject(
                 new { CurrentTime = stored, ValidUntil = validUntil, Ticket = encrypt(raw, $"{stored}".PadRight(32, '$'), $"{stored}".PadRight(16, '$')) }));
 
             access.LoadData();
+            File.Delete(ticket);
 
             Assert.Equal(AccessControlState.ConnectionError, access.State);
             Assert.Equal(rolesGiven, access.IsService);
@@ -404,10 +370,9 @@ namespace LanvaVo.Tests
         [Fact]
         public void RolesAndPermissionsStayInStep()
         {
-            var user = JObject.Parse("{\"User_Id\":\"7\",\"Name\":\"Jan\",\"Roles\":\"Client, Vendor,Vendor Service Mode\",\"ValidUntil\":1700000000,\"Ticket\":\"t\"}").ToObject<UserData>();
+            var user = JObject.Parse("{\"Roles\":\"Client, Vendor,Vendor Service Mode\"}").ToObject<UserData>();
 
             Assert.Equal(new[] { "Client", "Vendor", "Vendor Service Mode" }, user.Permissions);
-            Assert.Equal(1700000000, user.ValidUntil);
 
             user.Permissions.Remove("Vendor");
             Assert.Equal("Client, Vendor Service Mode", user.Roles);

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
 using LanvaVo.View.FileOpen;
-using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using Xunit;
 
