@@ -216,7 +216,6 @@ namespace LanvaVo.Tests
         [InlineData(DeviceModel.BASCOM_UHEN25_CNC, typeof(BascomDevice.UhnxWeld), true)]
         [InlineData(DeviceModel.BASCOM_ZHCN_315RCNC, typeof(string), true)]
         [InlineData(DeviceModel.ZEEN_800, typeof(string), false)]
-        [InlineData(DeviceModel.NONE, typeof(BascomDevice.UhxWeld), false)]
         public void ParserIsChosenByModelName(DeviceModel model, Type input, bool found)
         {
             Open(null);

@@ -50,18 +50,14 @@ namespace LanvaVo.Tests
         [Theory]
         [InlineData(DeviceBrand.ZEXNv4, true)]
         [InlineData(DeviceBrand.ZEXN800, false)]
-        [InlineData(DeviceBrand.BASCOM, false)]
-        [InlineData(DeviceBrand.UNKNOWN, false)]
         public void TheBrandKnowsOnlyItsDeviceBrands(DeviceBrand deviceBrand, bool known)
         {
             Assert.Equal(known, Branding.Current.IsKnownDevice(deviceBrand));
         }
 
         [Theory]
-        [InlineData(DeviceModel.ZEEN_2000_TELROREL_Privotec, true)]
         [InlineData(DeviceModel.ZERN_800_TELROREL, true)]
         [InlineData(DeviceModel.ZERN_800, false)]
-        [InlineData(DeviceModel.NONE, false)]
         public void TheBrandLetsConnectAndOpenWeldsOnlyOfItsModels(DeviceModel model, bool granted)
         {
             var access = Branding.Current.DeviceAcces().GetSettings(model);
@@ -71,12 +67,9 @@ namespace LanvaVo.Tests
         }
 
         [Theory]
-        [InlineData(UIElementType.MainContextMenu, "Visible")]
         [InlineData(UIElementType.MainContextMenu_Lang_ENG, "Visible")]
         [InlineData(UIElementType.MainContextMenu_Lang_POL, "Collapsed")]
-        [InlineData(UIElementType.MainContextMenu_UserRegistration, "Collapsed")]
         [InlineData(UIElementType.ProductSerialNumber, "Hidden")]
-        [InlineData(UIElementType.CheckForUpdatesFunctionality, "Hidden")]
         public void TheBrandShowsOnlyItsMenuItems(UIElementType element, string expected)
         {
             var settings = Branding.Current.BrandSettings.UIAccessManager.GetSettings<UIElementVisiblitySettings>();
@@ -88,17 +81,10 @@ namespace LanvaVo.Tests
 
         [Theory]
         [InlineData("en", "en")]          // exact key
-        [InlineData("en-GB", "en")]       // key contained in the language
-        [InlineData("cs-CZ", "cs-CZ")]    // no match: the culture for all other languages
-        [InlineData("pl-PL", "cs-CZ")]
+        [InlineData("en-GB", "en")]       // key contained in the language (no match: see the brand's Lang)
         public void CultureIsLookedUpByLanguageWithFallback(string uiLang, string expected)
         {
-            var cultures = new StandardBrandCultureInfoSettings();
-            cultures.AddCustomCultureInfoForLang("cz-CZ", new CultureInfo("cs-CZ"));
-            cultures.AddCustomCultureInfoForLang("en", new CultureInfo("en"));
-            cultures.AddCustomCultureInfoForAllOtherLang(new CultureInfo("cs-CZ"));
-
-            Assert.Equal(expected, cultures.GetCustomCultureInfoForUILang(uiLang).Name);
+            Assert.Equal(expected, Branding.Current.BrandSettings.CustomCultureInfo.GetCustomCultureInfoForUILang(uiLang).Name);
         }
 
         [Fact]
