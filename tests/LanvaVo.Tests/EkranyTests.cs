@@ -41,7 +41,7 @@ namespace LanvaVo.Tests
         {
             UIElement element = Create(kind);
             element.ID = 0x1234;
-            element.Size = new Ekranyv2.Helper.Rect(5, 6, 30, 40);
+            element.Size = new Ekranyv2.Helper.Rect { X = 5, Y = 6, Width = 30, Height = 40 };
 
             var mem = new MemoryStream();
             element.Serialize(mem);
@@ -57,7 +57,7 @@ namespace LanvaVo.Tests
         [InlineData(127, 127, 20, 8, 127, 127)]
         public void Serialize_ClampsPosition(int x, int y, int width, int height, byte expectedX, byte expectedY)
         {
-            var element = new UIRectangle { Size = new Ekranyv2.Helper.Rect(x, y, width, height) };
+            var element = new UIRectangle { Size = new Ekranyv2.Helper.Rect { X = x, Y = y, Width = width, Height = height } };
 
             var mem = new MemoryStream();
             element.Serialize(mem);

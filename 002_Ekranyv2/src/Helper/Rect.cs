@@ -13,14 +13,6 @@ namespace Ekranyv2.Helper
         public int Width { get; set; }
         public int Height { get; set; }
 
-        public Rect(int x, int y, int width, int height)
-        {
-            X = x;
-            Y = y;
-            Width = width;
-            Height = height;
-        }
-
         /// <summary>
         /// The same area as a WPF rectangle, for drawing.
         /// </summary>
