@@ -96,7 +96,6 @@ namespace LanvaVo.View
             _agregator = agr;
 
             _connection = container_.Resolve<DeviceConnection>();
-            // Bindings and the timer both read the device captured here when the page was built.
             this.DataContext = Device = _connection.Device;
 
             // System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, once
@@ -206,8 +205,7 @@ namespace LanvaVo.View
 
         public void OnActivate()
         {
-            // The page is built before any device is connected: bindings and the timer follow the
-            // device connected now.
+            // Bindings and the timer read the device connected when the page is shown.
             this.DataContext = Device = _connection.Device;
         }
 
