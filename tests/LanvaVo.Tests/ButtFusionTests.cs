@@ -1,12 +1,10 @@
 using System;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
-using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using Xunit;
 

@@ -4,9 +4,6 @@ using System.IO;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Reports;
 using LanvaVo.Services;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
-using Prism.Events;
 using Xunit;
 
 namespace LanvaVo.Tests

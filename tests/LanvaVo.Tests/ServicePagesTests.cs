@@ -12,7 +12,6 @@ using LanvaVo.Services;
 using LanvaVo.Tools.Parsers;
 using LanvaVo.View;
 using Microsoft.Practices.Unity;
-using Prism.Events;
 using Xunit;
 
 namespace LanvaVo.Tests

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
-using LanvaVo.Tools.Parsers;
 using LanvaVo.View.FileOpen;
-using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace LanvaVo.Tests

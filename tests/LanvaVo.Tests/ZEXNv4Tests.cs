@@ -8,7 +8,6 @@ using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Device.ZEXNv4;
 using LanvaVo.Services;
-using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using Newtonsoft.Json.Linq;
 using Xunit;

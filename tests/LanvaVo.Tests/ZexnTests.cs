@@ -1,11 +1,9 @@
 using System;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
-using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using Xunit;
 using Z800 = LanvaVo.Device.ZEXN800Device;
