@@ -205,10 +205,10 @@ namespace LanvaVo.Device
 
         #region ### UseComputerTime ###
         /// <summary>
-        /// This reads and writes a static, so every instance follows the same choice; switching it
-        /// on re-arms the clock at once.
+        /// This reads a static that is never changed in the shown code, so every instance follows
+        /// the computer clock.
         /// </summary>
-        public bool UseComputerTime { get => _useComputerTime; set { _useComputerTime = value; UpdateTime(); } }
+        public bool UseComputerTime { get => _useComputerTime; set => _useComputerTime = value; }
         #endregion
 
         #region ### CanEditDate ###
