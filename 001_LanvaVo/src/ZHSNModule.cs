@@ -9,6 +9,7 @@ using LanvaVo.Device;
 using Microsoft.Practices.ServiceLocation;
 using Prism.Events;
 using Media = System.Windows.Media;
+using LanvaVo.Common;
 
 namespace LanvaVo.Device
 {

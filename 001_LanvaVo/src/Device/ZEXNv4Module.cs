@@ -5,6 +5,7 @@ using LanvaVo.Device.Parameters;
 using LanvaVo.Services;
 using LanvaVo.Services.Brandings;
 using LanvaVo.Tools.Parsers;
+using Prism;
 using Prism.Events;
 using Prism.Modularity;
 using Prism.Regions;
