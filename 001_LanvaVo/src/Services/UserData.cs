@@ -7,7 +7,7 @@ namespace LanvaVo.Services
 {
     /// <summary>
     /// A user's record as the sign-in service keeps it. Roles is the ", "-joined form of Permissions;
-    /// setting either one changes the other.
+    /// setting Roles replaces Permissions.
     /// </summary>
     public class UserData : NotifyPropertyChangedBase, ICloneable
     {
@@ -63,16 +63,7 @@ namespace LanvaVo.Services
         }
 
         [JsonIgnore]
-        public List<string> Permissions
-        {
-            get => _permissions;
-            set
-            {
-                _permissions = value ?? new List<string>();
-                NotifyChanged();
-                NotifyChanged(nameof(Roles));
-            }
-        }
+        public List<string> Permissions => _permissions;
 
         public object Clone()
         {
@@ -83,7 +74,7 @@ namespace LanvaVo.Services
                 User_Id = User_Id,
                 ValidUntil = ValidUntil,
                 Ticket = Ticket,
-                Permissions = new List<string>(Permissions)
+                Roles = Roles
             };
         }
     }
