@@ -116,7 +116,7 @@ namespace LanvaVo.MVVM
                         // otherwise deviceType is null.
                         var deviceType = Type.GetType("LanvaVo.Device.{0}Module".Replace("{0}", deviceName));
                         // A known brand without a module class (e.g. a service device) is left out
-                        // of the catalog, which rejects a module with no type.
+                        // of the catalog: the module manager cannot load a module with no type.
                         if (deviceType == null) continue;
                         // DependsOn is read as a static property; a brand module without it
                         // registers with no dependencies.
