@@ -55,11 +55,9 @@ namespace LanvaVo.MVVM
             this.Container.RegisterInstance(new UsbWatcher());
             this.Container.RegisterInstance<ITraceabilityDataBase>(new TraceabilityDataBase());
             // One shared instance each, made on first use: the programmer pages and UsbProgrammer
-            // share the tool list, MainWindow activates the InfoPage module's own view, and the
-            // templates follow the connection for service users.
+            // share the tool list, and MainWindow activates the InfoPage module's own view.
             this.Container.RegisterType<ProgrammerService>(new ContainerControlledLifetimeManager());
             this.Container.RegisterType<InfoPage>(new ContainerControlledLifetimeManager());
-            this.Container.RegisterType<DeviceConfigTemplates>(new ContainerControlledLifetimeManager());
             // The shell is set as the application main window only after every service is
             // registered, so its views can resolve them.
             Application.Current.MainWindow = (Window)this.Shell;
