@@ -7,7 +7,7 @@ namespace Microsoft.Practices.Unity
     /// <summary>
     /// Dependency injection container: registrations by type, resolution by type.
     /// </summary>
-    public interface IUnityContainer : IDisposable
+    public interface IUnityContainer
     {
         IUnityContainer RegisterType(Type from, Type to, LifetimeManager lifetimeManager);
 

@@ -19,13 +19,13 @@ namespace Microsoft.Practices.Unity
 
         public IUnityContainer RegisterType(Type from, Type to, LifetimeManager lifetimeManager)
         {
-            _inner.RegisterType(from, to, null, (global::Unity.Lifetime.ITypeLifetimeManager)lifetimeManager?.CreateLifetime());
+            _inner.RegisterType(from, to, null, (global::Unity.Lifetime.ITypeLifetimeManager)lifetimeManager.CreateLifetime());
             return this;
         }
 
         public IUnityContainer RegisterInstance(Type t, object instance, LifetimeManager lifetimeManager)
         {
-            _inner.RegisterInstance(t, null, instance, (global::Unity.Lifetime.IInstanceLifetimeManager)(lifetimeManager ?? new ContainerControlledLifetimeManager()).CreateLifetime());
+            _inner.RegisterInstance(t, null, instance, (global::Unity.Lifetime.IInstanceLifetimeManager)lifetimeManager.CreateLifetime());
             return this;
         }
 
@@ -37,11 +37,6 @@ namespace Microsoft.Practices.Unity
         public IEnumerable<object> ResolveAll(Type t)
         {
             return global::Unity.UnityContainerExtensions.ResolveAll(_inner, t);
-        }
-
-        public void Dispose()
-        {
-            _inner.Dispose();
         }
     }
 }
