@@ -24,7 +24,7 @@ namespace Prism.Modularity
         public string ModuleType { get; set; }
 
         /// <summary>Names of the modules loaded before this one; null means none.</summary>
-        public Collection<string> DependsOn { get; set; } = new Collection<string>();
+        public Collection<string> DependsOn { get; set; }
 
         public InitializationMode InitializationMode { get; set; }
 

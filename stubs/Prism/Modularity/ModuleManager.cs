@@ -16,20 +16,6 @@ namespace Prism.Modularity
     }
 
     /// <summary>
-    /// Thrown when a module, or a module another depends on, is not in the catalog.
-    /// </summary>
-    public class ModuleNotFoundException : Exception
-    {
-        public ModuleNotFoundException(string moduleName)
-            : base($"Module '{moduleName}' is not in the module catalog.")
-        {
-            ModuleName = moduleName;
-        }
-
-        public string ModuleName { get; }
-    }
-
-    /// <summary>
     /// Builds each module's type through the service locator and calls <see cref="IModule.Initialize"/>
     /// once per module.
     /// </summary>
@@ -60,7 +46,7 @@ namespace Prism.Modularity
 
         private ModuleInfo FindModule(string moduleName)
         {
-            return _moduleCatalog.Modules.FirstOrDefault(m => m.ModuleName == moduleName) ?? throw new ModuleNotFoundException(moduleName);
+            return _moduleCatalog.Modules.FirstOrDefault(m => m.ModuleName == moduleName) ?? throw new InvalidOperationException($"Module '{moduleName}' is not in the module catalog.");
         }
 
         private void Load(ModuleInfo module)
@@ -68,7 +54,7 @@ namespace Prism.Modularity
             // Every module needed is looked up before any is initialised, so a missing dependency
             // leaves all of them unloaded.
             var ordered = new List<ModuleInfo>();
-            AddWithDependencies(module, ordered, new HashSet<string>());
+            AddWithDependencies(module, ordered);
             foreach (var item in ordered)
             {
                 var instance = (IModule)ServiceLocator.Current.GetInstance(Type.GetType(item.ModuleType, true));
@@ -77,14 +63,12 @@ namespace Prism.Modularity
             }
         }
 
-        private void AddWithDependencies(ModuleInfo module, List<ModuleInfo> ordered, HashSet<string> visiting)
+        private void AddWithDependencies(ModuleInfo module, List<ModuleInfo> ordered)
         {
             if (module.IsInitialized || ordered.Contains(module)) return;
-            if (!visiting.Add(module.ModuleName))
-                throw new InvalidOperationException($"Module '{module.ModuleName}' depends on itself through its dependencies.");
             foreach (var dependency in module.DependsOn ?? Enumerable.Empty<string>())
             {
-                AddWithDependencies(FindModule(dependency), ordered, visiting);
+                AddWithDependencies(FindModule(dependency), ordered);
             }
             ordered.Add(module);
         }
