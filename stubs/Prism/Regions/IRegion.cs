@@ -20,9 +20,7 @@ namespace Prism.Regions
 
         IViewsCollection ActiveViews { get; }
 
-        IRegionManager RegionManager { get; set; }
-
-        IRegionManager Add(object view);
+        void Add(object view);
 
         void Remove(object view);
 

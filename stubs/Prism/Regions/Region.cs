@@ -1,5 +1,4 @@
-// Stand-in for Prism 6 (Prism.Regions): regions with any number of, one, or all views active.
-using System;
+// Stand-in for Prism 6 (Prism.Regions): regions with any number of, or one, views active.
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -21,14 +20,11 @@ namespace Prism.Regions
 
         public IViewsCollection Views => _views;
 
-        public virtual IViewsCollection ActiveViews => _activeViews;
+        public IViewsCollection ActiveViews => _activeViews;
 
-        public IRegionManager RegionManager { get; set; }
-
-        public IRegionManager Add(object view)
+        public void Add(object view)
         {
             if (!_views.Contains(view)) _views.Add(view);
-            return RegionManager;
         }
 
         public void Remove(object view)
@@ -42,7 +38,7 @@ namespace Prism.Regions
             if (!_activeViews.Contains(view)) _activeViews.Add(view);
         }
 
-        public virtual void Deactivate(object view)
+        public void Deactivate(object view)
         {
             _activeViews.Remove(view);
         }
@@ -60,23 +56,6 @@ namespace Prism.Regions
                 Deactivate(active);
             }
             base.Activate(view);
-        }
-    }
-
-    /// <summary>
-    /// Region whose views are all active as long as they are in it.
-    /// </summary>
-    public class AllActiveRegion : Region
-    {
-        public override IViewsCollection ActiveViews => Views;
-
-        public override void Activate(object view)
-        {
-        }
-
-        public override void Deactivate(object view)
-        {
-            throw new InvalidOperationException("A view cannot be deactivated in a region where all views are active.");
         }
     }
 }

@@ -28,17 +28,13 @@ namespace Prism.Regions
     {
         protected RegionAdapterBase(IRegionBehaviorFactory regionBehaviorFactory)
         {
-            RegionBehaviorFactory = regionBehaviorFactory;
         }
-
-        public IRegionBehaviorFactory RegionBehaviorFactory { get; set; }
 
         public IRegion Initialize(T regionTarget, string regionName)
         {
             var region = CreateRegion();
             region.Name = regionName;
             Adapt(region, regionTarget);
-            AttachBehaviors(region, regionTarget);
             return region;
         }
 
@@ -47,17 +43,13 @@ namespace Prism.Regions
             return Initialize((T)regionTarget, regionName);
         }
 
-        protected virtual void AttachBehaviors(IRegion region, T regionTarget)
-        {
-        }
-
         protected abstract void Adapt(IRegion region, T regionTarget);
 
         protected abstract IRegion CreateRegion();
     }
 
     /// <summary>
-    /// Which adapter serves which control type; a control takes the mapping of its nearest base type.
+    /// Which adapter serves which control type.
     /// </summary>
     public class RegionAdapterMappings
     {
@@ -70,11 +62,7 @@ namespace Prism.Regions
 
         public IRegionAdapter GetMapping(Type controlType)
         {
-            for (var type = controlType; type != null; type = type.BaseType)
-            {
-                if (_mappings.TryGetValue(type, out var adapter)) return adapter;
-            }
-            throw new KeyNotFoundException($"No region adapter is registered for {controlType}.");
+            return _mappings[controlType];
         }
     }
 }

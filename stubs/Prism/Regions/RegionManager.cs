@@ -101,7 +101,7 @@ namespace Prism.Regions
         {
             if (!Regions.ContainsRegionWithName(regionName)) return;
             var region = Regions[regionName];
-            var view = region.Views.FirstOrDefault(v => v.GetType().Name == source || v.GetType().FullName == source);
+            var view = region.Views.FirstOrDefault(v => v.GetType().Name == source);
             if (view != null) region.Activate(view);
         }
 
@@ -112,7 +112,6 @@ namespace Prism.Regions
 
         private void OnRegionAdded(IRegion region)
         {
-            region.RegionManager = this;
             foreach (var registration in _registeredViews.Where(r => r.Key == region.Name).ToList())
             {
                 AddView(region, registration.Value);
