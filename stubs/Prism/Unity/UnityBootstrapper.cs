@@ -22,11 +22,18 @@ namespace Prism.Unity
 
         public void Run()
         {
-            ModuleCatalog = CreateModuleCatalog();
+            ModuleCatalog = new ModuleCatalog();
             ConfigureModuleCatalog();
-            Container = CreateContainer();
-            ConfigureContainer();
-            ConfigureServiceLocator();
+            // The container resolves itself as IUnityContainer.
+            Container = new UnityContainer();
+            Container.RegisterInstance(ModuleCatalog);
+            Container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IRegionManager, RegionManager>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IModuleManager, ModuleManager>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<RegionAdapterMappings>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IRegionBehaviorFactory, RegionBehaviorFactory>(new ContainerControlledLifetimeManager());
+            var locator = new UnityServiceLocator(Container);
+            ServiceLocator.SetLocatorProvider(() => locator);
             ConfigureRegionAdapterMappings();
             Shell = CreateShell();
             if (Shell != null)
@@ -35,39 +42,11 @@ namespace Prism.Unity
                 RegionManager.UpdateRegions();
                 InitializeShell();
             }
-            InitializeModules();
-        }
-
-        protected virtual IModuleCatalog CreateModuleCatalog()
-        {
-            return new ModuleCatalog();
+            Container.Resolve<IModuleManager>().Run();
         }
 
         protected virtual void ConfigureModuleCatalog()
         {
-        }
-
-        /// <summary>The container; it resolves itself as <see cref="IUnityContainer"/>.</summary>
-        protected virtual IUnityContainer CreateContainer()
-        {
-            return new UnityContainer();
-        }
-
-        protected virtual void ConfigureContainer()
-        {
-            Container.RegisterInstance(ModuleCatalog);
-            // Built here, on the thread running the bootstrapper, whose dispatcher serves UIThread subscribers.
-            Container.RegisterInstance<IEventAggregator>(new EventAggregator());
-            Container.RegisterType<IRegionManager, RegionManager>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IModuleManager, ModuleManager>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<RegionAdapterMappings>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IRegionBehaviorFactory, RegionBehaviorFactory>(new ContainerControlledLifetimeManager());
-        }
-
-        protected virtual void ConfigureServiceLocator()
-        {
-            var locator = new UnityServiceLocator(Container);
-            ServiceLocator.SetLocatorProvider(() => locator);
         }
 
         protected virtual RegionAdapterMappings ConfigureRegionAdapterMappings()
@@ -79,11 +58,6 @@ namespace Prism.Unity
 
         protected virtual void InitializeShell()
         {
-        }
-
-        protected virtual void InitializeModules()
-        {
-            Container.Resolve<IModuleManager>().Run();
         }
     }
 }
