@@ -5,29 +5,17 @@ namespace Microsoft.Maps.MapControl.WPF
 {
     public enum AnimationLevel
     {
-        None,
-        UserInput,
-        Full
+        None
     }
 
     /// <summary>
-    /// The point of an element (fractions of its width and height) placed on its location.
+    /// The point of an element placed on its location; the stand-in places nothing.
     /// </summary>
     public struct PositionOrigin
     {
-        public PositionOrigin(double x, double y)
-        {
-            X = x;
-            Y = y;
-        }
-
-        public double X { get; set; }
-
-        public double Y { get; set; }
-
         public static PositionOrigin BottomLeft
         {
-            get { return new PositionOrigin(0, 1); }
+            get { return new PositionOrigin(); }
         }
     }
 

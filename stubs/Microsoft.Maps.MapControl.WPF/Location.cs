@@ -1,24 +1,14 @@
 // Stand-in for Bing Maps WPF's Location and LocationCollection: a geographic position in degrees (altitude in metres).
 using System.Collections.ObjectModel;
-using System.Globalization;
 
 namespace Microsoft.Maps.MapControl.WPF
 {
     public class Location
     {
-        public Location()
-        {
-        }
-
-        public Location(double latitude, double longitude)
+        public Location(double latitude, double longitude, double altitude)
         {
             Latitude = latitude;
             Longitude = longitude;
-        }
-
-        public Location(double latitude, double longitude, double altitude)
-            : this(latitude, longitude)
-        {
             Altitude = altitude;
         }
 
@@ -27,11 +17,6 @@ namespace Microsoft.Maps.MapControl.WPF
         public double Longitude { get; set; }
 
         public double Altitude { get; set; }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", Latitude, Longitude, Altitude);
-        }
     }
 
     public class LocationCollection : ObservableCollection<Location>

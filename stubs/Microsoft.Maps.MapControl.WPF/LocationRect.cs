@@ -6,10 +6,6 @@ namespace Microsoft.Maps.MapControl.WPF
 {
     public class LocationRect
     {
-        public LocationRect()
-        {
-        }
-
         public LocationRect(double north, double west, double south, double east)
         {
             North = north;
