@@ -3,10 +3,6 @@ namespace Microsoft.Reporting.WinForms
 {
     public class ReportDataSource
     {
-        public ReportDataSource()
-        {
-        }
-
         public ReportDataSource(string name, object dataSourceValue)
         {
             Name = name;

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft Report Viewer's WinForms ReportViewer: holds the LocalReport and display mode; draws no report.
+// Stand-in for Microsoft Report Viewer's WinForms ReportViewer: holds the LocalReport; draws no report.
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -6,7 +6,6 @@ namespace Microsoft.Reporting.WinForms
 {
     public enum DisplayMode
     {
-        Normal,
         PrintLayout
     }
 
@@ -25,8 +24,6 @@ namespace Microsoft.Reporting.WinForms
 
         public LocalReport LocalReport { get; private set; }
 
-        public DisplayMode DisplayMode { get; private set; }
-
         /// <summary>
         /// Raised when the shown report is printed.
         /// </summary>
@@ -34,12 +31,10 @@ namespace Microsoft.Reporting.WinForms
 
         public void SetDisplayMode(DisplayMode mode)
         {
-            DisplayMode = mode;
         }
 
         public void RefreshReport()
         {
-            Invalidate();
         }
     }
 }
