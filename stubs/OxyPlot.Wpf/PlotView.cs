@@ -1,5 +1,4 @@
-// Stand-in for OxyPlot.Wpf.PlotView: holds the OxyPlot.Core model and updates it on InvalidatePlot; draws nothing.
-using System.Windows;
+// Stand-in for OxyPlot.Wpf.PlotView: holds the OxyPlot.Core model; draws nothing.
 using System.Windows.Controls;
 using OxyPlot;
 
@@ -7,23 +6,13 @@ namespace OxyPlot.Wpf
 {
     public class PlotView : Control
     {
-        public static readonly DependencyProperty ModelProperty =
-            DependencyProperty.Register(nameof(Model), typeof(PlotModel), typeof(PlotView),
-                new PropertyMetadata(null, (d, e) => ((PlotView)d).InvalidatePlot(true)));
-
-        public PlotModel Model
-        {
-            get { return (PlotModel)GetValue(ModelProperty); }
-            set { SetValue(ModelProperty, value); }
-        }
+        public PlotModel Model { get; set; }
 
         /// <summary>
-        /// Updates the model (its data too when updateData is set) and asks for a redraw.
+        /// Asks for a redraw, which draws nothing.
         /// </summary>
-        public void InvalidatePlot(bool updateData = true)
+        public void InvalidatePlot(bool updateData)
         {
-            var model = Model as IPlotModel;
-            if (model != null) model.Update(updateData);
             InvalidateVisual();
         }
     }
