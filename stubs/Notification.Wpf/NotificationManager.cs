@@ -8,7 +8,7 @@ namespace Notification.Wpf
 {
     public interface INotificationManager
     {
-        void Show(object content, string areaName = "", TimeSpan? expirationTime = null);
+        void Show(object content, string areaName, TimeSpan expirationTime);
     }
 
     public class NotificationManager : INotificationManager
@@ -18,21 +18,20 @@ namespace Notification.Wpf
         /// <summary>
         /// Without a dispatcher the application's dispatcher is used.
         /// </summary>
-        public NotificationManager(Dispatcher dispatcher = null)
+        public NotificationManager(Dispatcher dispatcher)
         {
             _dispatcher = dispatcher;
         }
 
         /// <summary>
-        /// Shows the content in the area of that name (or the first area when no name is given)
-        /// until the expiration time passes or it is closed; five seconds when no time is given.
+        /// Shows the content in the area of that name until the expiration time passes or it is closed.
         /// </summary>
-        public void Show(object content, string areaName = "", TimeSpan? expirationTime = null)
+        public void Show(object content, string areaName, TimeSpan expirationTime)
         {
-            var dispatcher = _dispatcher ?? Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
+            var dispatcher = _dispatcher ?? Application.Current.Dispatcher;
             dispatcher.BeginInvoke(new Action(() =>
             {
-                NotificationArea.Find(areaName)?.Show(content, expirationTime ?? TimeSpan.FromSeconds(5));
+                NotificationArea.Find(areaName)?.Show((NotificationContent)content, expirationTime);
             }));
         }
     }

@@ -3,11 +3,6 @@ namespace Notification.Wpf
 {
     public enum NotificationType
     {
-        None,
-        Information,
-        Success,
-        Warning,
-        Error,
-        Notification
+        Information
     }
 }
