@@ -4,8 +4,6 @@ namespace Syncfusion.UI.Xaml.Grid
     public enum AddNewRowPosition
     {
         None,
-        FixedRow,
-        Top,
-        Bottom
+        FixedRow
     }
 }

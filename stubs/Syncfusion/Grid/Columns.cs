@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 
 namespace Syncfusion.UI.Xaml.Grid
 {
-    public class Columns : ObservableCollection<GridColumn>
+    public class Columns : ObservableCollection<GridTextColumn>
     {
     }
 }

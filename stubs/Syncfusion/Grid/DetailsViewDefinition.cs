@@ -4,15 +4,11 @@ using System.Windows;
 
 namespace Syncfusion.UI.Xaml.Grid
 {
-    public class DetailsViewDefinition : ObservableCollection<ViewDefinition>
+    public class DetailsViewDefinition : ObservableCollection<TemplateViewDefinition>
     {
     }
 
-    public abstract class ViewDefinition
-    {
-    }
-
-    public class TemplateViewDefinition : ViewDefinition
+    public class TemplateViewDefinition
     {
         public DataTemplate RowTemplate { get; set; }
     }

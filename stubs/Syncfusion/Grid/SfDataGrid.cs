@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion's SfDataGrid: hands the records, columns, add-new row and row details on to a WPF DataGrid.
 using System.Collections;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -22,10 +23,6 @@ namespace Syncfusion.UI.Xaml.Grid
             DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(SfDataGrid),
                 new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-        public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(SfDataGrid),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-
         public static readonly DependencyProperty AddNewRowPositionProperty =
             DependencyProperty.Register(nameof(AddNewRowPosition), typeof(AddNewRowPosition), typeof(SfDataGrid),
                 new PropertyMetadata(AddNewRowPosition.None, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
@@ -35,7 +32,6 @@ namespace Syncfusion.UI.Xaml.Grid
                 new PropertyMetadata(null, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
 
         private DataGrid _grid;
-        private Columns _columns;
 
         public event GridCellDoubleTappedEventHandler CellDoubleTapped;
 
@@ -46,7 +42,7 @@ namespace Syncfusion.UI.Xaml.Grid
 
         public SfDataGrid()
         {
-            Columns = new Columns();
+            Columns.CollectionChanged += Columns_CollectionChanged;
             GridColumnSizer = new GridColumnSizer(this);
         }
 
@@ -68,12 +64,6 @@ namespace Syncfusion.UI.Xaml.Grid
             set { SetValue(SelectedIndexProperty, value); }
         }
 
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
-
         public AddNewRowPosition AddNewRowPosition
         {
             get { return (AddNewRowPosition)GetValue(AddNewRowPositionProperty); }
@@ -86,19 +76,9 @@ namespace Syncfusion.UI.Xaml.Grid
             set { SetValue(DetailsViewDefinitionProperty, value); }
         }
 
-        public Columns Columns
-        {
-            get { return _columns; }
-            set
-            {
-                if (_columns != null) _columns.CollectionChanged -= Columns_CollectionChanged;
-                _columns = value ?? new Columns();
-                _columns.CollectionChanged += Columns_CollectionChanged;
-                Columns_CollectionChanged(_columns, null);
-            }
-        }
+        public Columns Columns { get; } = new Columns();
 
-        public GridColumnSizer GridColumnSizer { get; private set; }
+        public GridColumnSizer GridColumnSizer { get; }
 
         public override void OnApplyTemplate()
         {
@@ -125,21 +105,14 @@ namespace Syncfusion.UI.Xaml.Grid
         }
 
         /// <summary>
-        /// The add-new row and the row details (the first template definition, shown for the
+        /// The add-new row and the row details (the first definition's template, shown for the
         /// selected row).
         /// </summary>
         private void ApplyToGrid()
         {
             if (_grid == null) return;
             _grid.CanUserAddRows = AddNewRowPosition != AddNewRowPosition.None;
-            DataTemplate details = null;
-            if (DetailsViewDefinition != null)
-                foreach (var definition in DetailsViewDefinition)
-                    if (definition is TemplateViewDefinition template)
-                    {
-                        details = template.RowTemplate;
-                        break;
-                    }
+            var details = DetailsViewDefinition?.FirstOrDefault()?.RowTemplate;
             _grid.RowDetailsTemplate = details;
             _grid.RowDetailsVisibilityMode = details == null ? DataGridRowDetailsVisibilityMode.Collapsed : DataGridRowDetailsVisibilityMode.VisibleWhenSelected;
         }
