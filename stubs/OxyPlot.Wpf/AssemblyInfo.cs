@@ -2,4 +2,3 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://oxyplot.org/wpf", "OxyPlot.Wpf")]
-[assembly: XmlnsPrefix("http://oxyplot.org/wpf", "oxy")]

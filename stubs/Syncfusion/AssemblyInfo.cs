@@ -4,4 +4,3 @@ using System.Windows.Markup;
 
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: XmlnsDefinition("http://schemas.syncfusion.com/wpf", "Syncfusion.UI.Xaml.Grid")]
-[assembly: XmlnsPrefix("http://schemas.syncfusion.com/wpf", "syncfusion")]
