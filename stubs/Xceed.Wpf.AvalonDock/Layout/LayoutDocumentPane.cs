@@ -3,14 +3,5 @@ namespace Xceed.Wpf.AvalonDock.Layout
 {
     public class LayoutDocumentPane : LayoutGroup<LayoutContent>
     {
-        public LayoutContent SelectedContent
-        {
-            get
-            {
-                foreach (var child in Children)
-                    if (child.IsSelected) return child;
-                return null;
-            }
-        }
     }
 }

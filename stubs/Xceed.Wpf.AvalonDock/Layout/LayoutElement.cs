@@ -1,23 +1,9 @@
 // Stand-in for AvalonDock's layout model: the base of every layout element, knowing its parent and root.
-using System.ComponentModel;
-
 namespace Xceed.Wpf.AvalonDock.Layout
 {
-    public abstract class LayoutElement : INotifyPropertyChanged
+    public abstract class LayoutElement
     {
-        private LayoutElement _parent;
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public LayoutElement Parent
-        {
-            get { return _parent; }
-            set
-            {
-                _parent = value;
-                RaisePropertyChanged(nameof(Parent));
-            }
-        }
+        public LayoutElement Parent { get; internal set; }
 
         public LayoutRoot Root
         {
@@ -27,11 +13,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
                 while (element.Parent != null) element = element.Parent;
                 return element as LayoutRoot;
             }
-        }
-
-        protected void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -10,22 +10,15 @@ namespace Xceed.Wpf.AvalonDock.Layout
         private LayoutPanel _rootPanel;
         private LayoutContent _activeContent;
 
-        public LayoutRoot()
-        {
-            RootPanel = new LayoutPanel();
-        }
-
-        public DockingManager Manager { get; internal set; }
+        internal DockingManager Manager { get; set; }
 
         public LayoutPanel RootPanel
         {
             get { return _rootPanel; }
             set
             {
-                if (_rootPanel != null) _rootPanel.Parent = null;
                 _rootPanel = value;
-                if (_rootPanel != null) _rootPanel.Parent = this;
-                RaisePropertyChanged(nameof(RootPanel));
+                _rootPanel.Parent = this;
                 OnLayoutChanged();
             }
         }
@@ -40,7 +33,6 @@ namespace Xceed.Wpf.AvalonDock.Layout
                 _activeContent = value;
                 if (previous != null) previous.IsActive = false;
                 if (value != null) value.IsActive = true;
-                RaisePropertyChanged(nameof(ActiveContent));
                 Manager?.OnActiveContentChanged();
             }
         }
@@ -71,11 +63,12 @@ namespace Xceed.Wpf.AvalonDock.Layout
             }
         }
 
+        /// <summary>
+        /// Content taken out of the layout is no longer active.
+        /// </summary>
         internal void OnLayoutChanged()
         {
             if (_activeContent != null && _activeContent.Root != this) ActiveContent = null;
-            foreach (var document in Descendents())
-                if (document.IsActive && document != _activeContent) ActiveContent = document;
             Manager?.OnLayoutChanged();
         }
     }
