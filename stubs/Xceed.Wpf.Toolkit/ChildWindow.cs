@@ -1,4 +1,4 @@
-// Stand-in for Xceed.Wpf.Toolkit.ChildWindow: an in-window dialog, visible while its WindowState is Open.
+// Stand-in for Xceed.Wpf.Toolkit.ChildWindow: an in-window dialog, visible between Show and Close.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,17 +14,6 @@ namespace Xceed.Wpf.Toolkit
 
         public static readonly DependencyProperty CloseButtonVisibilityProperty =
             DependencyProperty.Register(nameof(CloseButtonVisibility), typeof(Visibility), typeof(ChildWindow), new PropertyMetadata(Visibility.Visible));
-
-        public static readonly DependencyProperty IsModalProperty =
-            DependencyProperty.Register(nameof(IsModal), typeof(bool), typeof(ChildWindow),
-                new PropertyMetadata(false, (d, e) => (((ChildWindow)d).Parent as WindowContainer)?.UpdateModal()));
-
-        public static readonly DependencyProperty WindowStartupLocationProperty =
-            DependencyProperty.Register(nameof(WindowStartupLocation), typeof(WindowStartupLocation), typeof(ChildWindow), new PropertyMetadata(WindowStartupLocation.Manual));
-
-        public static readonly DependencyProperty WindowStateProperty =
-            DependencyProperty.Register(nameof(WindowState), typeof(WindowState), typeof(ChildWindow),
-                new PropertyMetadata(WindowState.Closed, (d, e) => ((ChildWindow)d).OnWindowStateChanged((WindowState)e.NewValue)));
 
         public event EventHandler Closed;
 
@@ -52,40 +41,25 @@ namespace Xceed.Wpf.Toolkit
             set { SetValue(CloseButtonVisibilityProperty, value); }
         }
 
-        public bool IsModal
-        {
-            get { return (bool)GetValue(IsModalProperty); }
-            set { SetValue(IsModalProperty, value); }
-        }
+        public bool IsModal { get; set; }
 
-        public WindowStartupLocation WindowStartupLocation
-        {
-            get { return (WindowStartupLocation)GetValue(WindowStartupLocationProperty); }
-            set { SetValue(WindowStartupLocationProperty, value); }
-        }
-
-        public WindowState WindowState
-        {
-            get { return (WindowState)GetValue(WindowStateProperty); }
-            set { SetValue(WindowStateProperty, value); }
-        }
+        public WindowStartupLocation WindowStartupLocation { get; set; }
 
         public void Show()
         {
-            WindowState = WindowState.Open;
+            Visibility = Visibility.Visible;
+            (Parent as WindowContainer)?.UpdateModal();
         }
 
+        /// <summary>
+        /// Hides the window and raises Closed; closing a closed window does nothing.
+        /// </summary>
         public void Close()
         {
-            WindowState = WindowState.Closed;
-        }
-
-        private void OnWindowStateChanged(WindowState state)
-        {
-            Visibility = state == WindowState.Open ? Visibility.Visible : Visibility.Collapsed;
+            if (Visibility != Visibility.Visible) return;
+            Visibility = Visibility.Collapsed;
             (Parent as WindowContainer)?.UpdateModal();
-            if (state == WindowState.Closed)
-                Closed?.Invoke(this, EventArgs.Empty);
+            Closed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

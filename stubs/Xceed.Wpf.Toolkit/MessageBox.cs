@@ -5,11 +5,6 @@ namespace Xceed.Wpf.Toolkit
 {
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageText)
-        {
-            return System.Windows.MessageBox.Show(messageText);
-        }
-
         public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             return System.Windows.MessageBox.Show(messageText, caption, button, icon);

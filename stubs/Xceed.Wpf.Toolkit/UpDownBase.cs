@@ -1,6 +1,5 @@
 // Stand-in for Xceed.Wpf.Toolkit's up-down controls: a value box with increase/decrease buttons raising Spinned.
 using System;
-using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -17,12 +16,6 @@ namespace Xceed.Wpf.Toolkit
 
         public static readonly RoutedEvent ValueChangedEvent =
             EventManager.RegisterRoutedEvent(nameof(ValueChanged), RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(UpDownBase<T>));
-
-        public static readonly DependencyProperty MinimumProperty =
-            DependencyProperty.Register(nameof(Minimum), typeof(T?), typeof(UpDownBase<T>), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty MaximumProperty =
-            DependencyProperty.Register(nameof(Maximum), typeof(T?), typeof(UpDownBase<T>), new PropertyMetadata(null));
 
         public static readonly DependencyProperty IncrementProperty =
             DependencyProperty.Register(nameof(Increment), typeof(T), typeof(UpDownBase<T>), new PropertyMetadata(default(T)));
@@ -47,18 +40,6 @@ namespace Xceed.Wpf.Toolkit
         {
             get { return (T?)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
-        }
-
-        public T? Minimum
-        {
-            get { return (T?)GetValue(MinimumProperty); }
-            set { SetValue(MinimumProperty, value); }
-        }
-
-        public T? Maximum
-        {
-            get { return (T?)GetValue(MaximumProperty); }
-            set { SetValue(MaximumProperty, value); }
         }
 
         public T Increment
@@ -93,17 +74,13 @@ namespace Xceed.Wpf.Toolkit
         }
 
         /// <summary>
-        /// Raises Spinned, then steps Value by Increment within Minimum and Maximum.
+        /// Raises Spinned, then steps Value by Increment.
         /// </summary>
-        protected virtual void OnSpin(SpinDirection direction)
+        private void OnSpin(SpinDirection direction)
         {
             Spinned?.Invoke(this, new SpinEventArgs(direction));
             T current = Value ?? default(T);
-            T next = direction == SpinDirection.Increase ? Add(current, Increment) : Subtract(current, Increment);
-            var comparer = Comparer<T>.Default;
-            if (Maximum.HasValue && comparer.Compare(next, Maximum.Value) > 0) next = Maximum.Value;
-            if (Minimum.HasValue && comparer.Compare(next, Minimum.Value) < 0) next = Minimum.Value;
-            Value = next;
+            Value = direction == SpinDirection.Increase ? Add(current, Increment) : Subtract(current, Increment);
         }
     }
 
@@ -131,18 +108,5 @@ namespace Xceed.Wpf.Toolkit
         protected override double Add(double a, double b) { return a + b; }
 
         protected override double Subtract(double a, double b) { return a - b; }
-    }
-
-    public class DecimalUpDown : UpDownBase<decimal>
-    {
-        static DecimalUpDown()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(DecimalUpDown), new FrameworkPropertyMetadata(typeof(DecimalUpDown)));
-            IncrementProperty.OverrideMetadata(typeof(DecimalUpDown), new PropertyMetadata(1m));
-        }
-
-        protected override decimal Add(decimal a, decimal b) { return a + b; }
-
-        protected override decimal Subtract(decimal a, decimal b) { return a - b; }
     }
 }

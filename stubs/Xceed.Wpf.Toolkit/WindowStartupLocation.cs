@@ -3,7 +3,6 @@ namespace Xceed.Wpf.Toolkit
 {
     public enum WindowStartupLocation
     {
-        Center,
-        Manual
+        Center
     }
 }

@@ -16,14 +16,8 @@ namespace Xceed.Wpf.Toolkit.Primitives
         /// </summary>
         internal void UpdateModal()
         {
-            bool modalOpen = Children.OfType<ChildWindow>().Any(w => w.IsModal && w.WindowState == WindowState.Open);
+            bool modalOpen = Children.OfType<ChildWindow>().Any(w => w.IsModal && w.Visibility == Visibility.Visible);
             Background = modalOpen ? ModalBackground : null;
-        }
-
-        protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
-        {
-            base.OnVisualChildrenChanged(visualAdded, visualRemoved);
-            UpdateModal();
         }
     }
 }
