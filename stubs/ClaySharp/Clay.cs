@@ -7,7 +7,7 @@ using System.Dynamic;
 namespace ClaySharp
 {
     /// <summary>
-    /// Members are set and read by name (<c>o.Number = 1</c>, <c>o["Number"]</c>); a member never set
+    /// Members are set by name (<c>o.Number = 1</c>) and read by name or index (<c>o["Number"]</c>); a member never set
     /// reads as null. Converting the object to an interface gives a view of it implementing that
     /// interface, whose properties read and write the same members.
     /// </summary>
@@ -30,8 +30,6 @@ namespace ClaySharp
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
-        public override IEnumerable<string> GetDynamicMemberNames() => _members.Keys;
-
         public override bool TryGetMember(GetMemberBinder binder, out object result)
         {
             result = GetMember(binder.Name);
@@ -47,12 +45,6 @@ namespace ClaySharp
         public override bool TryGetIndex(GetIndexBinder binder, object[] indexes, out object result)
         {
             result = GetMember((string)indexes[0]);
-            return true;
-        }
-
-        public override bool TrySetIndex(SetIndexBinder binder, object[] indexes, object value)
-        {
-            SetMember((string)indexes[0], value);
             return true;
         }
 
