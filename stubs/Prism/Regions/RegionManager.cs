@@ -6,7 +6,7 @@ using Microsoft.Practices.ServiceLocation;
 
 namespace Prism.Regions
 {
-    public interface IRegionCollection : IEnumerable<IRegion>
+    public interface IRegionCollection
     {
         /// <summary>The region of that name; throws <see cref="KeyNotFoundException"/> if there is none.</summary>
         IRegion this[string regionName] { get; }
