@@ -1,4 +1,4 @@
-// Stand-in for Prism 6 (Prism.Regions): regions with any number of, or one, views active.
+// Stand-in for Prism 6 (Prism.Regions): a region with at most one view active.
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -9,9 +9,9 @@ namespace Prism.Regions
     }
 
     /// <summary>
-    /// Region in which views are activated and deactivated one by one.
+    /// Region with at most one active view: activating one deactivates the others.
     /// </summary>
-    public class Region : IRegion
+    public class SingleActiveRegion : IRegion
     {
         private readonly ViewsCollection _views = new ViewsCollection();
         private readonly ViewsCollection _activeViews = new ViewsCollection();
@@ -33,29 +33,18 @@ namespace Prism.Regions
             _views.Remove(view);
         }
 
-        public virtual void Activate(object view)
+        public void Activate(object view)
         {
+            foreach (var active in _activeViews.Where(v => v != view).ToList())
+            {
+                Deactivate(active);
+            }
             if (!_activeViews.Contains(view)) _activeViews.Add(view);
         }
 
         public void Deactivate(object view)
         {
             _activeViews.Remove(view);
-        }
-    }
-
-    /// <summary>
-    /// Region with at most one active view: activating one deactivates the others.
-    /// </summary>
-    public class SingleActiveRegion : Region
-    {
-        public override void Activate(object view)
-        {
-            foreach (var active in ActiveViews.Where(v => v != view).ToList())
-            {
-                Deactivate(active);
-            }
-            base.Activate(view);
         }
     }
 }
