@@ -1,6 +1,5 @@
 // Stand-in for Syncfusion's SfDataGrid: hands the records, columns, add-new row and row details on to a WPF DataGrid.
 using System.Collections;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,15 +22,9 @@ namespace Syncfusion.UI.Xaml.Grid
             DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(SfDataGrid),
                 new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-        public static readonly DependencyProperty AddNewRowPositionProperty =
-            DependencyProperty.Register(nameof(AddNewRowPosition), typeof(AddNewRowPosition), typeof(SfDataGrid),
-                new PropertyMetadata(AddNewRowPosition.None, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
-
-        public static readonly DependencyProperty DetailsViewDefinitionProperty =
-            DependencyProperty.Register(nameof(DetailsViewDefinition), typeof(DetailsViewDefinition), typeof(SfDataGrid),
-                new PropertyMetadata(null, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
-
         private DataGrid _grid;
+        private AddNewRowPosition _addNewRowPosition;
+        private DetailsViewDefinition _detailsViewDefinition;
 
         public event GridCellDoubleTappedEventHandler CellDoubleTapped;
 
@@ -42,7 +35,6 @@ namespace Syncfusion.UI.Xaml.Grid
 
         public SfDataGrid()
         {
-            Columns.CollectionChanged += Columns_CollectionChanged;
             GridColumnSizer = new GridColumnSizer(this);
         }
 
@@ -66,42 +58,38 @@ namespace Syncfusion.UI.Xaml.Grid
 
         public AddNewRowPosition AddNewRowPosition
         {
-            get { return (AddNewRowPosition)GetValue(AddNewRowPositionProperty); }
-            set { SetValue(AddNewRowPositionProperty, value); }
+            get { return _addNewRowPosition; }
+            set
+            {
+                _addNewRowPosition = value;
+                ApplyToGrid();
+            }
         }
 
         public DetailsViewDefinition DetailsViewDefinition
         {
-            get { return (DetailsViewDefinition)GetValue(DetailsViewDefinitionProperty); }
-            set { SetValue(DetailsViewDefinitionProperty, value); }
+            get { return _detailsViewDefinition; }
+            set
+            {
+                _detailsViewDefinition = value;
+                ApplyToGrid();
+            }
         }
 
         public Columns Columns { get; } = new Columns();
 
         public GridColumnSizer GridColumnSizer { get; }
 
+        /// <summary>
+        /// The columns, all given in XAML, go to the grid of the template.
+        /// </summary>
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            if (_grid != null)
-            {
-                _grid.MouseDoubleClick -= Grid_MouseDoubleClick;
-                _grid.Columns.Clear();
-            }
-            _grid = GetTemplateChild("PART_Grid") as DataGrid;
-            if (_grid != null)
-            {
-                _grid.MouseDoubleClick += Grid_MouseDoubleClick;
-                foreach (var column in Columns) _grid.Columns.Add(column.Column);
-                ApplyToGrid();
-            }
-        }
-
-        private void Columns_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (_grid == null) return;
-            _grid.Columns.Clear();
+            _grid = (DataGrid)GetTemplateChild("PART_Grid");
+            _grid.MouseDoubleClick += Grid_MouseDoubleClick;
             foreach (var column in Columns) _grid.Columns.Add(column.Column);
+            ApplyToGrid();
         }
 
         /// <summary>
