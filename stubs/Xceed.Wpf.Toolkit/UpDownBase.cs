@@ -20,9 +20,6 @@ namespace Xceed.Wpf.Toolkit
         public static readonly DependencyProperty IncrementProperty =
             DependencyProperty.Register(nameof(Increment), typeof(T), typeof(UpDownBase<T>), new PropertyMetadata(default(T)));
 
-        private ButtonBase _increase;
-        private ButtonBase _decrease;
-
         public event EventHandler<SpinEventArgs> Spinned;
 
         public event RoutedPropertyChangedEventHandler<object> ValueChanged
@@ -55,22 +52,8 @@ namespace Xceed.Wpf.Toolkit
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            if (_increase != null) _increase.Click -= Increase_Click;
-            if (_decrease != null) _decrease.Click -= Decrease_Click;
-            _increase = GetTemplateChild("PART_IncreaseButton") as ButtonBase;
-            _decrease = GetTemplateChild("PART_DecreaseButton") as ButtonBase;
-            if (_increase != null) _increase.Click += Increase_Click;
-            if (_decrease != null) _decrease.Click += Decrease_Click;
-        }
-
-        private void Increase_Click(object sender, RoutedEventArgs e)
-        {
-            OnSpin(SpinDirection.Increase);
-        }
-
-        private void Decrease_Click(object sender, RoutedEventArgs e)
-        {
-            OnSpin(SpinDirection.Decrease);
+            ((ButtonBase)GetTemplateChild("PART_IncreaseButton")).Click += (s, e) => OnSpin(SpinDirection.Increase);
+            ((ButtonBase)GetTemplateChild("PART_DecreaseButton")).Click += (s, e) => OnSpin(SpinDirection.Decrease);
         }
 
         /// <summary>
