@@ -55,11 +55,9 @@ namespace LanvaVo.MVVM
             this.Container.RegisterInstance(new UsbWatcher());
             this.Container.RegisterInstance<ITraceabilityDataBase>(new TraceabilityDataBase());
             // One shared instance each, made on first use: the programmer pages and UsbProgrammer
-            // share the tool list, MainWindow activates the InfoPage module's own view, and the
-            // templates follow the connection for service users.
+            // share the tool list, and MainWindow activates the InfoPage module's own view.
             this.Container.RegisterType<ProgrammerService>(new ContainerControlledLifetimeManager());
             this.Container.RegisterType<InfoPage>(new ContainerControlledLifetimeManager());
-            this.Container.RegisterType<DeviceConfigTemplates>(new ContainerControlledLifetimeManager());
             // The shell is set as the application main window only after every service is
             // registered, so its views can resolve them.
             Application.Current.MainWindow = (Window)this.Shell;
@@ -116,7 +114,7 @@ namespace LanvaVo.MVVM
                         // otherwise deviceType is null.
                         var deviceType = Type.GetType("LanvaVo.Device.{0}Module".Replace("{0}", deviceName));
                         // A known brand without a module class (e.g. a service device) is left out
-                        // of the catalog, which rejects a module with no type.
+                        // of the catalog: the module manager cannot load a module with no type.
                         if (deviceType == null) continue;
                         // DependsOn is read as a static property; a brand module without it
                         // registers with no dependencies.
