@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion's SfDataGrid: hands the records, columns, add-new row and row details on to a WPF DataGrid.
 using System.Collections;
-using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -22,20 +22,9 @@ namespace Syncfusion.UI.Xaml.Grid
             DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(SfDataGrid),
                 new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-        public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(SfDataGrid),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-
-        public static readonly DependencyProperty AddNewRowPositionProperty =
-            DependencyProperty.Register(nameof(AddNewRowPosition), typeof(AddNewRowPosition), typeof(SfDataGrid),
-                new PropertyMetadata(AddNewRowPosition.None, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
-
-        public static readonly DependencyProperty DetailsViewDefinitionProperty =
-            DependencyProperty.Register(nameof(DetailsViewDefinition), typeof(DetailsViewDefinition), typeof(SfDataGrid),
-                new PropertyMetadata(null, (d, e) => ((SfDataGrid)d).ApplyToGrid()));
-
         private DataGrid _grid;
-        private Columns _columns;
+        private AddNewRowPosition _addNewRowPosition;
+        private DetailsViewDefinition _detailsViewDefinition;
 
         public event GridCellDoubleTappedEventHandler CellDoubleTapped;
 
@@ -46,7 +35,6 @@ namespace Syncfusion.UI.Xaml.Grid
 
         public SfDataGrid()
         {
-            Columns = new Columns();
             GridColumnSizer = new GridColumnSizer(this);
         }
 
@@ -68,78 +56,51 @@ namespace Syncfusion.UI.Xaml.Grid
             set { SetValue(SelectedIndexProperty, value); }
         }
 
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
-
         public AddNewRowPosition AddNewRowPosition
         {
-            get { return (AddNewRowPosition)GetValue(AddNewRowPositionProperty); }
-            set { SetValue(AddNewRowPositionProperty, value); }
-        }
-
-        public DetailsViewDefinition DetailsViewDefinition
-        {
-            get { return (DetailsViewDefinition)GetValue(DetailsViewDefinitionProperty); }
-            set { SetValue(DetailsViewDefinitionProperty, value); }
-        }
-
-        public Columns Columns
-        {
-            get { return _columns; }
+            get { return _addNewRowPosition; }
             set
             {
-                if (_columns != null) _columns.CollectionChanged -= Columns_CollectionChanged;
-                _columns = value ?? new Columns();
-                _columns.CollectionChanged += Columns_CollectionChanged;
-                Columns_CollectionChanged(_columns, null);
-            }
-        }
-
-        public GridColumnSizer GridColumnSizer { get; private set; }
-
-        public override void OnApplyTemplate()
-        {
-            base.OnApplyTemplate();
-            if (_grid != null)
-            {
-                _grid.MouseDoubleClick -= Grid_MouseDoubleClick;
-                _grid.Columns.Clear();
-            }
-            _grid = GetTemplateChild("PART_Grid") as DataGrid;
-            if (_grid != null)
-            {
-                _grid.MouseDoubleClick += Grid_MouseDoubleClick;
-                foreach (var column in Columns) _grid.Columns.Add(column.Column);
+                _addNewRowPosition = value;
                 ApplyToGrid();
             }
         }
 
-        private void Columns_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        public DetailsViewDefinition DetailsViewDefinition
         {
-            if (_grid == null) return;
-            _grid.Columns.Clear();
+            get { return _detailsViewDefinition; }
+            set
+            {
+                _detailsViewDefinition = value;
+                ApplyToGrid();
+            }
+        }
+
+        public Columns Columns { get; } = new Columns();
+
+        public GridColumnSizer GridColumnSizer { get; }
+
+        /// <summary>
+        /// The columns, all given in XAML, go to the grid of the template.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            _grid = (DataGrid)GetTemplateChild("PART_Grid");
+            _grid.MouseDoubleClick += Grid_MouseDoubleClick;
             foreach (var column in Columns) _grid.Columns.Add(column.Column);
+            ApplyToGrid();
         }
 
         /// <summary>
-        /// The add-new row and the row details (the first template definition, shown for the
+        /// The add-new row and the row details (the first definition's template, shown for the
         /// selected row).
         /// </summary>
         private void ApplyToGrid()
         {
             if (_grid == null) return;
             _grid.CanUserAddRows = AddNewRowPosition != AddNewRowPosition.None;
-            DataTemplate details = null;
-            if (DetailsViewDefinition != null)
-                foreach (var definition in DetailsViewDefinition)
-                    if (definition is TemplateViewDefinition template)
-                    {
-                        details = template.RowTemplate;
-                        break;
-                    }
+            var details = DetailsViewDefinition?.FirstOrDefault()?.RowTemplate;
             _grid.RowDetailsTemplate = details;
             _grid.RowDetailsVisibilityMode = details == null ? DataGridRowDetailsVisibilityMode.Collapsed : DataGridRowDetailsVisibilityMode.VisibleWhenSelected;
         }
