@@ -317,6 +317,8 @@ namespace LanvaVo.Tests
             // Built without its constructor, which asks the back end: files come from the cache.
             c.RegisterInstance((RemoteFunctions)FormatterServices.GetUninitializedObject(typeof(RemoteFunctions)));
             var cache = App.LocalApplicationDataDirectory + "/cache/configtemplates.json";
+            // A non-service user's LoadData (the stored-ticket test) removes the cache folder.
+            Directory.CreateDirectory(Path.GetDirectoryName(cache));
             File.WriteAllText(cache, "{'ZEEN-800 PLUS':{'Settings:AccessFilter':['Vendor ZEEN','Service'],'Standard':{},'Cold':{}}}");
             var templates = new DeviceConfigTemplates();
             File.Delete(cache);
