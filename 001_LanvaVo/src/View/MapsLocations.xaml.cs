@@ -120,7 +120,7 @@ namespace LanvaVo.View
             if (pinInfoList.Any())
             {
                 LocationRect r = new LocationRect(pinInfoList.Select(z => z.Location).ToList());
-                r = new LocationRect(r.North-0.0035, r.West-0.0035, r.South+0.0035, r.East+0.0035);
+                r = new LocationRect(r.North+0.0035, r.West-0.0035, r.South-0.0035, r.East+0.0035);
                  
                 
                 map.SetView(r);
