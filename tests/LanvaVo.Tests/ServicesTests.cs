@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 using LanvaVo.Device.Parameters;
@@ -344,7 +345,8 @@ namespace LanvaVo.Tests
         public void StoredTicketGivesTheRolesOnlyUntilItExpires(int secondsLeft, bool rolesGiven)
         {
             var container = new UnityContainer();
-            var remote = new RemoteFunctions();
+            // Built without its constructor, which asks the back end: no request leaves the machine.
+            var remote = (RemoteFunctions)FormatterServices.GetUninitializedObject(typeof(RemoteFunctions));
             var uuid = Guid.NewGuid().ToString();
             // What GetSystemUuid reads from the machine on Windows.
             typeof(RemoteFunctions).GetProperty("UserUuid").SetValue(remote, uuid);
