@@ -132,7 +132,7 @@ namespace LanvaVo.Tests
             dynamic w = dev.WeldList[0];
             Assert.Equal(new DateTime(2026, 3, 15, 10, 30, 0), (DateTime)w.Date);
             Assert.Equal("110/125", (string)w.Dn);
-            Assert.Equal(11d, (double)w.SDR);
+            Assert.Equal("11.0", (string)w.SDR);
             Assert.Equal(TimeSpan.FromMinutes(3), (TimeSpan)w.T2);
             Assert.True(((OutdoorConditions)w.OutdoorConditions).Namiot);
             Assert.Equal(21, ((Location)w.Location).Longitude.Degrees);
@@ -171,6 +171,7 @@ namespace LanvaVo.Tests
 
         [Theory]
         [InlineData("welds.uhx")]
+        [InlineData("welds.uhn")]
         [InlineData("welds.zee")]
         public void SavedToUhx_ReadsBackUnchanged(string file)
         {

@@ -39,8 +39,9 @@ namespace LanvaVo.Device
                 // empty text.
                 result.En = result.EnII != null ? string.Format("{0:F1}/{1:F1}", result.EnI, result.EnII) : string.Format("{0:F1}", result.EnI);
                 // Only the first side's diameter and wall feed the ratio. If either is missing,
-                // SDR is 0 rather than null.
-                result.SDR = result.DnI != null && result.EnI != null ? StandardDimensionalRatio.Calculate((double)result.DnI, (double)result.EnI) : 0d;
+                // SdrI is 0 rather than null. SDR is its one-decimal text, as the line parser writes it.
+                result.SdrI = result.DnI != null && result.EnI != null ? StandardDimensionalRatio.Calculate((double)result.DnI, (double)result.EnI) : 0d;
+                result.SDR = $"{result.SdrI:F1}";
                 result.Pmin = uhxWeld.Attributes("Pmin").FirstOrDefault()?.Value.ToDouble();
                 result.Pf = uhxWeld.Attributes("Pf").FirstOrDefault()?.Value.ToDouble();
                 result.PI = uhxWeld.Attributes("PI").FirstOrDefault()?.Value.ToDouble();
