@@ -160,6 +160,8 @@ namespace LanvaVo.View
         public void Initialize()
         {
             _regionManager.RegisterViewWithRegion("main", typeof(MainPage));
+            // The start page is the one shown at start, not the first page added to the region.
+            _regionManager.RequestNavigate("main", "MainPage");
             DataContext = this;
 
             // The handler is attached before any expander change can come from the binding, so the
