@@ -223,7 +223,8 @@ namespace LanvaVo.View
 				case ProgrammerMessageType.Error:
 				case ProgrammerMessageType.Log:
 				case ProgrammerMessageType.Debug:
-					Logs.Add(message);
+					// Messages come from the programming task: the bound log changes on the UI thread.
+					Dispatcher.BeginInvoke(new Action(() => Logs.Add(message)));
 					break;
 			}
 		}

@@ -381,12 +381,12 @@ namespace LanvaVo.View
                     ShowBussyWindow(message);
                     break;
                 case ProgrammerMessageType.Log:
-                    Logs.Add(message);
+                    AddLog(message);
                     break;
                 case ProgrammerMessageType.Debug:
                     // Debug messages reach the log only for administrators.
                     if (AccessControl.Current.IsAdmin)
-                        Logs.Add(message);
+                        AddLog(message);
                     break;
             }
             // The Logs instance is unchanged, so this only tells bindings to refresh.
