@@ -30,7 +30,7 @@ namespace LanvaVo.Tests
         }
 
         /// <summary>As ZgrzewyFileTools.SetFileName and PublishFileOpen do for a device that loads welds.</summary>
-        static DoczolowaDevice Open(DeviceBrand brand, string path)
+        internal static DoczolowaDevice Open(DeviceBrand brand, string path)
         {
             var dev = Start<DoczolowaDevice>(brand);
             Assert.True(dev.CanExecute(DeviceAction.LoadWelds));
@@ -41,7 +41,7 @@ namespace LanvaVo.Tests
             return dev;
         }
 
-        static Zgrzew Weld(int number)
+        internal static Zgrzew Weld(int number)
         {
             return new Zgrzew
             {
@@ -65,7 +65,7 @@ namespace LanvaVo.Tests
         }
 
         /// <summary>A weld file as the welder writes it: settings, owner, kit, then the weld records.</summary>
-        static string Nzg(DeviceBrand brand, params Zgrzew[] welds)
+        internal static string Nzg(DeviceBrand brand, params Zgrzew[] welds)
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".nzg");
             using (var fs = File.Create(path))

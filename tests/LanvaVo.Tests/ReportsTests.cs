@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Xml.Linq;
+using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Reports;
 using LanvaVo.Services;
@@ -14,15 +16,22 @@ namespace LanvaVo.Tests
     /// </summary>
     public class ReportsTests
     {
+        /// <summary>As WeldsPage.OkButton_Click: the device's template in English, the header and a row a weld.</summary>
+        static PrintReport Report(DeviceBase device, WeldsRaportHeaderData info)
+        {
+            var report = new PrintReport(ReportsFactory.GetWeldsReportPath(device.DeviceType.DeviceBrand, device.DeviceType.DeviceModel, device.SoftwareVersion, "en"));
+            report.AddDataSource("ZgrzewInfo", info);
+            report.AddDataSource("Zgrzewy", ((System.Collections.Generic.IEnumerable<dynamic>)device.WeldList).Select(z => new WeldsReportRowData(info, z, "en")).ToArray());
+            return report;
+        }
+
         [Fact]
         public void RowsHandedToTheReportCarryEachWeldsFields()
         {
             var device = BascomTests.Open(BascomTests.Data("welds.zee"));
 
             var info = new WeldsRaportHeaderData { NumerRaportu = "7/2026" };
-            var report = new PrintReport(ReportsFactory.GetWeldsReportPath(device.DeviceType.DeviceBrand, device.DeviceType.DeviceModel, device.SoftwareVersion, "en"));
-            report.AddDataSource("ZgrzewInfo", info);
-            report.AddDataSource("Zgrzewy", ((System.Collections.Generic.IEnumerable<dynamic>)device.WeldList).Select(z => new WeldsReportRowData(info, z, "en")).ToArray());
+            var report = Report(device, info);
 
             Assert.Equal("Reports/BASCOM_ZEEN/Privotec_en.rdlc", report.ReportPath);
             Assert.True(File.Exists(report.ReportPath));
@@ -35,6 +44,43 @@ namespace LanvaVo.Tests
             Assert.Equal("110\r\n125", rows[0].Dn);
             Assert.Equal("OPER.01", rows[0].Operator);
             Assert.Equal("2", rows[1].Ocena);
+        }
+
+        /// <summary>
+        /// The template copied for the family names only fields its welds have: each field of the Zgrzewy data set,
+        /// read from every row by name as the report engine reads it, gives no error.
+        /// </summary>
+        [Theory]
+        [InlineData(DeviceBrand.ZEXNv4, "Reports/ZEXNv4/Privotec_en.rdlc", "Ksztaltka")]
+        [InlineData(DeviceBrand.UHEN25, "Reports/UHEN25/Privotec_en.rdlc", "SDR")]
+        public void EveryRowFieldTheTemplateNamesReadsWithoutError(DeviceBrand brand, string path, string familyField)
+        {
+            DeviceBase device;
+            if (brand == DeviceBrand.ZEXNv4)
+            {
+                var peer = new ZEXNv4Tests.DevicePeer();
+                peer.Bodies["GetWeld"] = ZEXNv4Tests.WeldBody;
+                device = ZEXNv4Tests.Start(TestContainer.Create(), peer);
+                device.RecordWelding.UsedSpace = 2;
+                device.Execute(DeviceAction.DownloadWelds);
+            }
+            else
+                device = ButtFusionTests.Open(brand, ButtFusionTests.Nzg(brand, ButtFusionTests.Weld(2), ButtFusionTests.Weld(1)));
+
+            var report = Report(device, new WeldsRaportHeaderData());
+            var rdl = XDocument.Load(report.ReportPath).Root;
+            var fields = rdl.Descendants(rdl.Name.Namespace + "DataSet").Single(d => (string)d.Attribute("Name") == "Zgrzewy")
+                .Descendants(rdl.Name.Namespace + "DataField").Select(f => f.Value).ToList();
+            var rows = (WeldsReportRowData[])report.DataSources[1].Value;
+
+            Assert.Equal(path, report.ReportPath);
+            Assert.Contains(familyField, fields);
+            Assert.Equal(2, rows.Length);
+            Assert.DoesNotContain(fields, f => rows.Any(r =>
+            {
+                try { typeof(WeldsReportRowData).GetProperty(f).GetValue(r); return false; }
+                catch (Exception) { return true; }
+            }));
         }
 
         [Theory]

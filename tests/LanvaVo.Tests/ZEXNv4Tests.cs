@@ -78,7 +78,7 @@ namespace LanvaVo.Tests
   ""InputPower"": { ""System"": 1, ""Voltage"": { ""Min"": 90, ""Max"": 130 }, ""Frequency"": { ""Min"": 45, ""Max"": 65 } }
 }";
 
-        const string WeldBody = @"{
+        internal const string WeldBody = @"{
   ""Number"": 17, ""ExecutionDate"": ""2024-06-07T08:09:10"", ""Operator"": { ""Name"": ""OP1"" }, ""Construction"": { ""Name"": ""SITE"" },
   ""Params"": { ""DimensionI"": 110, ""DimensionII"": 90, ""Fitting"": 2, ""CentratorUsed"": true, ""Scraped"": true, ""Input"": 0 },
   ""Measurements"": { ""InputVoltage"": 230.4, ""OutputVoltage"": 39.5, ""OutputCurrent"": 20.25, ""TempOutside"": 21.5,
