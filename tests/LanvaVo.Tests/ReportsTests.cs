@@ -53,6 +53,7 @@ namespace LanvaVo.Tests
         [Theory]
         [InlineData(DeviceBrand.ZEXNv4, "Reports/ZEXNv4/Privotec_en.rdlc", "Ksztaltka")]
         [InlineData(DeviceBrand.UHEN25, "Reports/UHEN25/Privotec_en.rdlc", "SDR")]
+        [InlineData(DeviceBrand.BASCOM, "Reports/BASCOM_ZEEN/Privotec_en.rdlc", "CzasGrzania")]
         public void EveryRowFieldTheTemplateNamesReadsWithoutError(DeviceBrand brand, string path, string familyField)
         {
             DeviceBase device;
@@ -64,6 +65,8 @@ namespace LanvaVo.Tests
                 device.RecordWelding.UsedSpace = 2;
                 device.Execute(DeviceAction.DownloadWelds);
             }
+            else if (brand == DeviceBrand.BASCOM)
+                device = BascomTests.Open(BascomTests.Data("welds.zee"));
             else
                 device = ButtFusionTests.Open(brand, ButtFusionTests.Nzg(brand, ButtFusionTests.Weld(2), ButtFusionTests.Weld(1)));
 
