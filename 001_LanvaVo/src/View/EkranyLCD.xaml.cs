@@ -1,8 +1,11 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using LCDImage;
 using LanvaVo.MVVM;
 using LanvaVo.Resources;
+using LanvaVo.Services;
+using Prism.Events;
 using Prism.Modularity;
 using Prism.Regions;
 
@@ -14,14 +17,16 @@ namespace LanvaVo.View
     public partial class EkranyLCD : UserControl, IViewPage, IModule
     {
         private readonly IRegionManager _regionManager;
+        private readonly IEventAggregator _aggregator;
         private readonly LCDSource _lcd;
 
         public string Title => Lang.LCDScreens;
 
-        public EkranyLCD(IRegionManager regionManager)
+        public EkranyLCD(IRegionManager regionManager, IEventAggregator aggregator)
         {
             InitializeComponent();
             _regionManager = regionManager;
+            _aggregator = aggregator;
 
             // Each render makes a new Source bitmap, so the image is pointed at it every time.
             _lcd = new LCDSource();
@@ -32,6 +37,7 @@ namespace LanvaVo.View
         public void Initialize()
         {
             _regionManager.RegisterViewWithRegion("main", typeof(EkranyLCD));
+            _aggregator.GetEvent<AccessControlEvent>().Subscribe(AccessControlChange, true);
         }
 
         public void OnActivate()
@@ -40,6 +46,20 @@ namespace LanvaVo.View
 
         public void OnDeactivate()
         {
+        }
+
+        private void AccessControlChange(AccessControl ac)
+        {
+            // The page has no vendor role of its own: it follows service mode (the Service role or
+            // the vendor role Service Mode), under which MainWindow loads it. This module instance
+            // is not the view (the region builds its own), so the view is looked up in the region
+            // and added or removed so that it matches.
+            var visible = ac.ServiceMode;
+            var page = _regionManager.Regions["main"].Views.FirstOrDefault(v => v.GetType().Name == "EkranyLCD");
+            if (visible && page == null)
+                _regionManager.RegisterViewWithRegion("main", typeof(EkranyLCD));
+            if (!visible && page != null)
+                _regionManager.Regions["main"].Remove(page);
         }
     }
 }

@@ -16,6 +16,7 @@ using LanvaVo.Annotations;
 using LanvaVo.MVVM;
 using LanvaVo.Resources;
 using LanvaVo.Services;
+using Prism.Events;
 using Prism.Modularity;
 using Prism.Regions;
 using UIResourceManager = Ekranyv2.Helper.UIResourceManager;
@@ -39,6 +40,7 @@ namespace LanvaVo.View
 
         private readonly IUnityContainer _container;
         private readonly IRegionManager _regionManager;
+        private readonly IEventAggregator _aggregator;
         private List<SharedFileInfo> items;
         private SharedFileInfo selectedItem;
         private UIPage selectedPage;
@@ -100,12 +102,13 @@ namespace LanvaVo.View
             }
         }
 
-        public EkranyPage(IUnityContainer container, IRegionManager regionManager)
+        public EkranyPage(IUnityContainer container, IRegionManager regionManager, IEventAggregator aggregator)
         {
             InitializeComponent();
             DataContext = this;
             _container = container;
             _regionManager = regionManager;
+            _aggregator = aggregator;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -115,6 +118,7 @@ namespace LanvaVo.View
             // The module instance is the one shown in the region.
             _container.RegisterInstance(this);
             _regionManager.RegisterViewWithRegion("main", typeof(EkranyPage));
+            _aggregator.GetEvent<AccessControlEvent>().Subscribe(AccessControlChange, true);
             LoadItems();
         }
 
@@ -124,6 +128,19 @@ namespace LanvaVo.View
 
         public void OnDeactivate()
         {
+        }
+
+        private void AccessControlChange(AccessControl ac)
+        {
+            // The page has no vendor role of its own: it follows service mode (the Service role or
+            // the vendor role Service Mode), under which MainWindow loads it. The view is added or
+            // removed so that it matches.
+            var visible = ac.ServiceMode;
+            var page = _regionManager.Regions["main"].Views.FirstOrDefault(v => v.GetType().Name == "EkranyPage");
+            if (visible && page == null)
+                _regionManager.RegisterViewWithRegion("main", typeof(EkranyPage));
+            if (!visible && page != null)
+                _regionManager.Regions["main"].Remove(page);
         }
 
         private async void LoadItems()
