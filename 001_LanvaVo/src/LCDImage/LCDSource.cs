@@ -37,7 +37,7 @@ namespace LCDImage
         }
         DrawingVisual HelpVisual;
         public Size Size { get; set; }
-        double zoom;
+        double zoom = 1;
         public delegate void onrender(LCDSource lcd);
         public delegate void onselectedelement(FrameworkElement element);
         public event onrender Rendering;
