@@ -1,4 +1,5 @@
-// Stand-in for PresentationFramework under Mono (tests only): the base of LanvaVo.App, whose static data folder the services read.
+// Stand-in for PresentationFramework under Mono (tests only): the base of LanvaVo.App, whose static data folder the services read,
+// and the base and grid of TekstyPage, whose opened texts the firmware update file carries.
 namespace System.Windows
 {
     public class StartupEventArgs : EventArgs { }
@@ -6,5 +7,20 @@ namespace System.Windows
     public class Application
     {
         protected virtual void OnStartup(StartupEventArgs e) { }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public class UserControl { }
+
+    public class DataGrid { }
+}
+
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector
+    {
+        void Connect(int connectionId, object target);
     }
 }

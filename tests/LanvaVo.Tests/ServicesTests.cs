@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Device.ZEXNv4;
 using LanvaVo.Services;
+using LanvaVo.View;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
 using Newtonsoft.Json;
@@ -267,6 +268,40 @@ namespace LanvaVo.Tests
             Assert.Equal(8 + 256, size);
             Assert.Equal(new byte[] { 4, 2, 1, 9, 54, 0, 0, 0 }, image.Take(8).ToArray());
             Assert.Equal(firmware.Flash.Data.Skip(0x4000), image.Skip(8));
+        }
+
+        [Fact]
+        public async Task ZexnV4FirmwareFileWithTheOpenedTextsCarriesThemAfterTheFirmware()
+        {
+            TestContainer.Create();
+            // The texts page is a WPF control: made without its constructor, holding the texts a user opened.
+            var page = (TekstyPage)FormatterServices.GetUninitializedObject(typeof(TekstyPage));
+            var text = new LangItem { ID = 5 };
+            text["PL"] = "Zgrzewanie";
+            text["EN"] = "Welding";
+            page.Texts = new TextsResource { Languages = { "PL", "EN" }, Texts = { text } };
+            typeof(TekstyPage).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, page);
+            var firmware = new Firmware { DeviceBrand = DeviceBrand.ZEXNv4, IncludeOpenedTexts = true };
+
+            var stream = new MemoryStream();
+            await firmware.SaveAsync(stream);
+            var plain = new MemoryStream(new ChaCha20().Decrypt(stream.ToArray()));
+
+            // Two items: the firmware, then the translations (type 2).
+            var table = plain.ReadBuff(2 + 10 * 12);
+            plain.ReadUint32();
+            Assert.Equal(2, table[0]);
+            Assert.Equal(2, BitConverter.ToInt32(table, 14));
+            plain.ReadBuff(BitConverter.ToInt32(table, 6));
+            var packet = plain.ReadBuff(BitConverter.ToInt32(table, 18));
+            Assert.Equal(plain.Length, plain.Position);
+            Assert.Equal(StmCRC32Of(packet), BitConverter.ToUInt32(table, 22));
+
+            // A language count and each language's length, then each language's texts as JSON.
+            int pl = BitConverter.ToInt32(packet, 4), en = BitConverter.ToInt32(packet, 8);
+            Assert.Equal(2, BitConverter.ToInt32(packet, 0));
+            Assert.Equal("{\"Language\":{\"Index\":0,\"Name\":\"PL\"},\"Texts\":[{\"I\":5,\"T\":\"Zgrzewanie\"}]}", Encoding.UTF8.GetString(packet, 12, pl));
+            Assert.Contains("\"T\":\"Welding\"", Encoding.UTF8.GetString(packet, 12 + pl, en));
         }
 
         /// <summary>
