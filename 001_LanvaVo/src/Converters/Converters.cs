@@ -37,7 +37,7 @@ namespace LanvaVo.Converters
                     if (p.Trim().StartsWith("!"))
                     {
                         havingNeg = true;
-                        anyMatch |= av.Permissions.Contains(p.Substring(1));
+                        anyMatch |= av.Permissions.Contains(p.Trim().Substring(1));
                     }
                     else
                     {
@@ -85,7 +85,7 @@ namespace LanvaVo.Converters
                 if (subPar[0].StartsWith("!"))
                 {
                     isNegation = true;
-                    subPar[0] = pars.Substring(1);
+                    subPar[0] = subPar[0].Substring(1);
                 }
                 else
                 {
@@ -100,7 +100,7 @@ namespace LanvaVo.Converters
                 uncheck |= !res.Success;
             }
             // The negated branch is true only when every entry failed to match.
-            return (haveCheck && anyMatch) || (isNegation && !uncheck);
+            return (haveCheck && anyMatch) || (isNegation && !anyMatch);
 
         }
 
