@@ -460,19 +460,25 @@ namespace LanvaVo.Device
       if (_stopCalibrationPending || !CalibrationMode.Activated)
         return;
       _stopCalibrationPending = true;
-      lock (Connection)
+      try
       {
-        WriteByte(150);
-        ReadByte();
-        Thread.Sleep(_longWait);
-        CalibrationMode.Activated = false;
-        NotifyPropertyChanged(nameof(CalibrationMode));
+        lock (Connection)
+        {
+          WriteByte(150);
+          ReadByte();
+          Thread.Sleep(_longWait);
+          CalibrationMode.Activated = false;
+          NotifyPropertyChanged(nameof(CalibrationMode));
 
-        // The ping runs while this lock is held, hence the NoLock variant.
-        PingDeviceNoLock();
+          // The ping runs while this lock is held, hence the NoLock variant.
+          PingDeviceNoLock();
 
+        }
       }
-      _stopCalibrationPending = false;
+      finally
+      {
+        _stopCalibrationPending = false;
+      }
     }
 
     private void DecreaseInputVoltageCorrection()
