@@ -80,11 +80,18 @@ namespace LanvaVo.Device
                 {
                     // A record may span several lines. The leading '>' is dropped and every line
                     // break becomes a ';', so the parser gets one semicolon-separated string.
-                    currentLine = currentLine.Remove(0, 1) + ";";
-
-                    while (!streamReader.EndOfStream)
+                    currentLine = currentLine.Remove(0, 1);
+                    if (!currentLine.EndsWith("<", StringComparison.Ordinal))
                     {
-                        currentLine += streamReader.ReadLine();
+                        currentLine += ";";
+                    }
+
+                    while (currentLine.EndsWith("<", StringComparison.Ordinal) || !streamReader.EndOfStream)
+                    {
+                        if (!currentLine.EndsWith("<", StringComparison.Ordinal))
+                        {
+                            currentLine += streamReader.ReadLine();
+                        }
                         // The record ends only on a line whose last character is '<'. If the file
                         // ends first, the record is never parsed and nothing is added for it.
                         if (currentLine[currentLine.Length - 1] == '<')
