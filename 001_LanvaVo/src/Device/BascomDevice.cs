@@ -202,7 +202,7 @@ namespace LanvaVo.Device
                     Thread.Sleep(_longWait);
                 }
             }
-            catch { }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException) { }
         }
 
         /// <summary>
