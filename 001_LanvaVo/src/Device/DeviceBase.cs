@@ -189,10 +189,16 @@ namespace LanvaVo.Device
 
         private void ExecuteCyclicActions(object sender, ElapsedEventArgs e)
         {
-            // If a handler throws, the restart below is not reached and no further ticks occur for
-            // this instance.
-            OnTimerTickActions?.Invoke();
-            this.Timer.Start();
+            // The restart in finally runs even if a handler throws, so ticks continue for this
+            // instance.
+            try
+            {
+                OnTimerTickActions?.Invoke();
+            }
+            finally
+            {
+                this.Timer.Start();
+            }
         }
 
         [XmlIgnore]
