@@ -149,9 +149,16 @@ namespace LanvaVo.Device.Parameters
 
 
 
-            // Selects the first kit. If the index was already 0, no change notification is raised
-            // for CurrentWeldingKit here.
-            WeldingKitIndex = 0;
+            // Selects the first kit. If the index was already 0, CurrentWeldingKit is still
+            // notified, since the kit at that index is a new object.
+            if (WeldingKitIndex == 0)
+            {
+                OnPropertyChanged("CurrentWeldingKit");
+            }
+            else
+            {
+                WeldingKitIndex = 0;
+            }
         }
     }
 }
