@@ -154,7 +154,7 @@ public abstract class Coordinate
     {
         // Accepts "45° 1' 2.5\" N", "45d 1m 2.5s" or "-45 1 2.5"; a trailing letter takes
         // precedence over a leading minus.
-        Regex rx = new Regex(@"(?<sign>[-]?)\s*(?<degrees>\d+)[°d ]+(?<minutes>\d+)['m ]+(?<seconds>[\.0-9]+)([""s ]+(?<letter>[nNsSeEwW]?)|$)", RegexOptions.IgnoreCase);
+        Regex rx = new Regex(@"(?<sign>[-]?)\s*(?<degrees>\d+)[°d ]+(?<minutes>\d+)['m ]+(?<seconds>[\.0-9]+)([""s]?\s*(?<letter>[nNsSeEwW]?)|$)", RegexOptions.IgnoreCase);
         var matches = rx.Matches(dms);
         // When nothing matches, every field keeps its previous value.
         if (matches.Count > 0)
