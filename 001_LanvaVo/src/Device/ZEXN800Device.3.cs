@@ -122,6 +122,7 @@ namespace LanvaVo.Device {
 					}
 				} catch (Exception e) {
 					Console.WriteLine(e);
+					_parseErrors++;
 				}
 			}
 			return weldList;
