@@ -630,6 +630,7 @@ namespace LanvaVo.Device
             // is On.
             this.gpsOnOff = settings.Gps != 0;
             this.RecordWelding.Location = settings.Gps == ThreeState.On;
+            UpdateRecordWeldingCanConfigure();
 
             VerifyWeldFitting = New.VerifyWeldFitting();
             VerifyWeldFitting.VerifyWeldFitting = new bool?(settings.FittingTest);
