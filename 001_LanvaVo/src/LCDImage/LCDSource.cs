@@ -655,6 +655,7 @@ namespace LCDImage
             reader.Read();
             while (reader.NodeType != XmlNodeType.EndElement)
             {
+                reader.Read();
                 FrameworkElement element = (FrameworkElement)XamlServices.Load((XmlReader)reader);
                 element.Arrange(new Rect(Size));
                 Visual.Children.Add(element);
