@@ -137,11 +137,11 @@ namespace LanvaVo.MVVM
                 }
             }
 
-            // MainPage loads once the module manager is initialized, while brand and other page
-            // modules load as soon as they are available.
+            // MainPage, like the brand and other page modules, loads as soon as it is
+            // available.
             var mainPageModuleInfo = new ModuleInfo()
             {
-                InitializationMode = InitializationMode.OnInitialized,
+                InitializationMode = InitializationMode.WhenAvailable,
                 ModuleName = "MainPage",
                 ModuleType = typeof(MainPage).AssemblyQualifiedName
             };

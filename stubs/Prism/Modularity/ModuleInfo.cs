@@ -11,9 +11,7 @@ namespace Prism.Modularity
         /// <summary>Loaded by <see cref="IModuleManager.Run"/>, as soon as the modules are available.</summary>
         WhenAvailable,
         /// <summary>Loaded only when asked for by name with <see cref="IModuleManager.LoadModule"/>.</summary>
-        OnDemand,
-        /// <summary>Loaded by <see cref="IModuleManager.Run"/> once the modules available at start are loaded.</summary>
-        OnInitialized
+        OnDemand
     }
 
     public class ModuleInfo

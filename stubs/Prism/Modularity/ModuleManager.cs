@@ -30,12 +30,9 @@ namespace Prism.Modularity
 
         public void Run()
         {
-            foreach (var mode in new[] { InitializationMode.WhenAvailable, InitializationMode.OnInitialized })
+            foreach (var module in _moduleCatalog.Modules.Where(m => m.InitializationMode == InitializationMode.WhenAvailable).ToList())
             {
-                foreach (var module in _moduleCatalog.Modules.Where(m => m.InitializationMode == mode).ToList())
-                {
-                    Load(module);
-                }
+                Load(module);
             }
         }
 
