@@ -10,10 +10,10 @@ namespace LanvaVo.Reports
         public string Oczyszczenie { get { return Info.UseScrape ? (Zgrzew.PipeScraped == true ? "+" : "-") : ""; } }
         public string CzasGrzania { get { return $"{Zgrzew.WeldingTime.TotalSeconds}"; } }
         /// <summary>
-        /// The cast unwraps CoolingTime and throws if it has no value; minutes are truncated, so
-        /// 150 seconds shows as 2.
+        /// An empty CoolingTime shows as an empty cell; minutes are truncated, so 150 seconds shows
+        /// as 2.
         /// </summary>
-        public string CzasStudzenia { get { return $"{(int)((TimeSpan)Zgrzew.CoolingTime).TotalMinutes}"; } }
+        public string CzasStudzenia { get { return Zgrzew.CoolingTime == null ? "" : $"{(int)((TimeSpan)Zgrzew.CoolingTime).TotalMinutes}"; } }
         public string NapiecieZgrzewania { get { return $"{Zgrzew.WeldingVoltage:F1}"; } }
         public string PradZgrzewania { get { return $"{Zgrzew.WeldingCurrent:F0}"; } }
         public string NapiecieSieci { get { return $"{Zgrzew.InputPowerVoltage:F0}"; } }
