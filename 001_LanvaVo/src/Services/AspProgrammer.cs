@@ -108,18 +108,19 @@ namespace LanvaVo.Services
                 p.StandardInput.WriteLine(cmd2);
                 // With the default -1 this waits without limit, so a hung avrdude blocks the
                 // caller.
+                var outTask = p.StandardOutput.ReadToEndAsync();
+                var errTask = p.StandardError.ReadToEndAsync();
                 p.WaitForExit(timeout);
 
-                stdout = p.StandardOutput.ReadToEnd();
+                stdout = outTask.Result;
                 // cmd echoes the typed commands into stdout; the tool output is cut out between
                 // the end of the echoed cmd1 line (+2 skips CRLF) and the line break before the
                 // echoed cmd2.
                 int ofs1 = stdout.IndexOf(cmd1) + cmd1.Length + 2;
                 int ofs2 = stdout.LastIndexOf("\r\n", stdout.LastIndexOf(cmd2));
                 stdout = stdout.Substring(ofs1, ofs2 - ofs1);
-                // stderr is read after stdout has been drained; both streams are only read once
-                // the process has exited.
-                stderr = p.StandardError.ReadToEnd();
+                // stderr and stdout are both drained concurrently while the process runs.
+                stderr = errTask.Result;
 
 
                 PublishLog(ProgrammerMessageType.Log, "stdout:\n" + stdout);
@@ -192,8 +193,8 @@ namespace LanvaVo.Services
                 // Write eeprom block
                 PublishLog(ProgrammerMessageType.Busy, "Program EEPROM... ");
                 // Maps the file extension to avrdude's format suffix: .elf to :e, .hex to :i, .bin
-                // to :r. Other extensions are passed through unchanged.
-                string ext = Path.GetExtension(set.EEPROMInfo.FullName).Replace(".elf", ":e").Replace(".hex", ":i").Replace(".bin", ":r");
+                // to :r. Other extensions are passed through in lower case.
+                string ext = Path.GetExtension(set.EEPROMInfo.FullName).ToLowerInvariant().Replace(".elf", ":e").Replace(".hex", ":i").Replace(".bin", ":r");
                 // -D skips the automatic erase since the chip was already erased at the start.
                 if (!RunAvrdudeWithArgs(arg + " " + flashProgramFreq + " -D -U eeprom:w:\"" + set.EEPROMInfo.FullName + "\"" + ext)) return;
             }
@@ -207,7 +208,7 @@ namespace LanvaVo.Services
             if (set.BootloaderInfo?.IsOK == true && set.ProgramBootloader)
             {
                 programMsg += "Program Bootloaader... ";
-                string ext = Path.GetExtension(set.BootloaderInfo.FullName).Replace(".elf", ":e").Replace(".hex", ":i").Replace(".bin", ":r");
+                string ext = Path.GetExtension(set.BootloaderInfo.FullName).ToLowerInvariant().Replace(".elf", ":e").Replace(".hex", ":i").Replace(".bin", ":r");
                 lowSpeedProgramCmd += " -U flash:w:\"" + set.BootloaderInfo.FullName + "\"" + ext;
             }
 
@@ -215,11 +216,11 @@ namespace LanvaVo.Services
             {
                 // Write program block
                 programMsg += "Program Flash... ";
-                string ext = Path.GetExtension(set.ProgramInfo.FullName).Replace(".elf", ":e").Replace(".hex", ":i").Replace(".bin", ":r");
+                string ext = Path.GetExtension(set.ProgramInfo.FullName).ToLowerInvariant().Replace(".elf", ":e").Replace(".hex", ":i").Replace(".bin", ":r");
                 lowSpeedProgramCmd += " -U flash:w:\"" + set.ProgramInfo.FullName + "\"" + ext;
 
                 //  Test .elf for included eeprom data
-                if (Path.GetExtension(set.ProgramInfo.FullName).Equals(".elf"))
+                if (Path.GetExtension(set.ProgramInfo.FullName).Equals(".elf", StringComparison.OrdinalIgnoreCase))
                 {
                     PublishLog(ProgrammerMessageType.Log, "Testing .elf file for eeprom data.");
                     // A dry run (-n, no write; -V, no verify) that succeeds only if the .elf
