@@ -359,9 +359,10 @@ namespace LanvaVo.Services
       this.WriteHeader(DataType.STRING_UNICODE, id);
       if (text != null)
       {
-        // The byte count is Length * 2 cast to byte; strings over 127 characters wrap the prefix.
-        Str.WriteByte((byte)(text.Length * 2));
-        Str.Write(Encoding.Unicode.GetBytes(text), 0, text.Length * 2);
+        // The byte count prefix is one byte, so only the first 127 characters are written.
+        int length = Math.Min(text.Length, byte.MaxValue / 2);
+        Str.WriteByte((byte)(length * 2));
+        Str.Write(Encoding.Unicode.GetBytes(text), 0, length * 2);
       }
       else
       {
@@ -378,9 +379,10 @@ namespace LanvaVo.Services
       }
       if (text != null)
       {
-        // Length is cast to byte, so text over 255 characters gets a wrong prefix.
-        Str.WriteByte((byte)text.Length);
-        Str.Write(Encoding.ASCII.GetBytes(text), 0, text.Length);
+        // The length prefix is one byte, so only the first 255 characters are written.
+        int length = Math.Min(text.Length, byte.MaxValue);
+        Str.WriteByte((byte)length);
+        Str.Write(Encoding.ASCII.GetBytes(text), 0, length);
       }
       else
       {
