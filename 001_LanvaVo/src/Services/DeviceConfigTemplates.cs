@@ -165,7 +165,7 @@ namespace LanvaVo.Services
                 // valid is false when the current model was filtered out for this user.
                 bool valid = devmodels.ContainsKey(_connection.Device.DeviceType.DeviceModel);
                 
-                var config = _configData[_deviceModelName];
+                var config = _configData?[_deviceModelName];
               
                 List<string> templates = new List<string>();
 
