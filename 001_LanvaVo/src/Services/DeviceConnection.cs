@@ -492,8 +492,14 @@ namespace LanvaVo.Services
             // nested SendData lock succeeds.
             if (Monitor.TryEnter(Usart, 0))
             {
-                result = SendData(func, funcID);
-                Monitor.Exit(Usart);
+                try
+                {
+                    result = SendData(func, funcID);
+                }
+                finally
+                {
+                    Monitor.Exit(Usart);
+                }
             }
             return result;
         }
@@ -531,14 +537,20 @@ namespace LanvaVo.Services
         {
             DeviceBrand deviceType = DeviceBrand.UNKNOWN;
 
-      // Throws if timeouts are already saved. If SendData throws, the timeouts are not restored.
+      // Throws if timeouts are already saved. The timeouts are restored even if SendData throws.
       this.Usart.ModifyTimeouts(1000);
-      this.SendData(() =>
-                    {
-                        int dt = Usart.ReadByte();
-                        deviceType = (DeviceBrand)dt;
-                    }, 1);
-      this.Usart.RestoreTimeouts();
+      try
+      {
+        this.SendData(() =>
+                      {
+                          int dt = Usart.ReadByte();
+                          deviceType = (DeviceBrand)dt;
+                      }, 1);
+      }
+      finally
+      {
+        this.Usart.RestoreTimeouts();
+      }
 
       return deviceType;
         }
