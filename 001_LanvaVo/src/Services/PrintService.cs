@@ -42,6 +42,11 @@ namespace LanvaVo.Services
         /// </summary>
         public void AddDataSource<T>(string name, T value)
         {
+            if (value is System.Collections.IEnumerable && !(value is string))
+            {
+                DataSources.Add(new ReportDataSource(name, (object)value));
+                return;
+            }
             DataSources.Add(new ReportDataSource(name, new T[] { value }));
         }
 
