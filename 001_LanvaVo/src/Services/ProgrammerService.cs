@@ -315,16 +315,18 @@ namespace LanvaVo.Services
                 process.StandardInput.WriteLine(exitcmd);
 
                 // Waiting before reading a redirected stream can block if a pipe buffer fills.
-                // Both streams are read only after exit.
+                // Both streams are read in the background while waiting for exit.
+                var stdoutTask = process.StandardOutput.ReadToEndAsync();
+                var stderrTask = process.StandardError.ReadToEndAsync();
                 process.WaitForExit(timeout);
 
-                stdout = process.StandardOutput.ReadToEnd();
+                stdout = stdoutTask.Result;
                 // Cuts away the echoed command lines that cmd writes. Start is just past the
                 // echoed cmd and its CRLF; end is the line break before the echoed exit command.
                 int s = stdout.IndexOf(cmd) + cmd.Length + 2;
                 int l = stdout.LastIndexOf("\r\n", stdout.LastIndexOf(exitcmd));
                 stdout = stdout.Substring(s, l - s);
-                stderr = process.StandardError.ReadToEnd();
+                stderr = stderrTask.Result;
 
                 PublishLog(ProgrammerMessageType.Log, "stdout:\n" + stdout);
                 PublishLog(ProgrammerMessageType.Log, "stderr:\n" + stderr);
