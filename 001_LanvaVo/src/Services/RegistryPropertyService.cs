@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Win32;
 
 namespace LanvaVo.Services
@@ -14,9 +15,13 @@ namespace LanvaVo.Services
             if (keyValue == null)
             {
                 // A missing value is written back with the default, so the first read persists it;
-                // a stored value of another type makes the cast throw.
+                // a stored value of another type is converted to the requested type.
                 settings.SetValue(name, defaultValue);
                 keyValue = defaultValue;
+            }
+            if (!(keyValue is T))
+            {
+                keyValue = Convert.ChangeType(keyValue, typeof(T));
             }
             return (T)(object)keyValue;
 
