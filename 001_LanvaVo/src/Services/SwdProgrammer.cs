@@ -69,16 +69,18 @@ namespace LanvaVo.Services
                 PublishLog(ProgrammerMessageType.Debug, "cmd: '" + cmd2 + "'");
                 p.StandardInput.WriteLine(cmd1);
                 p.StandardInput.WriteLine(cmd2);
+                var stdoutTask = p.StandardOutput.ReadToEndAsync();
+                var stderrTask = p.StandardError.ReadToEndAsync();
                 // Waits without limit by default.
                 p.WaitForExit(timeout); 
 
-                stdout = p.StandardOutput.ReadToEnd();
+                stdout = stdoutTask.Result;
                 // Strips cmd's echo of both command lines so only the tool output remains in
                 // stdout.
                 int ofs1 = stdout.IndexOf(cmd1) + cmd1.Length + 2;
                 int ofs2 = stdout.LastIndexOf("\r\n", stdout.LastIndexOf(cmd2));
                 stdout = stdout.Substring(ofs1, ofs2 - ofs1);
-                stderr = p.StandardError.ReadToEnd();
+                stderr = stderrTask.Result;
 
 
                 PublishLog(ProgrammerMessageType.Log, "stdout:\n" + stdout);
