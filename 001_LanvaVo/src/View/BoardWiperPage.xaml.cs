@@ -366,26 +366,39 @@ namespace LanvaVo.View
 		public async void DownloadWeldsMemory()
 		{
 			_busyService.ShowBusyWindow(Lang.DownloadingWeldsMemory);
-			await Task.Run(() =>
+			try
 			{
-				// File.Create overwrites an existing file at this path.
-				var file = File.Create(WeldsFileName);
-				_connection.SendData(() =>
+				await Task.Run(() =>
 				{
-
-					byte[] data = new byte[512];
-					var count = _connection.Stream.ReadUint16();
-					int i = 0;
-					while (_connection.Stream.ReadByte() == 1)
+					// File.Create overwrites an existing file at this path.
+					var file = File.Create(WeldsFileName);
+					try
 					{
-						_connection.Stream.ReadBuff(data, data.Length);
-						file.Write(data, 0, data.Length);
-						i++;
-						_busyService.ShowBusyWindow(Lang.DownloadingWeldsMemory + " " + i + "/" + count);
+						_connection.SendData(() =>
+						{
+
+							byte[] data = new byte[512];
+							var count = _connection.Stream.ReadUint16();
+							int i = 0;
+							while (_connection.Stream.ReadByte() == 1)
+							{
+								_connection.Stream.ReadBuff(data, data.Length);
+								file.Write(data, 0, data.Length);
+								i++;
+								_busyService.ShowBusyWindow(Lang.DownloadingWeldsMemory + " " + i + "/" + count);
+							}
+						}, 0x29);
 					}
-				}, 0x29);
-				file.Close();
-			});
+					finally
+					{
+						file.Close();
+					}
+				});
+			}
+			catch (Exception ex)
+			{
+				Logs?.Add(ex.Message);
+			}
 			// Wipe is offered only after this method returns, whether or not the memory was saved,
 			// or when the user chose to skip.
 			WipeEnabled = WipeExpanded = true;
