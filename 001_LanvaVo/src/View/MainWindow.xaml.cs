@@ -331,7 +331,7 @@ namespace LanvaVo.View
                 // failure. A success result needs no message.
                 if (!_connection.Connected && !connectResult.IsSuccess())
                 {
-                    _busyService.HideBusyWindow();
+                    this.Dispatcher.Invoke(() => { _busyService.HideBusyTab(); });
                     this.Dispatcher.Invoke(() => { return MessageBox.Show(connectResult.GetMessage().GetStringMessage(), Lang.Connection, MessageBoxButton.OK, MessageBoxImage.Error); });
                 }
             });
