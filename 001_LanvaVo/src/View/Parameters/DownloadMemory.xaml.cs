@@ -120,50 +120,58 @@ namespace LanvaVo.View.Parameters
     private async void DownloadWeldsMemory()
     {
       _busyService.ShowBusyWindow(Lang.DownloadingWeldsMemory);
-      await Task.Run(() =>
+      try
       {
-        var file = File.Create(_device.WelderFlash.DownloadFileName);
-        _connection.SendData(() =>
+        await Task.Run(() =>
         {
-          // The device sends a total and a chunk size first. Nothing is acknowledged if the chunk
-          // size is zero.
-          var start = _connection.Stream.ReadUint32();
-          var buffSize = _connection.Stream.ReadUint32();
-          if (buffSize <= 0)
-            return;
-          const byte Done = 1;
-          // Every acknowledged byte lets the device send its next chunk.
-          _connection.Stream.WriteByte(Done);
-          byte[] buf = new byte[buffSize];
-          while (true)
+          using (var file = File.Create(_device.WelderFlash.DownloadFileName))
           {
-            var pos = _connection.Stream.ReadUint32();
-            var size = _connection.Stream.ReadUint32();
+            _connection.SendData(() =>
+            {
+              // The device sends a total and a chunk size first. Nothing is acknowledged if the chunk
+              // size is zero.
+              var start = _connection.Stream.ReadUint32();
+              var buffSize = _connection.Stream.ReadUint32();
+              if (buffSize <= 0)
+                return;
+              const byte Done = 1;
+              // Every acknowledged byte lets the device send its next chunk.
+              _connection.Stream.WriteByte(Done);
+              byte[] buf = new byte[buffSize];
+              while (true)
+              {
+                var pos = _connection.Stream.ReadUint32();
+                var size = _connection.Stream.ReadUint32();
 
-            // The progress text updates only when the position crosses a multiple of 100. With a
-            // 64-byte chunk, pos 64 updates because 128/100 = 1, while pos 0 does not because
-            // 64/100 = 0.
-            if (pos / 100 != (pos + buffSize) / 100)
-              _busyService.ShowBusyWindow($"Downloading {pos}/{start} - {100 * pos / start}%");
+                // The progress text updates only when the position crosses a multiple of 100. With a
+                // 64-byte chunk, pos 64 updates because 128/100 = 1, while pos 0 does not because
+                // 64/100 = 0.
+                if (pos / 100 != (pos + buffSize) / 100)
+                  _busyService.ShowBusyWindow($"Downloading {pos}/{start} - {100 * pos / start}%");
             
-            // A zero size ends the transfer.
-            if (size == 0)
-              break;
+                // A zero size ends the transfer.
+                if (size == 0)
+                  break;
 
-            // The read size is checked against the buffer because the buffer was sized from the
-            // first size the device reported.
-            if (size < 0 || size > buf.Length)
-              break;
+                // The read size is checked against the buffer because the buffer was sized from the
+                // first size the device reported.
+                if (size < 0 || size > buf.Length)
+                  break;
 
-            _connection.Stream.ReadBuff(buf, size);
-            file.Write(buf, 0, size);
-            _connection.Stream.WriteByte(Done);
+                _connection.Stream.ReadBuff(buf, size);
+                file.Write(buf, 0, size);
+                _connection.Stream.WriteByte(Done);
+              }
+            }, 101);
+
+            file.Close();
           }
-        }, 101);
-
-        file.Close();
-      });
-      _busyService.HideBusyWindow();
+        });
+      }
+      finally
+      {
+        _busyService.HideBusyWindow();
+      }
     }
 
     private async void UploadWeldsMemory()
@@ -193,11 +201,12 @@ namespace LanvaVo.View.Parameters
                 if (pos / 100 != (pos + buffSize) / 100)
                   _busyService.ShowBusyWindow($"Uploading {pos}/{start} - {100 * pos / start}%");
                 _connection.Stream.WriteUint32((uint)pos);
-                _connection.Stream.WriteUint32((uint)buffSize);
-                file.Read(buf, 0, buffSize);
-                _connection.Stream.Write(buf, 0, buffSize);
+                var chunk = (int)Math.Min(buffSize, start - pos);
+                _connection.Stream.WriteUint32((uint)chunk);
+                file.Read(buf, 0, chunk);
+                _connection.Stream.Write(buf, 0, chunk);
                 ok = (byte)_connection.Stream.ReadByte();
-                pos += buffSize;
+                pos += chunk;
               }
               // Position = total with size 0 marks the end of the upload, mirroring the zero-size
               // end of a download.
