@@ -54,7 +54,14 @@ namespace LanvaVo.View.Parameters
 
 			_nextToggleTask = next;
 
-			await _currentToggleTask;
+			try
+			{
+				await _currentToggleTask;
+			}
+			catch
+			{
+				// The previous command failed; later commands must still be sent.
+			}
 
 			// A newer click replaced the pending command, so this one is dropped.
 			if (_nextToggleTask.Equals(next))
@@ -83,7 +90,14 @@ namespace LanvaVo.View.Parameters
 
 			_nextToggleTask = next;
 
-			await _currentToggleTask;
+			try
+			{
+				await _currentToggleTask;
+			}
+			catch
+			{
+				// The previous command failed; later commands must still be sent.
+			}
 
 			if (_nextToggleTask.Equals(next))
 			{
