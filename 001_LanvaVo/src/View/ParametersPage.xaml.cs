@@ -70,6 +70,11 @@ namespace LanvaVo.View
         public void OnActivate()
         {
             _isVisible = true;
+            if (_device != null)
+            {
+                _device.OnTimerTickActions -= UpdateCorrections;
+                _device.OnTimerTickActions -= ReadCurrentMeasurements;
+            }
             _device = _connection.Device;
             DataContext = _device;
 
