@@ -123,8 +123,9 @@ namespace LanvaVo.View
         private void RibbonButton_Click(object sender, RoutedEventArgs e)
         {
             CleanChart();
-            // Each Start adds another handler without removing the previous one, so pressing it
-            // twice takes two samples per tick.
+            // Removing first keeps a single handler, so pressing Start twice still takes one
+            // sample per tick.
+            _device.OnTimerTickActions -= UpdateChart;
             _device.OnTimerTickActions += UpdateChart;
         }
 
