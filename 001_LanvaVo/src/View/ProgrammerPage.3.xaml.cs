@@ -140,22 +140,31 @@ namespace LanvaVo.View
             if (sfd.ShowDialog() == true)
             {
                 _busyService.ShowBusyWindow("Saving firmware...");
-                await Task.Run(() =>
+                try
                 {
-                    FileSourceInfo source = FileSourceInfo.Create(SelectedFirmware.Firmware.ProgramPath);
-                    // When the source path cannot be used, the file is still written from whatever
-                    // flash data is already loaded.
-                    if (source.IsOK)
+                    await Task.Run(() =>
                     {
-                        SelectedFirmware.Firmware.Flash.LoadFile(source.FullName);
-                    }
-                    var fs = System.IO.File.Create(sfd.FileName);
-                    SelectedFirmware.Firmware.SaveAsync(fs).Wait();
-                    fs.Close();
-                });
-                // If the save throws, the awaited task passes on the exception and this line is
-                // skipped.
-                _busyService.HideBusyWindow();
+                        FileSourceInfo source = FileSourceInfo.Create(SelectedFirmware.Firmware.ProgramPath);
+                        // When the source path cannot be used, the file is still written from whatever
+                        // flash data is already loaded.
+                        if (source.IsOK)
+                        {
+                            SelectedFirmware.Firmware.Flash.LoadFile(source.FullName);
+                        }
+                        var fs = System.IO.File.Create(sfd.FileName);
+                        SelectedFirmware.Firmware.SaveAsync(fs).Wait();
+                        fs.Close();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    ShowError(ex.Message);
+                }
+                finally
+                {
+                    // If the save throws, the error is shown and the busy window is still hidden.
+                    _busyService.HideBusyWindow();
+                }
             }
         }
     }
