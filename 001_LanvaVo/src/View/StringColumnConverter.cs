@@ -35,6 +35,8 @@ namespace LanvaVo.View
         public object? Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             DataGridCell? cell = StringColumnConverter.FindLogicalParent<DataGridCell>(value as DependencyObject);
+            if (cell == null)
+                return null;
             DataGridColumn col = cell.Column;
             object? data = cell.DataContext;
             if (data != null && data is Ekranyv2.Helper.UIResourceString s && col != null && col.Header!=null)
