@@ -486,8 +486,8 @@ namespace LanvaVo.View
         }
 
         /// <summary>
-        /// The busy window is closed after both the device branch and the "no device" branch. An
-        /// exception thrown by ExecuteAsync would leave it open.
+        /// The busy window is closed after both the device branch and the "no device" branch, and
+        /// also when ExecuteAsync throws.
         /// </summary>
         public async void Send()
         {
@@ -495,36 +495,45 @@ namespace LanvaVo.View
             progContent.title.Content = LanvaVo.Resources.Lang.PreparingData;
             var child = _container.Resolve<BusyService>().ShowWindow(progContent, "");
 
-            var dev = Connection.Device;
-
-            if (dev is Device.ITextDevice pbDevice)
+            try
             {
-                progContent.title.Content = LanvaVo.Resources.Lang.UpdatingDataMessage;
+                var dev = Connection.Device;
 
-                    if (Connection.Device is Device.IProgressAction prog)
-                    {
-                        // Progress reports from the device go straight to the progress bar shown
-                        // in the busy window.
-                        prog.ProgressAction = ((progress) =>
+                if (dev is Device.ITextDevice pbDevice)
+                {
+                    progContent.title.Content = LanvaVo.Resources.Lang.UpdatingDataMessage;
+
+                        if (Connection.Device is Device.IProgressAction prog)
                         {
-                            progContent.Value = progress;
-                        });
-                    };
-                    pbDevice.TextsResource = Texts;
-                    await Connection.Device.ExecuteAsync(Device.DeviceAction.WriteTexts);
+                            // Progress reports from the device go straight to the progress bar shown
+                            // in the busy window.
+                            prog.ProgressAction = ((progress) =>
+                            {
+                                progContent.Value = progress;
+                            });
+                        };
+                        pbDevice.TextsResource = Texts;
+                        await Connection.Device.ExecuteAsync(Device.DeviceAction.WriteTexts);
                     
-                    if (!string.IsNullOrEmpty(pbDevice.TextsErrorMessage))
-                    {
-                        MessageBox.Show(pbDevice.TextsErrorMessage);
-                    }
+                        if (!string.IsNullOrEmpty(pbDevice.TextsErrorMessage))
+                        {
+                            MessageBox.Show(pbDevice.TextsErrorMessage);
+                        }
                 
+                }
+                else
+                {
+                    MessageBox.Show("No text device.");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                MessageBox.Show("No text device.");
+                MessageBox.Show(ex.Message);
             }
-
-            child.Close();
+            finally
+            {
+                child.Close();
+            }
         }
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
