@@ -127,17 +127,15 @@ namespace LanvaVo.View
         {            
             _busyService.ShowBusyWindow(Lang.DownloadingWelds);
 
-            // Navigation, download and save run in order with fixed pauses so the page is shown
-            // and the download has started before saving.
-            Task.Run(() =>
+            // Navigation, download and save run in order on the UI thread; a fixed pause lets the
+            // page show, and saving waits until the download has finished.
+            Dispatcher.InvokeAsync(async () =>
             {
                 _regionManager.RequestNavigate("main", "WeldsPage");                
 
-                Thread.Sleep(1000);
+                await Task.Delay(1000);
 
-                DownloadWelds_Click(null, null);
-
-                Thread.Sleep(500);
+                await DownloadWeldsAsync();
 
                 SaveToFile_Click(null, null);
             });
@@ -196,6 +194,11 @@ namespace LanvaVo.View
         }
 
         private async void DownloadWelds_Click(object sender, RoutedEventArgs e)
+        {
+            await DownloadWeldsAsync();
+        }
+
+        private async Task DownloadWeldsAsync()
         {
             //check
             if (Branding.Current.DeviceAcces().GetSettings(_device.DeviceType.DeviceModel).OpenWelds == false)
