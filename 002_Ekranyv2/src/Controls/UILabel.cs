@@ -42,7 +42,9 @@ namespace Ekranyv2.Controls
 
 
             UIResourceFont font = UIResourceManager.GetFont(FontID);
-            string txt = Text;
+            if (font == null)
+                return;
+            string txt = Text ?? string.Empty;
             // A StringID of 0 means none; a missing string also falls back to Text.
             if (StringID >0)
             {
@@ -51,7 +53,7 @@ namespace Ekranyv2.Controls
                     txt = t;
             }
 
-            // The font lookup result is used without a check, so a FontID with no font fails here.
+            // The font looked up above supplies the typeface, style and size.
             FormattedText ftext= new FormattedText(txt, System.Globalization.CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new Typeface(new FontFamily(font.Name), font.Italic ? FontStyles.Italic : FontStyles.Normal, font.Bold ? FontWeights.Bold : FontWeights.Normal, FontStretches.Normal), font.Size, Foreground == UIColor.White ? Brushes.White : Brushes.Black);
             Point p = new Point(Size.X, Size.Y);
             // For right and centre alignment the origin is the right edge or middle and
