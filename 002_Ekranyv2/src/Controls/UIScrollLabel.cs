@@ -27,7 +27,18 @@ namespace Ekranyv2.Controls
             // create and init timer
             Timer = new DispatcherTimer(DispatcherPriority.ApplicationIdle);
             Timer.Interval = TimeSpan.FromMilliseconds(200);
-            Timer.Tick += Timer_Tick;
+            // The tick handler holds the label weakly, so a label that is no longer used can be
+            // collected; the timer then stops itself.
+            WeakReference self = new WeakReference(this);
+            DispatcherTimer timer = Timer;
+            Timer.Tick += (s, e) =>
+            {
+                UIScrollLabel label = self.Target as UIScrollLabel;
+                if (label != null)
+                    label.Timer_Tick(s, e);
+                else
+                    timer.Stop();
+            };
             Timer.Start();
             TypeID = 9;
             // Turning off DrawText lets the base label draw only its rectangle, and this class
