@@ -326,8 +326,7 @@ namespace LanvaVo.Device
         }
 
         /// <summary>
-        /// Parses every weld struct; records that fail TryParse are counted in _parseErrors, while
-        /// exceptions are only logged and not counted.
+        /// Parses every weld struct; records that fail TryParse or throw are counted in _parseErrors.
         /// </summary>
         private ObservableCollection<object> ParseWelds(SerializableStruct bs)
         {
@@ -347,6 +346,7 @@ namespace LanvaVo.Device
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    _parseErrors++;
                 }
             }
             return arr;

@@ -33,14 +33,13 @@ namespace LanvaVo.Device
                     }
                     else
                     {
-                        // Only records that TryParse rejects are counted; exceptions are logged
-                        // and skipped without counting.
                         _parseErrors++;
                     }
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
+                    _parseErrors++;
                 }
             }
             
