@@ -50,7 +50,9 @@ namespace Ekranyv2.Controls
         {
             base.Render(dc);
             UIResourceFont font = UIResourceManager.GetFont(FontID);
-            string txt = Text;
+            if (font == null)
+                return;
+            string txt = Text ?? string.Empty;
             if (StringID > 0)
             {
                 string t = UIResourceManager.GetString(StringID);
