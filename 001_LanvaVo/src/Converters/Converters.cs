@@ -42,9 +42,7 @@ namespace LanvaVo.Converters
                     else
                     {
                         idAnyOec = true;
-                        // Positive entries are not trimmed, so a space after a comma stops the
-                        // entry from matching.
-                        canAnyOec |= av.Permissions.Contains(p);
+                        canAnyOec |= av.Permissions.Contains(p.Trim());
                     }
                 }
 
