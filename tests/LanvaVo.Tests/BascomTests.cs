@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using LanvaVo.Device;
@@ -88,6 +89,26 @@ namespace LanvaVo.Tests
             Assert.Equal("", (string)w.Norm);
             Assert.Equal(TimeSpan.FromMinutes(11), (TimeSpan)w.T6);
             Assert.False(((Location)w.Location).HasValue);
+        }
+
+        /// <summary>
+        /// A record that closes on the line it opens on reads as one spanning lines, and a
+        /// latitude marked S, as Coordinate.ToString writes it, is south.
+        /// </summary>
+        [Fact]
+        public void UhnTextFile_RecordOnOneLine_WithASouthernLatitude()
+        {
+            var text = Regex.Replace(File.ReadAllText(Data("welds.uhn")), @"10;30\r?\nOPER", "10;30;OPER").Replace("4.50\" N", "4.50\" S");
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".uhn");
+            File.WriteAllText(path, text);
+
+            var dev = Open(path);
+
+            Assert.Equal(2, dev.WeldList.Count);
+            Latitude latitude = ((Location)((dynamic)dev.WeldList[0]).Location).Latitude;
+            Assert.Equal(CardinalDirection.South, latitude.Direction);
+            Assert.Equal(-52.218, latitude.DecimalDegrees, 3);
+            Assert.Equal(7, (int)((dynamic)dev.WeldList[1]).ErrorCode);
         }
 
         [Fact]

@@ -81,6 +81,29 @@ namespace LanvaVo.Tests
             Assert.Equal(stream.Length, stream.Position);
         }
 
+        /// <summary>
+        /// A text longer than its one-byte length prefix can count is cut to fit, so the field
+        /// after it still reads.
+        /// </summary>
+        [Fact]
+        public void TextsLongerThanTheirLengthPrefixAreCutAndTheNextFieldStillReads()
+        {
+            var stream = new MemoryStream();
+            var ser = new BinarySerializer(stream) { UseDelays = false };
+            ser.WriteBeginStruct(0);
+            ser.WriteDataStringACSII(1, new string('a', 300));
+            ser.WriteDataStringUNICODE(2, new string('ą', 200));
+            ser.WriteDataU8(3, 0x5A);
+            ser.WriteEndData();
+
+            stream.Position = 0;
+            var read = BinarySerializer.Deserialize(stream);
+
+            Assert.Equal(new string('a', 255), read.GetData<string>(1));
+            Assert.Equal(new string('ą', 127), read.GetData<string>(2));
+            Assert.Equal((byte)0x5A, read.GetData<byte>(3));
+        }
+
         #endregion
 
         #region StreamExtensions

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using LanvaVo.Device;
 using LanvaVo.Device.Parameters;
 using LanvaVo.Device.ZEXNv4;
@@ -233,6 +234,23 @@ namespace LanvaVo.Tests
             Assert.Null(request["body"]);
             Assert.Equal(fail ? 0.0 : 790.0, device.WeldingPower.Power);
             Assert.Equal(fail ? 0.0 : 230.0, device.InputPower.Voltage);
+        }
+
+        /// <summary>
+        /// The cyclic actions (measurements, keep-alive) run on the device's one-second timer; one
+        /// that throws does not end the ticks.
+        /// </summary>
+        [Fact]
+        public void TickActionsGoOnAfterOneThrows()
+        {
+            var device = Start(TestContainer.Create(), null);
+            int ticks = 0;
+            device.OnTimerTickActions += () =>
+            {
+                if (Interlocked.Increment(ref ticks) == 1) throw new InvalidOperationException();
+            };
+
+            Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref ticks) >= 2, 5000));
         }
 
         [Fact]
