@@ -1,4 +1,4 @@
-// Stand-in for Xceed.Wpf.Toolkit.PropertyGrid.Attributes (imported by Device/ZEXN800Device.4.cs; no attribute of it is applied).
+// Stand-in for Xceed.Wpf.Toolkit.PropertyGrid.Attributes (imported by Device/ZEXN800Device.GlobalSettings.cs; no attribute of it is applied).
 using System;
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
