@@ -28,27 +28,27 @@ namespace LanvaVo.Converters
             if (av != null && parameter != null)
             {
                 var perm = parameter.ToString();
-                bool canAnyOec = false;
-                bool idAnyOec = false;
+                bool positiveHeld = false;
+                bool hasPositive = false;
                 bool anyMatch = false;
-                bool havingNeg = false;
+                bool hasNegated = false;
                 foreach (var p in perm.Split(','))
                 {
                     if (p.Trim().StartsWith("!"))
                     {
-                        havingNeg = true;
+                        hasNegated = true;
                         anyMatch |= av.Permissions.Contains(p.Trim().Substring(1));
                     }
                     else
                     {
-                        idAnyOec = true;
-                        canAnyOec |= av.Permissions.Contains(p.Trim());
+                        hasPositive = true;
+                        positiveHeld |= av.Permissions.Contains(p.Trim());
                     }
                 }
 
                 // For example, "Edit,!Guest" is visible for a user holding Edit and collapsed as
                 // soon as the user also holds Guest.
-                x = (havingNeg && anyMatch || !(idAnyOec && canAnyOec)) ? Visibility.Collapsed : Visibility.Visible;
+                x = (hasNegated && anyMatch || !(hasPositive && positiveHeld)) ? Visibility.Collapsed : Visibility.Visible;
             }
 
             return x;
