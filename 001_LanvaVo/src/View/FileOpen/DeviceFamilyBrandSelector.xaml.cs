@@ -53,15 +53,15 @@ namespace LanvaVo.View.FileOpen
             }
         }
 
-        private List<ComboDataWithTag<DeviceBrand, string, List<DeviceModel>>> awb;
+        private List<ComboDataWithTag<DeviceBrand, string, List<DeviceModel>>> _allBrands;
         public List<ComboDataWithTag<DeviceBrand, string, List<DeviceModel>>> AllBrands
         {
-            get => awb;
+            get => _allBrands;
             set
             {
-                if (Equals(awb, value)) return;
+                if (Equals(_allBrands, value)) return;
 
-                awb = value;
+                _allBrands = value;
 
                 RaisePropertyChanged(nameof(AllBrands));
             }
