@@ -30,18 +30,18 @@ RoutedPropertyChangedEventArgs<object> e)
                 // set any validity date.
                 if (AccessControl.Current.ContainVendorRole("Calibration Date"))
                 {
-var calibration0 = (IDevice)DataContext;
+var device = (IDevice)DataContext;
 
-                    if (calibration0.CalibrationDates.ValidityDate != null)
+                    if (device.CalibrationDates.ValidityDate != null)
                     {
-                        if (calibration0.CalibrationDates.Date != null)
+                        if (device.CalibrationDates.Date != null)
                         {
 // Max then Min clamps the validity date. With calibration on day D, a validity before D becomes D
 // and a validity of D plus three years becomes D plus two years.
-calibration0.CalibrationDates.ValidityDate = new DateTime?[] {
-calibration0.CalibrationDates.ValidityDate, calibration0.CalibrationDates.Date }.Max();
-calibration0.CalibrationDates.ValidityDate = new DateTime?[] {
-calibration0.CalibrationDates.ValidityDate, calibration0.CalibrationDates.Date.Value.AddYears(2) }.Min();
+device.CalibrationDates.ValidityDate = new DateTime?[] {
+device.CalibrationDates.ValidityDate, device.CalibrationDates.Date }.Max();
+device.CalibrationDates.ValidityDate = new DateTime?[] {
+device.CalibrationDates.ValidityDate, device.CalibrationDates.Date.Value.AddYears(2) }.Min();
                     }
                 }
             }
