@@ -397,11 +397,11 @@ namespace LanvaVo.View
             {
                 var t = item[lang];
                 var text = !String.IsNullOrEmpty(t) ? t : "";
-                var cLets = texts.LCDConversions.AsParallel();
+                var conversions = texts.LCDConversions.AsParallel();
 
                 foreach (var znak in text)
                 {
-                    LCDConvItem conv = cLets.FirstOrDefault(c => c.UnicodeChar == znak);
+                    LCDConvItem conv = conversions.FirstOrDefault(c => c.UnicodeChar == znak);
 
                     // Characters without a conversion entry fall back to their own code when below
                     // 128, otherwise to 0x3F. For example 'A' with no entry becomes 0x41 and an
