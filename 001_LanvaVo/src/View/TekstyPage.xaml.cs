@@ -128,8 +128,8 @@ namespace LanvaVo.View
         {
             _container.RegisterInstance(this);
 
-            var lampTab = _container.Resolve<RibbonService>().AddTab((System.Windows.Controls.ControlTemplate)this.Resources["ekranyTab"]);
-            lampTab.DataContext = Connection;
+            var textsTab = _container.Resolve<RibbonService>().AddTab((System.Windows.Controls.ControlTemplate)this.Resources["ekranyTab"]);
+            textsTab.DataContext = Connection;
             _container.Resolve<RibbonService>().AddContextualTabGroup((System.Windows.Controls.ControlTemplate)this.Resources["ekranyContextual"]);
             _regionManager.RegisterViewWithRegion("main", typeof(TekstyPage));
             _aggregator.GetEvent<AccessControlEvent>().Subscribe(AccessControlChange, true);
