@@ -499,7 +499,7 @@ namespace LanvaVo.View
             {
                 var dev = Connection.Device;
 
-                if (dev is Device.ITextDevice pbDevice)
+                if (dev is Device.ITextDevice textDevice)
                 {
                     progContent.title.Content = LanvaVo.Resources.Lang.UpdatingDataMessage;
 
@@ -512,12 +512,12 @@ namespace LanvaVo.View
                                 progContent.Value = progress;
                             });
                         };
-                        pbDevice.TextsResource = Texts;
+                        textDevice.TextsResource = Texts;
                         await Connection.Device.ExecuteAsync(Device.DeviceAction.WriteTexts);
                     
-                        if (!string.IsNullOrEmpty(pbDevice.TextsErrorMessage))
+                        if (!string.IsNullOrEmpty(textDevice.TextsErrorMessage))
                         {
-                            MessageBox.Show(pbDevice.TextsErrorMessage);
+                            MessageBox.Show(textDevice.TextsErrorMessage);
                         }
                 
                 }
