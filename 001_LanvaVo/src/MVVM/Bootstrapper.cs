@@ -88,9 +88,9 @@ namespace LanvaVo.MVVM
 
             // Date-only and date-time patterns are kept as separate lists, for example
             // "2024-01-31" against "2024-01-31 14:05:00".
-            var dictUtilities = new DateTimeParser(dateFormats, dateTimeFormats);
+            var dateTimeParser = new DateTimeParser(dateFormats, dateTimeFormats);
 
-            this.Container.RegisterInstance<IDateTimeParser>(dictUtilities);
+            this.Container.RegisterInstance<IDateTimeParser>(dateTimeParser);
         }
 
         /// <summary>
