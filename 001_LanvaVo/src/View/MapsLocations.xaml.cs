@@ -163,7 +163,7 @@ namespace LanvaVo.View
 
         /// <summary>
         /// Renders at 96 DPI, so the pixel size equals the map's ActualWidth and ActualHeight
-        /// truncated to whole pixels; the encoder writes BMP whatever its variable name suggests.
+        /// truncated to whole pixels; the image is written as BMP.
         /// </summary>
         private void SaveMapAsStream(Stream stream)
         {
@@ -172,9 +172,9 @@ namespace LanvaVo.View
             (int)map.ActualHeight,
             96d, 96d, PixelFormats.Pbgra32);
             renderTargetBitmap.Render(map);
-            BmpBitmapEncoder pngImage = new BmpBitmapEncoder();
-            pngImage.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
-            pngImage.Save(stream);
+            BmpBitmapEncoder bmpEncoder = new BmpBitmapEncoder();
+            bmpEncoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
+            bmpEncoder.Save(stream);
         }
 
         private void SaveMapAsImage(string fileName)
