@@ -559,8 +559,8 @@ namespace LanvaVo.View
 
                         // The response is JSON. The newest version is read from FileInfo.Version,
                         // e.g. "2.3.1" becomes Version 2.3.1.
-                        dynamic gwres = JsonConvert.DeserializeObject<object>(responseString);
-                        lastVersion = new Version((String)gwres.FileInfo.Version);
+                        dynamic updateInfo = JsonConvert.DeserializeObject<object>(responseString);
+                        lastVersion = new Version((String)updateInfo.FileInfo.Version);
                     }
                     catch
                     {
