@@ -579,9 +579,9 @@ namespace LCDImage
         public void MoveElement(Point del, FrameworkElement element)
         {
             ScaleTransform scale = (ScaleTransform)Visual.Transform;
-            TranslateTransform teg = (TranslateTransform)((TransformGroup)element.RenderTransform).Children[1];
-            teg.X += del.X / scale.ScaleX;
-            teg.Y += del.Y / scale.ScaleY;
+            TranslateTransform translate = (TranslateTransform)((TransformGroup)element.RenderTransform).Children[1];
+            translate.X += del.X / scale.ScaleX;
+            translate.Y += del.Y / scale.ScaleY;
             
         }
         public void SetZoom(double zoom, bool render = true)
