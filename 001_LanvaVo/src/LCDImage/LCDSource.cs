@@ -656,7 +656,7 @@ namespace LCDImage
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.Read();
-                FrameworkElement element = (FrameworkElement)XamlServices.Load((XmlReader)reader);
+                FrameworkElement element = (FrameworkElement)XamlServices.Load(reader);
                 element.Arrange(new Rect(Size));
                 Visual.Children.Add(element);
                 if (reader.Name == "Child_Data" && reader.NodeType == XmlNodeType.Element && reader.CanReadBinaryContent)
