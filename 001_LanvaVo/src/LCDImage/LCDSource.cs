@@ -551,10 +551,9 @@ namespace LCDImage
         {
             Rect rect  = element.TransformToVisual(Visual).TransformBounds(new Rect(element.Margin.Left, element.Margin.Top, element.Width, element.Height));
             ScaleTransform st = (ScaleTransform)Visual.Transform;
-            Rect rect1 = rect;
-            rect1.Scale(
+            rect.Scale(
                 st.ScaleX, st.ScaleY);
-            return rect1;
+            return rect;
         }
         public void Scale(FrameworkElement element, Point scale)
         {
