@@ -63,13 +63,12 @@ namespace LanvaVo.View
                 {
                     try
                     {
-                        AVRSettings temp = f;
                         Firmware fw = new Firmware();
                         fw.DeviceBrand = (DeviceBrand)Enum.Parse(typeof(DeviceBrand), k.Properties.NFVSettings.DeviceBrand.ToString());
                         fw.ProgramPath = k.Properties.NFVSettings?.ProgramPath?.ToString();
                         fw.TextsPath = k.Properties.NFVSettings.TextsPath?.ToObject<IList<string>>();
                         fw.ScreensPath = k.Properties.NFVSettings.ScreensPath?.ToObject<IList<string>>();
-                        temp.Firmware = fw;
+                        f.Firmware = fw;
                     }
                     catch
                     { }
