@@ -16,7 +16,7 @@ namespace Ekranyv2.Controls
         public override void Render(DrawingContext dc)
         {
             // Border 0 (Black) gives a black pen and any other value white.
-            Pen p = new Pen((byte)Border == 0 ? Brushes.Black : Brushes.White, BorderWidth);
+            Pen p = new Pen(Border == Helper.UIColor.Black ? Brushes.Black : Brushes.White, BorderWidth);
             // Unflipped runs top-left to bottom-right; flipped runs top-right to bottom-left.
             if (!Fliped)
                 dc.DrawLine(p, Size.ToRect.Location, Size.ToRect.BottomRight);
