@@ -551,10 +551,9 @@ namespace LCDImage
         {
             Rect rect  = element.TransformToVisual(Visual).TransformBounds(new Rect(element.Margin.Left, element.Margin.Top, element.Width, element.Height));
             ScaleTransform st = (ScaleTransform)Visual.Transform;
-            Rect rect1 = rect;
-            rect1.Scale(
+            rect.Scale(
                 st.ScaleX, st.ScaleY);
-            return rect1;
+            return rect;
         }
         public void Scale(FrameworkElement element, Point scale)
         {
@@ -579,9 +578,9 @@ namespace LCDImage
         public void MoveElement(Point del, FrameworkElement element)
         {
             ScaleTransform scale = (ScaleTransform)Visual.Transform;
-            TranslateTransform teg = (TranslateTransform)((TransformGroup)element.RenderTransform).Children[1];
-            teg.X += del.X / scale.ScaleX;
-            teg.Y += del.Y / scale.ScaleY;
+            TranslateTransform translate = (TranslateTransform)((TransformGroup)element.RenderTransform).Children[1];
+            translate.X += del.X / scale.ScaleX;
+            translate.Y += del.Y / scale.ScaleY;
             
         }
         public void SetZoom(double zoom, bool render = true)
@@ -656,7 +655,7 @@ namespace LCDImage
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.Read();
-                FrameworkElement element = (FrameworkElement)XamlServices.Load((XmlReader)reader);
+                FrameworkElement element = (FrameworkElement)XamlServices.Load(reader);
                 element.Arrange(new Rect(Size));
                 Visual.Children.Add(element);
                 if (reader.Name == "Child_Data" && reader.NodeType == XmlNodeType.Element && reader.CanReadBinaryContent)

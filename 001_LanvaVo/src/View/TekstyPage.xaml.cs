@@ -128,8 +128,8 @@ namespace LanvaVo.View
         {
             _container.RegisterInstance(this);
 
-            var lampTab = _container.Resolve<RibbonService>().AddTab((System.Windows.Controls.ControlTemplate)this.Resources["ekranyTab"]);
-            lampTab.DataContext = Connection;
+            var textsTab = _container.Resolve<RibbonService>().AddTab((System.Windows.Controls.ControlTemplate)this.Resources["ekranyTab"]);
+            textsTab.DataContext = Connection;
             _container.Resolve<RibbonService>().AddContextualTabGroup((System.Windows.Controls.ControlTemplate)this.Resources["ekranyContextual"]);
             _regionManager.RegisterViewWithRegion("main", typeof(TekstyPage));
             _aggregator.GetEvent<AccessControlEvent>().Subscribe(AccessControlChange, true);
@@ -397,11 +397,11 @@ namespace LanvaVo.View
             {
                 var t = item[lang];
                 var text = !String.IsNullOrEmpty(t) ? t : "";
-                var cLets = texts.LCDConversions.AsParallel();
+                var conversions = texts.LCDConversions.AsParallel();
 
                 foreach (var znak in text)
                 {
-                    LCDConvItem conv = cLets.FirstOrDefault(c => c.UnicodeChar == znak);
+                    LCDConvItem conv = conversions.FirstOrDefault(c => c.UnicodeChar == znak);
 
                     // Characters without a conversion entry fall back to their own code when below
                     // 128, otherwise to 0x3F. For example 'A' with no entry becomes 0x41 and an
@@ -499,7 +499,7 @@ namespace LanvaVo.View
             {
                 var dev = Connection.Device;
 
-                if (dev is Device.ITextDevice pbDevice)
+                if (dev is Device.ITextDevice textDevice)
                 {
                     progContent.title.Content = LanvaVo.Resources.Lang.UpdatingDataMessage;
 
@@ -512,12 +512,12 @@ namespace LanvaVo.View
                                 progContent.Value = progress;
                             });
                         };
-                        pbDevice.TextsResource = Texts;
+                        textDevice.TextsResource = Texts;
                         await Connection.Device.ExecuteAsync(Device.DeviceAction.WriteTexts);
                     
-                        if (!string.IsNullOrEmpty(pbDevice.TextsErrorMessage))
+                        if (!string.IsNullOrEmpty(textDevice.TextsErrorMessage))
                         {
-                            MessageBox.Show(pbDevice.TextsErrorMessage);
+                            MessageBox.Show(textDevice.TextsErrorMessage);
                         }
                 
                 }
