@@ -17,19 +17,19 @@ public class RZEN2000Device : DoczolowaDevice
 	{
 		get
 		{
-            return cos;
+            return _devicesNames;
 		}
 		set
         {
-            if (!Equals(cos, value))
+            if (!Equals(_devicesNames, value))
             {
-            	cos = value;
+            	_devicesNames = value;
             	this.NotifyPropertyChanged("DevicesNames");
             }
 		}
 	}
 
-	private Dictionary<Parameters.DeviceBrand, string> cos = new Dictionary<Parameters.DeviceBrand, string>();
+	private Dictionary<Parameters.DeviceBrand, string> _devicesNames = new Dictionary<Parameters.DeviceBrand, string>();
 
     public RZEN2000Device(IDateTimeParser dateTimeParser) : base(dateTimeParser)
     {
