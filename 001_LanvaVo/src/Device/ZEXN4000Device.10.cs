@@ -75,33 +75,33 @@ namespace LanvaVo.Device
 
             public bool Kalibracja
             {
-                get => flag;
+                get => kalibracja;
                 set
                 {
-                    if (flag == value) return;
-                    flag = value;
+                    if (kalibracja == value) return;
+                    kalibracja = value;
                     OnPropertyChanged(@"Kalibracja");
                 }
             }
 
             public int Numer
             {
-                get => firstNumber;
+                get => numer;
                 set
                 {
-                    if (firstNumber == value) return;
-                    firstNumber = value;
+                    if (numer == value) return;
+                    numer = value;
                     OnPropertyChanged(@"Numer");
                 }
             }
 
             public int NumerGlobalny
             {
-                get => secondNumber;
+                get => numerGlobalny;
                 set
                 {
-                    if (secondNumber == value) return;
-                    secondNumber = value;
+                    if (numerGlobalny == value) return;
+                    numerGlobalny = value;
                     OnPropertyChanged(@"NumerGlobalny");
                 }
             }
@@ -130,13 +130,13 @@ namespace LanvaVo.Device
 
             public string InfoTekst
             {
-                get => text;
+                get => infoTekst;
                 set
                 {
                     // The comparison is ordinal, so text that differs only in case still counts as
                     // a change.
-                    if (string.Equals(text, value, StringComparison.Ordinal)) return;
-                    text = value;
+                    if (string.Equals(infoTekst, value, StringComparison.Ordinal)) return;
+                    infoTekst = value;
                     OnPropertyChanged(@"InfoTekst");
                 }
             }

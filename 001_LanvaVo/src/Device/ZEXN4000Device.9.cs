@@ -499,12 +499,12 @@ namespace LanvaVo.Device
             private ConstructionSite constructionSite;
             private DateTime dateTime;
             private OcenaZgrzewu ocena;
-            private bool flag;
-            private int firstNumber;
-            private int secondNumber;
+            private bool kalibracja;
+            private int numer;
+            private int numerGlobalny;
             private OutdoorConditions outdoorConditions;
             private TraceabilityCodes traceabilityCodes;
-            private string text;
+            private string infoTekst;
             private Location location;
             private SupplyType supplyType;
             private ZEXN4000Device device;
