@@ -133,16 +133,16 @@ namespace LanvaVo.Services
         {
             get
             {
-                return this._deviceType;
+                return this._deviceBrand;
             }
             private set
             {
-                if (_deviceType == value) return;
-                _deviceType = value;
+                if (_deviceBrand == value) return;
+                _deviceBrand = value;
                 NotifyPropertyChanged(nameof(DeviceBrand));
             }
         }
-        private DeviceBrand _deviceType = DeviceBrand.UNKNOWN;
+        private DeviceBrand _deviceBrand = DeviceBrand.UNKNOWN;
 
         /// <summary>
         /// Current device container. Empty container for unknown device means have no connection.
