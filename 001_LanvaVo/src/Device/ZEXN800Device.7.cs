@@ -139,17 +139,17 @@ namespace LanvaVo.Device
                 mem.WriteUint16((ushort)TraceabilityDataBase.Manufacturers.Count);
                 foreach (var m in TraceabilityDataBase.Manufacturers)
                 {
-                    var b = System.Text.Encoding.ASCII.GetBytes(m.Code);
+                    var codeBytes = System.Text.Encoding.ASCII.GetBytes(m.Code);
                     // Names are cut to 35 characters, at most 70 UTF-16 bytes, so the length fits
                     // in one byte.
-                    var code = m.Name?.Length > 35 ? m.Name?.Substring(0, 35) : m.Name;
-                    var cb = System.Text.Encoding.Unicode.GetBytes(code ?? "");
-                    bs.Add(cb);
+                    var name = m.Name?.Length > 35 ? m.Name?.Substring(0, 35) : m.Name;
+                    var nameBytes = System.Text.Encoding.Unicode.GetBytes(name ?? "");
+                    bs.Add(nameBytes);
                     // The first two ASCII bytes of the code are written twice, so a code shorter
                     // than two bytes throws here.
-                    mem.Write(b, 0, 2);
-                    mem.Write(b, 0, 2);
-                    mem.WriteByte((byte)cb.Length);
+                    mem.Write(codeBytes, 0, 2);
+                    mem.Write(codeBytes, 0, 2);
+                    mem.WriteByte((byte)nameBytes.Length);
                 }
                 foreach (var buf in bs)
                 {
