@@ -173,7 +173,7 @@ namespace LanvaVo.Device
 
                 var stream = this.Connection.Stream;
                 var mem = new MemoryStream();
-                List<byte[]> context = new List<byte[]>();
+                List<byte[]> nameBytesList = new List<byte[]>();
 
                 // The count is written as 16 bits, so more than 65535 entries wrap.
                 mem.WriteUint16((ushort)TraceabilityDataBase.Manufacturers.Count);
@@ -181,7 +181,7 @@ namespace LanvaVo.Device
                 {
                     byte[] code = System.Text.Encoding.ASCII.GetBytes(m.Code);
                     byte[] name = System.Text.Encoding.Unicode.GetBytes(m.Name);
-                    context.Add(name);
+                    nameBytesList.Add(name);
                     // The first two code bytes are written twice. The code must be at least two
                     // ASCII characters or Write throws.
                     mem.Write(code, 0, 2);
@@ -193,7 +193,7 @@ namespace LanvaVo.Device
 
                 // All fixed-size headers come first, then all names in the same order, so the
                 // device can find each name by adding up the lengths.
-                foreach (byte[] arr in context)
+                foreach (byte[] arr in nameBytesList)
                 {
                     mem.Write(arr, 0, arr.Length);
                 }
@@ -239,7 +239,7 @@ namespace LanvaVo.Device
 
                 // Components
                 mem = new MemoryStream();
-                context = new List<byte[]>();
+                nameBytesList = new List<byte[]>();
 
                 mem.WriteUint16((ushort)TraceabilityDataBase.Components.Count);
                 foreach (ITraceabilityComponent c in TraceabilityDataBase.Components)
@@ -248,12 +248,12 @@ namespace LanvaVo.Device
                     // Component names are sent in upper case. Manufacturer names are sent as
                     // entered.
                     byte[] name = System.Text.Encoding.Unicode.GetBytes(c.Name.ToUpper());
-                    context.Add(name);
+                    nameBytesList.Add(name);
                     mem.Write(code, 0, 2);
                     mem.WriteByte((byte)name.Length);
                 }
 
-                foreach (byte[] arr in context)
+                foreach (byte[] arr in nameBytesList)
                 {
                     mem.Write(arr, 0, arr.Length);
                 }
