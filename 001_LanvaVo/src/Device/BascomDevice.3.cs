@@ -121,10 +121,10 @@ namespace LanvaVo.Device
         #region Podział zadań uhx
         public void SaveToFile(string fileName)
         {
-            XmlSerializer reader = new XmlSerializer(typeof(BascomDevice));
+            XmlSerializer serializer = new XmlSerializer(typeof(BascomDevice));
 
             FileStream writer = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-            reader.Serialize(writer, this);
+            serializer.Serialize(writer, this);
             writer.Close();
         }
 
