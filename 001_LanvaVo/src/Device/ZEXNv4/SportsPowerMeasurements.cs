@@ -182,13 +182,13 @@ namespace LanvaVo.Device.ZEXNv4
         {
             if (_errors != null && _errors.Any())
             {
-                string ctWer = string.Empty;
+                string serviceLog = string.Empty;
                 foreach (WeldError we in _errors)
-                    ctWer += $"{we.Level}|{(int)we.Stage}|{(int)we.Error}\n";
+                    serviceLog += $"{we.Level}|{(int)we.Stage}|{(int)we.Error}\n";
 
                 // Removes the final newline.
-                ctWer = ctWer.Substring(0, ctWer.Length - 1);
-                return ctWer;
+                serviceLog = serviceLog.Substring(0, serviceLog.Length - 1);
+                return serviceLog;
             }
             return null;
         }
