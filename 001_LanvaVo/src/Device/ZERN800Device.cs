@@ -566,16 +566,16 @@ namespace LanvaVo.Device
 
             if (data.ExistsID(23))
             {
-                var secto24 = data.GetData<SerializableStruct>(23);
+                var range = data.GetData<SerializableStruct>(23);
 
-                _otherSettings.Rp = secto24.GetData<double>(1);
-                _otherSettings.KorektaSieci = secto24.GetData<double>(2);
+                _otherSettings.Rp = range.GetData<double>(1);
+                _otherSettings.KorektaSieci = range.GetData<double>(2);
 
                 // Inside section 23, field 5 is the minimum voltage, field 4 the maximum voltage
                 // and field 3 the maximum current. The write side uses the same IDs.
-                WeldingPowerLimits.MinVoltage = secto24.GetData<Byte>(5);
-                WeldingPowerLimits.MaxVoltage = secto24.GetData<Byte>(4);
-                WeldingPowerLimits.MaxCurrent = secto24.GetData<Byte>(3);
+                WeldingPowerLimits.MinVoltage = range.GetData<Byte>(5);
+                WeldingPowerLimits.MaxVoltage = range.GetData<Byte>(4);
+                WeldingPowerLimits.MaxCurrent = range.GetData<Byte>(3);
             }
 
             if (data.ExistsID(24))
@@ -1024,10 +1024,10 @@ namespace LanvaVo.Device
 
                 foreach (var data in ds.Data)
                 {
-                    var sec = new ConstructionSite();
-                    sec.Deserialize(data.Cast<SerializableStruct>());
+                    var site = new ConstructionSite();
+                    site.Deserialize(data.Cast<SerializableStruct>());
 
-                    _constructionSiteList.Add(sec);
+                    _constructionSiteList.Add(site);
                 }
 
                 _constructionSiteList.AutoFillEmptyList = true;
@@ -1044,10 +1044,10 @@ namespace LanvaVo.Device
 
                 foreach (var data in ds.Data)
                 {
-                    var sec = new WelderOperator();
-                    sec.Deserialize(data.Cast<SerializableStruct>());
+                    var welder = new WelderOperator();
+                    welder.Deserialize(data.Cast<SerializableStruct>());
 
-                    _welderOperatorList.Add(sec);
+                    _welderOperatorList.Add(welder);
                 }
 
                 _welderOperatorList.AutoFillEmptyList = true;
