@@ -272,9 +272,9 @@ namespace LanvaVo.Device
                 var data = BinarySerializer.Deserialize(Connection.Stream);
                 foreach (DataSerialized item in data.Data)
                 {
-                    var welder = new ConstructionSite();
-                    welder.Deserialize(item.Cast<SerializableStruct>());
-                    _constructionSiteList.Add(welder);
+                    var site = new ConstructionSite();
+                    site.Deserialize(item.Cast<SerializableStruct>());
+                    _constructionSiteList.Add(site);
                 }
             }, 36);
             _constructionSiteList.AutoFillEmptyList = true;
