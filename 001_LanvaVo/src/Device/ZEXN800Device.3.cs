@@ -78,8 +78,8 @@ namespace LanvaVo.Device {
 						var bs2 = BinarySerializer.Deserialize(ms);
 						// parsuj
 						dynamic weld = New.Weld();
-						var g = WeldsParser<SerializableStruct>.TryParse(bs2, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
-						if (g) {
+						var parsed = WeldsParser<SerializableStruct>.TryParse(bs2, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
+						if (parsed) {
 							//poprawiono zapis, wpisz do listy;
 							weldList.Add(weld);
 						} else {
@@ -114,8 +114,8 @@ namespace LanvaVo.Device {
 			foreach (DataSerialized db in bs.Data) {
 				try {
 					dynamic weld = New.Weld();
-					var g = WeldsParser<SerializableStruct>.TryParse((SerializableStruct)db.Value, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
-					if (g) {
+					var parsed = WeldsParser<SerializableStruct>.TryParse((SerializableStruct)db.Value, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
+					if (parsed) {
 						weldList.Add(weld);
 					} else {
 						_parseErrors++;
