@@ -20,34 +20,34 @@ namespace LanvaVo.Device
             /// <summary>
             ///     Parses the XML weld element with the specified date time parser.
             /// </summary>
-            /// <param name="uhnxWeld">The weld.</param>
+            /// <param name="uhxWeld">The weld.</param>
             /// <param name="dateTimeParser">The date time parser.</param>
-            public static object Parse(UhxWeld uhnxWeld, IDateTimeParser dateTimeParser, ref dynamic result)
+            public static object Parse(UhxWeld uhxWeld, IDateTimeParser dateTimeParser, ref dynamic result)
             {
                 // When an attribute is absent, the ?. short-circuits the whole chain, so the
                 // conversion is skipped and the field is left null. The numeric fields below
                 // follow the same rule.
-                result.Number = uhnxWeld.Attributes("Number").FirstOrDefault()?.Value.ToInt();
-                result.Date = dateTimeParser.ParseDateTime(uhnxWeld.Attributes("Date").FirstOrDefault()?.Value);
-                result.Operator = uhnxWeld.Attributes("Operator").FirstOrDefault()?.Value;
-                result.ConstructionSite = uhnxWeld.Attributes("ConstructionSite").FirstOrDefault()?.Value;
-                result.DnI = uhnxWeld.Attributes("DnI").FirstOrDefault()?.Value.ToDouble();
-                result.DnII = uhnxWeld.Attributes("DnII").FirstOrDefault()?.Value.ToDouble();
-                result.Dn = uhnxWeld.Attributes("Dn").FirstOrDefault()?.Value;
-                result.EnvironmentTemp = uhnxWeld.Attributes("EnvironmentTemp").FirstOrDefault()?.Value.ToInt();
-                result.InputPowerVoltage = uhnxWeld.Attributes("InputPowerVoltage").FirstOrDefault()?.Value.ToInt();
-                result.WeldingVoltage = uhnxWeld.Attribute("WeldingVoltage")?.Value.ToDouble();
-                result.WeldingCurrent = uhnxWeld.Attribute("WeldingCurrent")?.Value.ToDouble();
+                result.Number = uhxWeld.Attributes("Number").FirstOrDefault()?.Value.ToInt();
+                result.Date = dateTimeParser.ParseDateTime(uhxWeld.Attributes("Date").FirstOrDefault()?.Value);
+                result.Operator = uhxWeld.Attributes("Operator").FirstOrDefault()?.Value;
+                result.ConstructionSite = uhxWeld.Attributes("ConstructionSite").FirstOrDefault()?.Value;
+                result.DnI = uhxWeld.Attributes("DnI").FirstOrDefault()?.Value.ToDouble();
+                result.DnII = uhxWeld.Attributes("DnII").FirstOrDefault()?.Value.ToDouble();
+                result.Dn = uhxWeld.Attributes("Dn").FirstOrDefault()?.Value;
+                result.EnvironmentTemp = uhxWeld.Attributes("EnvironmentTemp").FirstOrDefault()?.Value.ToInt();
+                result.InputPowerVoltage = uhxWeld.Attributes("InputPowerVoltage").FirstOrDefault()?.Value.ToInt();
+                result.WeldingVoltage = uhxWeld.Attribute("WeldingVoltage")?.Value.ToDouble();
+                result.WeldingCurrent = uhxWeld.Attribute("WeldingCurrent")?.Value.ToDouble();
                 // A missing attribute becomes "0", which parses to a zero duration. A present
                 // value must be TimeSpan text, for example "00:01:30" gives 90 seconds. Malformed
                 // text throws FormatException.
-                result.WeldingTime = TimeSpan.Parse(uhnxWeld.Attribute("WeldingTime")?.Value ?? "0");
-                result.CoolingTime = TimeSpan.Parse(uhnxWeld.Attribute("CoolingTime")?.Value ?? "0");
-                result.WeldFitting = uhnxWeld.Attribute("WeldFitting")?.Value;
+                result.WeldingTime = TimeSpan.Parse(uhxWeld.Attribute("WeldingTime")?.Value ?? "0");
+                result.CoolingTime = TimeSpan.Parse(uhxWeld.Attribute("CoolingTime")?.Value ?? "0");
+                result.WeldFitting = uhxWeld.Attribute("WeldFitting")?.Value;
                 // A missing attribute passes null, which converts to false. Text other than "True"
                 // or "False" (any case) throws FormatException.
-                result.CalibrationValidity = Convert.ToBoolean(uhnxWeld.Attribute("CalibrationValidity")?.Value);
-                result.ErrorCode = uhnxWeld.Attributes("ErrorCode").FirstOrDefault()?.Value.ToInt();
+                result.CalibrationValidity = Convert.ToBoolean(uhxWeld.Attribute("CalibrationValidity")?.Value);
+                result.ErrorCode = uhxWeld.Attributes("ErrorCode").FirstOrDefault()?.Value.ToInt();
                 // Any code other than 8 marks the weld as failed, including a missing ErrorCode:
                 // the null result still compares unequal to 8.
                 result._HasError = result.ErrorCode != 8;
