@@ -264,14 +264,14 @@ namespace LanvaVo.Device
 
         private void LoadStatistics()
         {
-            var zn = communication.Transmit<LanvaVo.Device.ZEXNv4.Statistics>("GetStatistics", null);
+            var deviceStatistics = communication.Transmit<LanvaVo.Device.ZEXNv4.Statistics>("GetStatistics", null);
             var statistics = new List<StatisticsItem>();
-            statistics.AddRange(Convert(zn.InputVoltage, StatisticsType.InputVoltage));
-            statistics.AddRange(Convert(zn.OutputVoltage, StatisticsType.OutputVoltage));
-            statistics.AddRange(Convert(zn.OutputCurrent, StatisticsType.OutputCurrent));
-            statistics.AddRange(Convert(zn.TempTransformer, StatisticsType.TempTransformer));
-            statistics.AddRange(Convert(zn.TempOutside, StatisticsType.TempOutside));
-            statistics.AddRange(Convert(zn.PowerOn, StatisticsType.PowerOn));
+            statistics.AddRange(Convert(deviceStatistics.InputVoltage, StatisticsType.InputVoltage));
+            statistics.AddRange(Convert(deviceStatistics.OutputVoltage, StatisticsType.OutputVoltage));
+            statistics.AddRange(Convert(deviceStatistics.OutputCurrent, StatisticsType.OutputCurrent));
+            statistics.AddRange(Convert(deviceStatistics.TempTransformer, StatisticsType.TempTransformer));
+            statistics.AddRange(Convert(deviceStatistics.TempOutside, StatisticsType.TempOutside));
+            statistics.AddRange(Convert(deviceStatistics.PowerOn, StatisticsType.PowerOn));
             Statistics = new ZEXN800Statistics { Items = statistics };
             // Setting Statistics already raises the notification when the value changes. This call
             // raises it again.
