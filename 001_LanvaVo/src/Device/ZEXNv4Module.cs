@@ -49,11 +49,11 @@ namespace LanvaVo.Device
         /// </summary>
         public void Start()
         {
-            var dataHolder = _container.Resolve<DeviceConnection>();
+            var connection = _container.Resolve<DeviceConnection>();
             var dateTimeParser = _container.Resolve<IDateTimeParser>();
 
             ZEXNv4Device dev = new ZEXNv4Device(dateTimeParser);
-            dataHolder.SetDevice(dev);
+            connection.SetDevice(dev);
             // Each opened file is loaded into the same device instance, and the handler returns
             // its DeviceType to the raiser.
             _container.Resolve<ZgrzewyFileTools>().FileOpened += file => { dev.LoadFromFile((string)file); return dev.DeviceType;};
