@@ -410,20 +410,20 @@ namespace LanvaVo.Device.Parameters
             var regPresury = s.GetData<SerializableStruct>(16); //rejestrowane przyroosty
             if (regPresury != null)
             {
-                foreach (var presser in regPresury.Data)
+                foreach (var entry in regPresury.Data)
                 {
                     // An entry that cannot be read is skipped, so one bad entry does not stop the
                     // rest of the record from loading.
                     try
                     {
                         var reg = new RegisterPresuresTime();
-                        var ss8 = presser.Cast<SerializableStruct>();
-                        var timeType = ss8.GetData<byte>(1);
-                        var timeInterval = ss8.GetData<byte>(2);
+                        var entryStruct = entry.Cast<SerializableStruct>();
+                        var timeType = entryStruct.GetData<byte>(1);
+                        var timeInterval = entryStruct.GetData<byte>(2);
                         reg.TimeType = (ProcessTimeType)timeType;
                         reg.RegisterInterval = timeInterval;
 
-                        var stram = new MemoryStream(ss8.GetData<byte[]>(3));
+                        var stram = new MemoryStream(entryStruct.GetData<byte[]>(3));
                         // Samples are 16-bit values in tenths, so a raw 1234 becomes 123.4.
                         while (stram.Position < stram.Length)
                         {
