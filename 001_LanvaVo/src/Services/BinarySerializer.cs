@@ -241,9 +241,9 @@ namespace LanvaVo.Services
     {
       SerializableStruct s = new SerializableStruct();
 
-      Task.Factory.StartNew((obj__) =>
+      Task.Factory.StartNew((state) =>
                             {
-                              SerializableStruct s1 = (SerializableStruct)obj__;
+                              SerializableStruct s1 = (SerializableStruct)state;
                               s1.Header = this.ReadHeader();
                               if (s1.Header.Type == DataType.STRUCT || s1.Header.ID == 254)
                               {
