@@ -43,21 +43,21 @@ namespace LanvaVo.Device.Parameters
             }
         }
                
-        private IList<IWeldingKit> _weldingKitItem = new ObservableCollection<IWeldingKit>();
+        private IList<IWeldingKit> _weldingKitList = new ObservableCollection<IWeldingKit>();
 
         public IList<IWeldingKit> WeldingKitList
         {
-            get { return (_weldingKitItem); }
+            get { return (_weldingKitList); }
             set
             {
                 // Reference equality only: assigning a different list with the same contents still
                 // raises notifications.
-                if (Equals(_weldingKitItem, value))
+                if (Equals(_weldingKitList, value))
                 {
                     return;
                 }
 
-                _weldingKitItem = value;
+                _weldingKitList = value;
                 OnPropertyChanged("CurrentWeldingKit");
                 OnPropertyChanged("WeldingKitList");
             }
