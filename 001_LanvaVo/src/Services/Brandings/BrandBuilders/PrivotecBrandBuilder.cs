@@ -95,20 +95,20 @@ namespace LanvaVo.Services.Brandings.BrandBuilders
         /// </summary>
         private IBrandCultureInfoSettings GetCultureSettings()
         {
-            const string norethAmericaDateFormat = "dd.MM.yyyy";
-            const string norethAmericaTimeFormat = "HH:mm:ss";
+            const string dateFormat = "dd.MM.yyyy";
+            const string timeFormat = "HH:mm:ss";
 
             var cultureSettings = new StandardBrandCultureInfoSettings();
 
             // Culture objects built with new CultureInfo are writable, so the pattern setters
             // below do not throw.
             var CsCz = new CultureInfo("cs-CZ");
-            CsCz.DateTimeFormat.ShortDatePattern = norethAmericaDateFormat;
-            CsCz.DateTimeFormat.ShortTimePattern = norethAmericaTimeFormat;
+            CsCz.DateTimeFormat.ShortDatePattern = dateFormat;
+            CsCz.DateTimeFormat.ShortTimePattern = timeFormat;
 
             var Eng = new CultureInfo("en");
-            Eng.DateTimeFormat.ShortDatePattern = norethAmericaDateFormat;
-            Eng.DateTimeFormat.ShortTimePattern = norethAmericaTimeFormat;
+            Eng.DateTimeFormat.ShortDatePattern = dateFormat;
+            Eng.DateTimeFormat.ShortTimePattern = timeFormat;
 
             // Registered under the key "cz-CZ" while the culture itself is "cs-CZ"; a lookup keyed
             // "cs-CZ" reaches it only through the fallback below.
