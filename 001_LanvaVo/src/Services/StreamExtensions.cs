@@ -66,7 +66,7 @@ namespace LanvaVo.Services
         /// </summary>
         public static string ReadStringU16(this Stream sp)
         {
-            int length = ((int)sp.ReadByte());
+            int length = sp.ReadByte();
             byte[] ret = new byte[length];
 
             sp.ReadBuff(ret, length);
@@ -76,7 +76,7 @@ namespace LanvaVo.Services
 
         public static string ReadString(this Stream sp)
         {
-            int length = ((int)sp.ReadByte());
+            int length = sp.ReadByte();
             byte[] ret = new byte[length];
 
             sp.ReadBuff(ret, length);
@@ -156,13 +156,13 @@ namespace LanvaVo.Services
         /// </summary>
         public static DateTime ReadDateTime(this Stream sp)
         {
-            int hour = (int)sp.ReadByte();   // 0 - 23
-            int minute = (int)sp.ReadByte(); // 0 - 59
-            int second = (int)sp.ReadByte(); // 0 - 59
-            int millisecond = (int)sp.ReadByte();
+            int hour = sp.ReadByte();   // 0 - 23
+            int minute = sp.ReadByte(); // 0 - 59
+            int second = sp.ReadByte(); // 0 - 59
+            int millisecond = sp.ReadByte();
 
-            int month = (int)sp.ReadByte();
-            int day = (int)sp.ReadByte(); // 1 - 31
+            int month = sp.ReadByte();
+            int day = sp.ReadByte(); // 1 - 31
             int year = sp.ReadUint16();
 
             return new DateTime(year, month, day, hour, minute, second, millisecond);
