@@ -72,7 +72,7 @@ namespace LanvaVo.Device
                     // Scan for a four-byte marker that opens a serialized struct. On a miss, step
                     // back three bytes so the next read starts one byte later, so every byte
                     // offset is tried.
-                    if ((int)stream.ReadUint32() != -33554424)
+                    if (stream.ReadUint32() != -33554424)
                     {
                         stream.Seek(stream.Position - 3, SeekOrigin.Begin);
                         continue;

@@ -312,7 +312,7 @@ namespace LanvaVo.Device {
 		}
 		public virtual void PobierzPamiecRAM() {
 			Connection.SendDataIfIdle(() => {
-				WelderMemory.Free = (int)Connection.Stream.ReadUint16();
+				WelderMemory.Free = Connection.Stream.ReadUint16();
 				NotifyPropertyChanged(nameof(WelderMemory));
 			}, 200);
 		}

@@ -403,7 +403,7 @@ namespace LanvaVo.Services
           {
             Usart.WriteByte((byte)speedType);
             // The device replies with the new baud rate as a 32-bit value.
-            v = (int)Usart.BaseStream.ReadUint32();
+            v = Usart.BaseStream.ReadUint32();
           }
                 }
         catch
