@@ -528,8 +528,8 @@ namespace LanvaVo.Device
                 ser.WriteDataU16(2, (UInt16)NumerGlobalny);
                 DataWykonania.Serialize(ser, 4);
                 ser.WriteDataBool(5, Kalibracja);
-                ser.WriteDataU8(6, (byte)(int)Ocena.Status);
-                ser.WriteDataU8(7, (byte)(int)Ocena.Info);
+                ser.WriteDataU8(6, (byte)Ocena.Status);
+                ser.WriteDataU8(7, (byte)Ocena.Info);
 
                 // The third argument, 50, is passed to the operator and site serializers together
                 // with their ids.
