@@ -25,13 +25,13 @@ public partial class ZEXN4000Device : DeviceBase
         Thread.Sleep(sleep);
         ser.WriteDataS8(6, (sbyte) WeldingPower.VoltageCorrection);
         ser.WriteDataS8(7, (sbyte) WeldingPower.CurrentCorrection);
-        ser.WriteDataU16(8, ((dynamic) _otherSettings).PradZwarcia);
+        ser.WriteDataU16(8, _otherSettings.PradZwarcia);
         ser.WriteDataU8(9, DeviceModelAdapter[DeviceType.DeviceModel]);
         ser.WriteDataBool(10, RecordWelding.Enabled);
         ser.WriteDataBool(11, RecordWelding.Traceability);
         ser.WriteDataBool(12, RecordWelding.Location);
-        ser.WriteDataU16(14, ((dynamic) _otherSettings).Mc);
-        ser.WriteDataU16(15, ((dynamic) _otherSettings).Fk);
+        ser.WriteDataU16(14, _otherSettings.Mc);
+        ser.WriteDataU16(15, _otherSettings.Fk);
         ser.WriteDataS8(16, (sbyte) InputPower.VoltageCorrection);
         ser.WriteDataBool(17, Cooling.Cooling);
         Thread.Sleep(sleep);
@@ -41,7 +41,7 @@ public partial class ZEXN4000Device : DeviceBase
         ser.WriteDataU8(21, (byte) Temperatures.OutsideCorrection);
         // Cable length is sent in tenths in one byte: 2.5 becomes 25. Anything above 25.5
         // overflows the byte.
-        ser.WriteDataU8(22, (byte) ((double) Cables.Length * 10.0));
+        ser.WriteDataU8(22, (byte) (Cables.Length * 10.0));
         ser.WriteDataU8(23, (byte) InputPowerFilter.Filter);
         ser.WriteDataU8(24, (byte) Temperatures.TransformerCorrection);
         // Struct 25 nests the welding power limits and is closed by its own WriteEndData before
@@ -162,7 +162,7 @@ public partial class ZEXN4000Device : DeviceBase
         {
             ConstructionSite constructionSite = new ConstructionSite();
             constructionSite.Deserialize(data.Cast<SerializableStruct>());
-            _constructionSiteList.Add((IConstructionSite)constructionSite);
+            _constructionSiteList.Add(constructionSite);
         }
         _constructionSiteList.AutoFillEmptyList = true;
     }), (byte) 36);
@@ -177,7 +177,7 @@ public partial class ZEXN4000Device : DeviceBase
         {
             WelderOperator welderOperator = new WelderOperator();
             welderOperator.Deserialize(data.Cast<SerializableStruct>());
-            _welderOperatorList.Add((IWelderOperator)welderOperator);
+            _welderOperatorList.Add(welderOperator);
         }
         _welderOperatorList.AutoFillEmptyList = true;
     }), (byte) 31);
@@ -227,7 +227,7 @@ public partial class ZEXN4000Device : DeviceBase
         // device sees the wrong count.
         Connection.Stream.WriteByte((byte) ConstructionSiteList.Count);
         BinarySerializer ser = new BinarySerializer(Connection.Stream);
-        foreach (IConstructionSite constructionSite in (IEnumerable<IConstructionSite>) ConstructionSiteList)
+        foreach (IConstructionSite constructionSite in ConstructionSiteList)
         {
             // The device answers one byte per list entry; an entry is serialized only when that
             // byte is 1, so the count and the per-entry replies must stay in lockstep.
@@ -240,7 +240,7 @@ public partial class ZEXN4000Device : DeviceBase
     {
         Connection.Stream.WriteByte((byte) WelderOperatorList.Count);
         BinarySerializer ser = new BinarySerializer(Connection.Stream);
-        foreach (IWelderOperator welderOperator in (IEnumerable<IWelderOperator>) WelderOperatorList)
+        foreach (IWelderOperator welderOperator in WelderOperatorList)
         {
             // Same handshake as the site list: each operator is written only after the device
             // replies 1 for it.

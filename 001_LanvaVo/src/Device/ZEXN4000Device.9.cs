@@ -91,7 +91,7 @@ namespace LanvaVo.Device
                     {
                         // A dump can hold several copies of the same record, so only the first
                         // parsed record with a given Number is kept.
-                        if ((((IEnumerable)availableRecords).Cast<dynamic>().Count(p => p.Number == tempRecord.Number)) == 0)
+                        if ((availableRecords.Cast<dynamic>().Count(p => p.Number == tempRecord.Number)) == 0)
                         {
                             availableRecords.Add(tempRecord);
                         }
