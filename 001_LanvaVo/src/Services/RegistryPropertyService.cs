@@ -23,7 +23,7 @@ namespace LanvaVo.Services
             {
                 keyValue = Convert.ChangeType(keyValue, typeof(T));
             }
-            return (T)(object)keyValue;
+            return (T)keyValue;
 
         }
         public void SetValue(string name, object value)
