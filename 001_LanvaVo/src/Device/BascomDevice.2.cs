@@ -96,22 +96,19 @@ namespace LanvaVo.Device
       // System.Version ordering.
       if (SoftwareVersion > Version.Parse("1.0.1"))
         CalibrationDateIncluded = true;
-      Version comparand1 = Version.Parse("2.2.2");
       // The Major checks keep each threshold inside its own major version. For example, 3.0.0 does
       // not qualify through the 2.2.2 rule.
-      if (SoftwareVersion.Major == 2 && SoftwareVersion >= comparand1)
+      if (SoftwareVersion.Major == 2 && SoftwareVersion >= Version.Parse("2.2.2"))
       {
         RecordWelding.WeatherCondition = true;
         RecordWelding.AreaProtection = true;
       }
-      Version comparand2 = Version.Parse("3.0.7");
-      if (SoftwareVersion.Major == 3 && SoftwareVersion >= comparand2)
+      if (SoftwareVersion.Major == 3 && SoftwareVersion >= Version.Parse("3.0.7"))
       {
         RecordWelding.WeatherCondition = true;
         RecordWelding.AreaProtection = true;
       }
-      Version comparand3 = Version.Parse("3.1.0");
-      if (SoftwareVersion.Major == 3 && SoftwareVersion >= comparand3)
+      if (SoftwareVersion.Major == 3 && SoftwareVersion >= Version.Parse("3.1.0"))
         RecordWelding.Location = true;
       // Remove returns false for a missing name, so a repeated call does not throw.
       if (SoftwareVersion < Version.Parse("3.1.6"))
