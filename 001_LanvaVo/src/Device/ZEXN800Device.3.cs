@@ -221,14 +221,13 @@ namespace LanvaVo.Device {
 		}
 		private void WriteCorrections() {
             bool keepStandardQueue = CalibrationMode.Activated && !_stopCalibrationPending;
-            int queueValue;
             if (WeldingPowerSettings.RequestedVoltageCorrectionQueue > 0) {
 				if (CalibrationMode.Activated)
 					UstawNapiecieKalibracji();
                 // Each queue is decremented and then clamped to 0 or 1: for example 3 becomes 2
                 // and is kept as 1 while calibration is active and no stop is pending, otherwise
                 // 0. At most one step stays queued.
-                WeldingPowerSettings.RequestedVoltageCorrectionQueue = (queueValue = --WeldingPowerSettings.RequestedVoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                WeldingPowerSettings.RequestedVoltageCorrectionQueue = (--WeldingPowerSettings.RequestedVoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
 				NotifyPropertyChanged(nameof(WeldingPowerSettings));
 				// The requested voltage goes out alone in this cycle; the other corrections wait
 				// for the next call.
@@ -236,11 +235,11 @@ namespace LanvaVo.Device {
 			}
 			else if (CorrectionsQueue > 0) {
 				UstawKorektyKalibracji();
-                Temperatures.TransformerCorrectionQueue = (queueValue = --Temperatures.TransformerCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                Temperatures.OutsideCorrectionQueue = (queueValue = --Temperatures.OutsideCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                InputPower.VoltageCorrectionQueue = (queueValue = --InputPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                WeldingPower.VoltageCorrectionQueue = (queueValue = --WeldingPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                WeldingPower.CurrentCorrectionQueue = (queueValue = --WeldingPower.CurrentCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                Temperatures.TransformerCorrectionQueue = (--Temperatures.TransformerCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                Temperatures.OutsideCorrectionQueue = (--Temperatures.OutsideCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                InputPower.VoltageCorrectionQueue = (--InputPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                WeldingPower.VoltageCorrectionQueue = (--WeldingPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                WeldingPower.CurrentCorrectionQueue = (--WeldingPower.CurrentCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
 				NotifyPropertyChanged(nameof(Temperatures));
 				NotifyPropertyChanged(nameof(InputPower));
 				NotifyPropertyChanged(nameof(WeldingPower));
