@@ -517,14 +517,13 @@ namespace LanvaVo.Device
                 }
                 set
                 {
-                    Zgrzew zgrzew = this;
                     // Equal values raise no PropertyChanged, which avoids needless UI updates.
                     if (EqualityComparer<ParametryZgrzewania>.Default.Equals(this.parametry, value))
                     {
                         return;
                     }
                     this.parametry = value;
-                    zgrzew.OnPropertyChanged("Parametry");
+                    OnPropertyChanged("Parametry");
                 }
             }
         }
