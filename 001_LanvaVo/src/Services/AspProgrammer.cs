@@ -200,7 +200,6 @@ namespace LanvaVo.Services
             }
 
             string programMsg = string.Empty;
-            string programCmd = string.Empty;
             // Bootloader and program images are collected into one avrdude call so both flash
             // writes happen together without an erase in between.
             string lowSpeedProgramCmd = arg + " " + flashProgramFreq + " -D";
