@@ -575,7 +575,7 @@ namespace LanvaVo.Device
             settings.ProductionDate = settings.ProductionDate.Year < 2000 ? DateTime.Now : settings.ProductionDate;
 
             // LockPIN 0 means no PIN option. ThreeState.On means the PIN is enabled.
-            this.Protection.PinCodeOption = settings.LockPIN != 0;
+            this.Protection.PinCodeOption = settings.LockPIN != ThreeState.Disabled;
             this.Protection.PinCodeOnOff = settings.LockPIN == ThreeState.On;
 
             // With a single name, Name1 and Name2 both receive it.
@@ -628,7 +628,7 @@ namespace LanvaVo.Device
 
             // Any Gps value other than 0 counts as GPS available. Location is checked only when it
             // is On.
-            this.gpsOnOff = settings.Gps != 0;
+            this.gpsOnOff = settings.Gps != ThreeState.Disabled;
             this.RecordWelding.Location = settings.Gps == ThreeState.On;
             UpdateRecordWeldingCanConfigure();
 
@@ -686,7 +686,7 @@ namespace LanvaVo.Device
             {
                 Name = Name,
                 Type = (LanvaVo.Device.ZEXNv4.DeviceType)deviceModelAdapter[DeviceType.DeviceModel],
-                LockPIN = (ThreeState)(Protection.PinCodeOnOff ? 2 : (Protection.PinCodeOption ? 1 : 0)),
+                LockPIN = Protection.PinCodeOnOff ? ThreeState.On : (Protection.PinCodeOption ? ThreeState.Off : ThreeState.Disabled),
                 Owner = new Company() { Names = new List<string> { WelderOwner.Name1, WelderOwner.Name2 }, Address = WelderOwner.Address1 },
                 Manufacturer = new Company() { Names = new List<string> { WelderManufacturer.Name1, WelderManufacturer.Name2 }, Address = WelderManufacturer.Address1 },
                 Operators = welderOperatorList.Select(w => new LanvaVo.Device.ZEXNv4.Operator() { Name = w.Code }).ToList(),
@@ -703,7 +703,7 @@ namespace LanvaVo.Device
                 CableLength = (float)Cables.Length,
                 VoltageRange = new ValueRange<int>() { Min = WeldingPowerLimits.MinVoltage, Max = WeldingPowerLimits.MaxVoltage },
                 CurrentRange = new ValueRange<int>() { Min = 0, Max = WeldingPowerLimits.MaxCurrent },
-                Gps = (ThreeState)(RecordWelding.Location ? 2 : 1),
+                Gps = RecordWelding.Location ? ThreeState.On : ThreeState.Off,
                 FittingTest = VerifyWeldFitting.VerifyWeldFitting.GetValueOrDefault(),
                 ForcedFittingTest = VerifyWeldFitting.ForcedVerifyWeldFitting,
                 OutTempRange = new ValueRange<int>() { Min = Temperatures.OutsideRange.Min, Max = Temperatures.OutsideRange.Max },
