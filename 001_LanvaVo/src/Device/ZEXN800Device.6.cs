@@ -55,7 +55,7 @@ namespace LanvaVo.Device
             // without that block.
             ser.WriteDataU8(24, (byte)Temperatures.TransformerCorrection);
             if (GpsOnOff != null)
-                ser.WriteDataU8(25, GpsOnOff == false ? (byte)0 : RecordWelding.Location ? (byte)2 : (byte)1);
+                ser.WriteDataU8(25, GpsOnOff == false ? (byte)ThreeState.Disabled : RecordWelding.Location ? (byte)ThreeState.On : (byte)ThreeState.Off);
             if (VerifyWeldFitting?.VerifyWeldFitting != null)
                 ser.WriteDataBool(26, VerifyWeldFitting.VerifyWeldFitting.Value);
             // Temperature range block 27 is only sent when a range exists. Null means the whole
