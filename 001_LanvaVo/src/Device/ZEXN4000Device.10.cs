@@ -374,7 +374,7 @@ namespace LanvaVo.Device
                     w.PipeScraped = Weld.Parametry.OczyszczonoRury ?? false;
                     // Wprowadzanie equal to 0 shows as "M". Any other value shows as "A".
                     w.SetupMethod =
-                        Weld.Parametry.Wprowadzanie == 0
+                        Weld.Parametry.Wprowadzanie == TypWprowadzania.Manualnie
                             ? "M"
                             : "A";
                     w.TraceabilityCodes = Weld.KodyTraceability;
