@@ -117,7 +117,7 @@ namespace LanvaVo
             }
 
             // Brands the current branding does not accept become -1.
-            DeviceBrand = (DeviceBrand)(Branding.Current.IsKnownDevice(DeviceBrand) ? (int)DeviceBrand : -1);
+            DeviceBrand = Branding.Current.IsKnownDevice(DeviceBrand) ? DeviceBrand : DeviceBrand.UNKNOWN;
         }
 
         public string GetFileExtensions()

@@ -373,7 +373,7 @@ namespace LanvaVo.Services
 
       this.Usart.RestoreTimeouts();
       // Brands the current branding does not accept become -1.
-      DeviceBrand = (DeviceBrand)(Properties.Branding.Current.IsKnownDevice(DeviceBrand) ? (int)DeviceBrand : -1);
+      DeviceBrand = Properties.Branding.Current.IsKnownDevice(DeviceBrand) ? DeviceBrand : DeviceBrand.UNKNOWN;
         }
 
     /// <summary>
