@@ -535,8 +535,8 @@ namespace LanvaVo.Device
                 // The model name is padded with NULs to exactly 20 ASCII bytes; a longer name is
                 // cut at 20 by the write below.
                 var model = DeviceType.DeviceModel.GetDescription().PadRight(20, '\0');
-                var arr2 = Encoding.ASCII.GetBytes(model);
-                Connection.Stream.Write(arr2, 0, 20);
+                var modelBytes = Encoding.ASCII.GetBytes(model);
+                Connection.Stream.Write(modelBytes, 0, 20);
                 Thread.Sleep(200);
                 Connection.Stream.WriteByte((byte)WeldingKits.WeldingKitIndex);
                 Thread.Sleep(500);
