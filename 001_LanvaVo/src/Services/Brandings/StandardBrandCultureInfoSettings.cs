@@ -44,9 +44,9 @@ namespace LanvaVo.Services.Brandings
                 return res.Value;
             }
 
-            if (_customCultureInfo.TryGetValue("", out CultureInfo resultNice))
+            if (_customCultureInfo.TryGetValue("", out CultureInfo fallback))
             {
-                return resultNice;
+                return fallback;
             }
 
             throw new NotImplementedException("brak języka");
