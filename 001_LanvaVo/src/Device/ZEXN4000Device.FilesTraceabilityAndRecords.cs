@@ -72,7 +72,7 @@ namespace LanvaVo.Device
                     // Scan for a four-byte marker that opens a serialized struct. On a miss, step
                     // back three bytes so the next read starts one byte later, so every byte
                     // offset is tried.
-                    if ((int)stream.ReadUint32() != -33554424)
+                    if (stream.ReadUint32() != -33554424)
                     {
                         stream.Seek(stream.Position - 3, SeekOrigin.Begin);
                         continue;
@@ -91,7 +91,7 @@ namespace LanvaVo.Device
                     {
                         // A dump can hold several copies of the same record, so only the first
                         // parsed record with a given Number is kept.
-                        if ((((IEnumerable)availableRecords).Cast<dynamic>().Count(p => p.Number == tempRecord.Number)) == 0)
+                        if ((availableRecords.Cast<dynamic>().Count(p => p.Number == tempRecord.Number)) == 0)
                         {
                             availableRecords.Add(tempRecord);
                         }
@@ -173,7 +173,7 @@ namespace LanvaVo.Device
 
                 var stream = this.Connection.Stream;
                 var mem = new MemoryStream();
-                List<byte[]> context = new List<byte[]>();
+                List<byte[]> nameBytesList = new List<byte[]>();
 
                 // The count is written as 16 bits, so more than 65535 entries wrap.
                 mem.WriteUint16((ushort)TraceabilityDataBase.Manufacturers.Count);
@@ -181,7 +181,7 @@ namespace LanvaVo.Device
                 {
                     byte[] code = System.Text.Encoding.ASCII.GetBytes(m.Code);
                     byte[] name = System.Text.Encoding.Unicode.GetBytes(m.Name);
-                    context.Add(name);
+                    nameBytesList.Add(name);
                     // The first two code bytes are written twice. The code must be at least two
                     // ASCII characters or Write throws.
                     mem.Write(code, 0, 2);
@@ -193,7 +193,7 @@ namespace LanvaVo.Device
 
                 // All fixed-size headers come first, then all names in the same order, so the
                 // device can find each name by adding up the lengths.
-                foreach (byte[] arr in context)
+                foreach (byte[] arr in nameBytesList)
                 {
                     mem.Write(arr, 0, arr.Length);
                 }
@@ -239,7 +239,7 @@ namespace LanvaVo.Device
 
                 // Components
                 mem = new MemoryStream();
-                context = new List<byte[]>();
+                nameBytesList = new List<byte[]>();
 
                 mem.WriteUint16((ushort)TraceabilityDataBase.Components.Count);
                 foreach (ITraceabilityComponent c in TraceabilityDataBase.Components)
@@ -248,12 +248,12 @@ namespace LanvaVo.Device
                     // Component names are sent in upper case. Manufacturer names are sent as
                     // entered.
                     byte[] name = System.Text.Encoding.Unicode.GetBytes(c.Name.ToUpper());
-                    context.Add(name);
+                    nameBytesList.Add(name);
                     mem.Write(code, 0, 2);
                     mem.WriteByte((byte)name.Length);
                 }
 
-                foreach (byte[] arr in context)
+                foreach (byte[] arr in nameBytesList)
                 {
                     mem.Write(arr, 0, arr.Length);
                 }
@@ -499,12 +499,12 @@ namespace LanvaVo.Device
             private ConstructionSite constructionSite;
             private DateTime dateTime;
             private OcenaZgrzewu ocena;
-            private bool flag;
-            private int firstNumber;
-            private int secondNumber;
+            private bool kalibracja;
+            private int numer;
+            private int numerGlobalny;
             private OutdoorConditions outdoorConditions;
             private TraceabilityCodes traceabilityCodes;
-            private string text;
+            private string infoTekst;
             private Location location;
             private SupplyType supplyType;
             private ZEXN4000Device device;
@@ -517,14 +517,13 @@ namespace LanvaVo.Device
                 }
                 set
                 {
-                    Zgrzew zgrzew = this;
                     // Equal values raise no PropertyChanged, which avoids needless UI updates.
                     if (EqualityComparer<ParametryZgrzewania>.Default.Equals(this.parametry, value))
                     {
                         return;
                     }
                     this.parametry = value;
-                    zgrzew.OnPropertyChanged("Parametry");
+                    OnPropertyChanged("Parametry");
                 }
             }
         }

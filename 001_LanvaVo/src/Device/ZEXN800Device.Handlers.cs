@@ -78,8 +78,8 @@ namespace LanvaVo.Device {
 						var bs2 = BinarySerializer.Deserialize(ms);
 						// parsuj
 						dynamic weld = New.Weld();
-						var g = WeldsParser<SerializableStruct>.TryParse(bs2, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
-						if (g) {
+						var parsed = WeldsParser<SerializableStruct>.TryParse(bs2, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
+						if (parsed) {
 							//poprawiono zapis, wpisz do listy;
 							weldList.Add(weld);
 						} else {
@@ -114,8 +114,8 @@ namespace LanvaVo.Device {
 			foreach (DataSerialized db in bs.Data) {
 				try {
 					dynamic weld = New.Weld();
-					var g = WeldsParser<SerializableStruct>.TryParse((SerializableStruct)db.Value, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
-					if (g) {
+					var parsed = WeldsParser<SerializableStruct>.TryParse((SerializableStruct)db.Value, DeviceType.DeviceBrand, DeviceType.DeviceModel, SoftwareVersion, dateTimeParser, ref weld);
+					if (parsed) {
 						weldList.Add(weld);
 					} else {
 						_parseErrors++;
@@ -221,14 +221,13 @@ namespace LanvaVo.Device {
 		}
 		private void WriteCorrections() {
             bool keepStandardQueue = CalibrationMode.Activated && !_stopCalibrationPending;
-            int queueValue;
             if (WeldingPowerSettings.RequestedVoltageCorrectionQueue > 0) {
 				if (CalibrationMode.Activated)
 					UstawNapiecieKalibracji();
                 // Each queue is decremented and then clamped to 0 or 1: for example 3 becomes 2
                 // and is kept as 1 while calibration is active and no stop is pending, otherwise
                 // 0. At most one step stays queued.
-                WeldingPowerSettings.RequestedVoltageCorrectionQueue = (queueValue = --WeldingPowerSettings.RequestedVoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                WeldingPowerSettings.RequestedVoltageCorrectionQueue = (--WeldingPowerSettings.RequestedVoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
 				NotifyPropertyChanged(nameof(WeldingPowerSettings));
 				// The requested voltage goes out alone in this cycle; the other corrections wait
 				// for the next call.
@@ -236,11 +235,11 @@ namespace LanvaVo.Device {
 			}
 			else if (CorrectionsQueue > 0) {
 				UstawKorektyKalibracji();
-                Temperatures.TransformerCorrectionQueue = (queueValue = --Temperatures.TransformerCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                Temperatures.OutsideCorrectionQueue = (queueValue = --Temperatures.OutsideCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                InputPower.VoltageCorrectionQueue = (queueValue = --InputPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                WeldingPower.VoltageCorrectionQueue = (queueValue = --WeldingPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
-                WeldingPower.CurrentCorrectionQueue = (queueValue = --WeldingPower.CurrentCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                Temperatures.TransformerCorrectionQueue = (--Temperatures.TransformerCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                Temperatures.OutsideCorrectionQueue = (--Temperatures.OutsideCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                InputPower.VoltageCorrectionQueue = (--InputPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                WeldingPower.VoltageCorrectionQueue = (--WeldingPower.VoltageCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
+                WeldingPower.CurrentCorrectionQueue = (--WeldingPower.CurrentCorrectionQueue) > 0 && keepStandardQueue ? 1 : 0;
 				NotifyPropertyChanged(nameof(Temperatures));
 				NotifyPropertyChanged(nameof(InputPower));
 				NotifyPropertyChanged(nameof(WeldingPower));
@@ -312,7 +311,7 @@ namespace LanvaVo.Device {
 		}
 		public virtual void PobierzPamiecRAM() {
 			Connection.SendDataIfIdle(() => {
-				WelderMemory.Free = (int)Connection.Stream.ReadUint16();
+				WelderMemory.Free = Connection.Stream.ReadUint16();
 				NotifyPropertyChanged(nameof(WelderMemory));
 			}, 200);
 		}

@@ -133,16 +133,16 @@ namespace LanvaVo.Services
         {
             get
             {
-                return this._deviceType;
+                return this._deviceBrand;
             }
             private set
             {
-                if (_deviceType == value) return;
-                _deviceType = value;
+                if (_deviceBrand == value) return;
+                _deviceBrand = value;
                 NotifyPropertyChanged(nameof(DeviceBrand));
             }
         }
-        private DeviceBrand _deviceType = DeviceBrand.UNKNOWN;
+        private DeviceBrand _deviceBrand = DeviceBrand.UNKNOWN;
 
         /// <summary>
         /// Current device container. Empty container for unknown device means have no connection.
@@ -373,7 +373,7 @@ namespace LanvaVo.Services
 
       this.Usart.RestoreTimeouts();
       // Brands the current branding does not accept become -1.
-      DeviceBrand = (DeviceBrand)(Properties.Branding.Current.IsKnownDevice(DeviceBrand) ? (int)DeviceBrand : -1);
+      DeviceBrand = Properties.Branding.Current.IsKnownDevice(DeviceBrand) ? DeviceBrand : DeviceBrand.UNKNOWN;
         }
 
     /// <summary>
@@ -403,7 +403,7 @@ namespace LanvaVo.Services
           {
             Usart.WriteByte((byte)speedType);
             // The device replies with the new baud rate as a 32-bit value.
-            v = (int)Usart.BaseStream.ReadUint32();
+            v = Usart.BaseStream.ReadUint32();
           }
                 }
         catch
