@@ -30,18 +30,18 @@ RoutedPropertyChangedEventArgs<object> e)
                 // set any validity date.
                 if (AccessControl.Current.ContainVendorRole("Calibration Date"))
                 {
-var device = (IDevice)DataContext;
+var calibration0 = (IDevice)DataContext;
 
-                    if (device.CalibrationDates.ValidityDate != null)
+                    if (calibration0.CalibrationDates.ValidityDate != null)
                     {
-                        if (device.CalibrationDates.Date != null)
+                        if (calibration0.CalibrationDates.Date != null)
                         {
 // Max then Min clamps the validity date. With calibration on day D, a validity before D becomes D
 // and a validity of D plus three years becomes D plus two years.
-device.CalibrationDates.ValidityDate = new DateTime?[] {
-device.CalibrationDates.ValidityDate, device.CalibrationDates.Date }.Max();
-device.CalibrationDates.ValidityDate = new DateTime?[] {
-device.CalibrationDates.ValidityDate, device.CalibrationDates.Date.Value.AddYears(2) }.Min();
+calibration0.CalibrationDates.ValidityDate = new DateTime?[] {
+calibration0.CalibrationDates.ValidityDate, calibration0.CalibrationDates.Date }.Max();
+calibration0.CalibrationDates.ValidityDate = new DateTime?[] {
+calibration0.CalibrationDates.ValidityDate, calibration0.CalibrationDates.Date.Value.AddYears(2) }.Min();
                     }
                 }
             }
