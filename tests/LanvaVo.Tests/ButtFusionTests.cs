@@ -61,6 +61,7 @@ namespace LanvaVo.Tests
                 TypElementu = new TypProcesu { Rodzaj = RodzajElementu.Prosty },
                 NazwaZestawu = "Kit 160",
                 Lokalizacja = new Location(),
+                RegisteredPresures = { new RegisterPresuresTime { TimeType = ProcessTimeType.T2, RegisterInterval = 5, Presures = { 1.5, 12.3 } } },
             };
         }
 
@@ -158,6 +159,10 @@ namespace LanvaVo.Tests
             var again = Open(brand, saved);
             Assert.Equal(new[] { 2, 1 }, again.WeldList.Cast<dynamic>().Select(x => (int)x.Number));
             Assert.Equal("110/125", (string)((dynamic)again.WeldList[1]).Dn);
+            var registered = ((Zgrzew)((dynamic)again.WeldList[1])._Weld).RegisteredPresures.Single();
+            Assert.Equal(ProcessTimeType.T2, registered.TimeType);
+            Assert.Equal(5, registered.RegisterInterval);
+            Assert.Equal(new[] { 1.5, 12.3 }, registered.Presures);
             Assert.Equal("Z-77", ((Zestaw)again.WeldingKits.WeldingKitList.Single()).NumerFabryczny);
             Assert.Equal("Wod-Kan", again.WelderOwner.Name1);
             Assert.Equal(1234, again.SerialNumber.Number);

@@ -502,8 +502,7 @@ namespace LanvaVo.Device.Parameters
         /// <param name="id"></param>
         public void Serialize(BinarySerializer ser, byte id = 0)
         {
-            // Fields are written in the order and with the ids that Deserialize reads. Nothing is
-            // written for id 16, so registered pressures are lost on a round trip.
+            // Fields are written in the order and with the ids that Deserialize reads.
             ser.WriteBeginStruct(id);
 
             // Numer and NumerGlobalny are cut to 16 bits when written, so values above 65535 wrap.
@@ -544,6 +543,19 @@ namespace LanvaVo.Device.Parameters
             // Process type always goes out under id 15, and id 17 always carries the set name
             // string. Deserialize therefore reads back a string at id 17.
             ser.WriteDataU8(15, TypElementu.Serialize());
+            ser.WriteBeginStruct(16);
+            foreach (var reg in RegisteredPresures)
+            {
+                ser.WriteBeginStruct(0);
+                ser.WriteDataU8(1, (byte)reg.TimeType);
+                ser.WriteDataU8(2, reg.RegisterInterval);
+                var stram = new MemoryStream();
+                foreach (var presure in reg.Presures)
+                    stram.WriteUint16((ushort)Math.Round(presure * 10));
+                ser.WriteDataU8Array(3, stram.ToArray());
+                ser.WriteEndData();
+            }
+            ser.WriteEndData();
             ser.WriteDataStringACSII(17, NazwaZestawu);
             ser.WriteDataU8Array(18, Bledy.Select(o => o.Serialize()).ToArray());
             Lokalizacja.Serialize(ser, 19);
