@@ -42,7 +42,7 @@ namespace LanvaVo.Tests
         [InlineData(DataType.DOUBLE_PC, 0.1)]
         [InlineData(DataType.ARRAY, new byte[] { 1, 2, 254, 255 })]
         [InlineData(DataType.STRUCT, (byte)7)]
-        public void EachDataTypeRoundTripsInsideAStruct(DataType type, object value)
+        public async Task EachDataTypeRoundTripsInsideAStruct(DataType type, object value)
         {
             var stream = new MemoryStream();
             var ser = new BinarySerializer(stream) { UseDelays = false };
@@ -79,6 +79,12 @@ namespace LanvaVo.Tests
                 Assert.Equal(value, read.Data[0].Value);
             Assert.Equal((byte)0x5A, read.GetData<byte>(3));
             Assert.Equal(stream.Length, stream.Position);
+
+            // The task form ends only once the whole struct is read.
+            stream.Position = 0;
+            read = await BinarySerializer.DeserializeAsync(stream);
+            Assert.Equal(2, read.Data.Count);
+            Assert.Equal((byte)0x5A, read.GetData<byte>(3));
         }
 
         /// <summary>

@@ -36,9 +36,10 @@ namespace LanvaVo.Services
     }
 
     /// <summary>
-    /// Returns before reading finishes; the returned struct is filled in on a worker thread.
+    /// Returns before reading finishes; the struct is filled in on a worker thread and the task
+    /// ends with it.
     /// </summary>
-    public static SerializableStruct DeserializeAsync(Stream stream)
+    public static Task<SerializableStruct> DeserializeAsync(Stream stream)
     {
       return BinarySerializer.Create(stream).DeserializeAsync();
     }
@@ -235,13 +236,13 @@ namespace LanvaVo.Services
 
     /// <summary>
     /// Unlike Deserialize, nested structs recurse through the synchronous reader. Callers must not
-    /// touch the stream until the task ends.
+    /// touch the stream or the struct until the returned task ends.
     /// </summary>
-    public SerializableStruct DeserializeAsync()
+    public Task<SerializableStruct> DeserializeAsync()
     {
       SerializableStruct s = new SerializableStruct();
 
-      Task.Factory.StartNew((state) =>
+      return Task.Factory.StartNew((state) =>
                             {
                               SerializableStruct s1 = (SerializableStruct)state;
                               s1.Header = this.ReadHeader();
@@ -278,9 +279,8 @@ namespace LanvaVo.Services
                                   }
                                 }
                               }
+                              return s1;
                             }, s);
-
-      return s;
     }
 
     public void WriteHeader(DataHeader header)
