@@ -29,8 +29,8 @@ namespace LanvaVo.View
         /// </summary>
         private IList<PinInfo> _pinInfoList;
         /// <summary>
-        /// Count of map view changes still pending; each ViewChangeEnd lowers it, and the batch
-        /// print waits for it to fall to zero or below.
+        /// Count of map view changes still pending; each ViewChangeEnd lowers it, down to zero,
+        /// and the batch print waits for it to fall to zero.
         /// </summary>
         private int Loading = 0;
 
@@ -244,13 +244,14 @@ namespace LanvaVo.View
         }
 
         /// <summary>
-        /// Every finished view change, from the user or from code, lowers the counter, so it can
-        /// drop below zero; the waits only check that it is greater than zero.
+        /// Every finished view change, from the user or from code, lowers the counter; it stops at
+        /// zero, so a change the user made earlier cannot cut short the wait of the next print.
         /// </summary>
         private void map_ViewChangeEnd(object sender, MapEventArgs e)
         {
             Console.WriteLine("map_ViewChangeEnd");
-            Loading--;
+            if (Loading > 0)
+                Loading--;
         }
     }
 }
