@@ -144,6 +144,10 @@ namespace LanvaVo.Tests
             Assert.Equal(ReadFile(fileName), ReadFile(fileName + ".zee4"));
             File.Delete(fileName);
             File.Delete(fileName + ".zee4");
+
+            // A file that cannot be written is reported, not passed over as saved.
+            opened.WeldsFile.FileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "welds.zee4");
+            Assert.ThrowsAny<IOException>(() => opened.Execute(DeviceAction.SaveWelds));
         }
 
         [Fact]

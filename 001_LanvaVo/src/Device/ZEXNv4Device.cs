@@ -1011,24 +1011,18 @@ namespace LanvaVo.Device
         }
 
         /// <summary>
-        /// Writes the same global, device and welds layout that LoadFromJsonFile reads. Any failure
-        /// leaves the file unwritten or partial without reporting an error.
+        /// Writes the same global, device and welds layout that LoadFromJsonFile reads. A failure
+        /// is thrown to the caller, as the other families' SaveToFile does.
         /// </summary>
         private void SaveWelds(string fileName)
         {
-            try
+            var fileString = Newtonsoft.Json.JsonConvert.SerializeObject(new
             {
-                var fileString = Newtonsoft.Json.JsonConvert.SerializeObject(new
-                {
-                    global = CreateGlobalSettings(),
-                    device = CreateDeviceSettings(),
-                    welds = CreateWeldsList(),
-                });
-                System.IO.File.WriteAllBytes(fileName, new ChaCha20().Encrypt(Encoding.UTF8.GetBytes(fileString)));
-            }
-            catch (Exception)
-            {
-            }
+                global = CreateGlobalSettings(),
+                device = CreateDeviceSettings(),
+                welds = CreateWeldsList(),
+            });
+            System.IO.File.WriteAllBytes(fileName, new ChaCha20().Encrypt(Encoding.UTF8.GetBytes(fileString)));
         }
     }
 }

@@ -239,7 +239,14 @@ namespace LanvaVo.View
 
                 _device.WeldsFile.FileName = dialog.FileName;                               
 
-                await _device.ExecuteAsync(DeviceAction.SaveWelds);
+                try
+                {
+                    await _device.ExecuteAsync(DeviceAction.SaveWelds);
+                }
+                catch (Exception ex)
+                {
+                    Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, Lang.Message, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
 
                 _container.Resolve<BusyService>().HideBusyWindow();
             }
