@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LanvaVo.Device;
+using LanvaVo.Converters;
 using LanvaVo.Device.Parameters;
+using LanvaVo.MVVM;
 using LanvaVo.View.FileOpen;
 using Xunit;
 
@@ -99,6 +101,21 @@ namespace LanvaVo.Tests
             Assert.True(vm.OpenButtonIsEnabled);
             Assert.Equal(DeviceModel.ZEEN_4000, vm.SelectedModel.Key);
             Assert.Equal(new[] { nameof(vm.OpenButtonIsEnabled), nameof(vm.SelectedModel) }, changed);
+        }
+
+        enum Coupler { Reducer, NoReducer }
+
+        /// <summary>
+        /// The enum converter's entries are whole member names: one that only ends the value's name
+        /// does not match it, while a name among the value's flags still does.
+        /// </summary>
+        [Fact]
+        public void TheEnumConverterMatchesWholeMemberNamesOnly()
+        {
+            var converter = new EnumToBooleanConverter();
+            Assert.False((bool)converter.Convert(Coupler.NoReducer, typeof(bool), "Reducer", null));
+            Assert.True((bool)converter.Convert(Coupler.NoReducer, typeof(bool), "!Reducer", null));
+            Assert.True((bool)converter.Convert(VisibleButtonsFlag.OkVisible | VisibleButtonsFlag.SendVisible, typeof(bool), "SendVisible", null));
         }
     }
 }

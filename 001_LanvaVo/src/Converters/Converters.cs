@@ -69,8 +69,8 @@ namespace LanvaVo.Converters
                 return false;
             }
 
-            // The trailing comma anchors the end of the match, but the start is not anchored, so
-            // "A" also matches a value named "BA".
+            // The trailing comma anchors the end of the match and a word boundary its start, so
+            // "A" does not match a value named "BA", but still matches "A" among flags ("B, A,").
             string toCheck = string.Format("{0},", value);
             string param = parameter.ToString();
             bool anyMatch = false;
@@ -92,7 +92,7 @@ namespace LanvaVo.Converters
 
                 // Each entry is used as a regular expression, so regex metacharacters in the
                 // parameter change the meaning of the match.
-                var regA = new Regex(subPar[0] + ",");
+                var regA = new Regex(@"\b" + subPar[0] + ",");
                 var res = regA.Match(toCheck);
                 anyMatch |= res.Success;
                 uncheck |= !res.Success;
